@@ -1,0 +1,25 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace ElraLor.Common.Converters
+{
+    public class ListContainsToVisibilityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The value must be an ObservableCollection<short> and the parameter must convert to
+            // Int16, or this throws.
+            var list = (ObservableCollection<short>)value;
+            var number = System.Convert.ToInt16(parameter);
+            // True when the number given as parameter is in the list.
+            return list.Contains(number);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)value;
+        }
+    }
+}

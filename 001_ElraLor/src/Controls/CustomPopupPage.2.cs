@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Rg.Plugins.Popup.Pages;
+
+namespace ElraLor.Controls
+{
+    /// <summary>
+    /// A PopupPage subtype; it adds no behavior of its own.
+    /// </summary>
+    public class CustomPopupPage : PopupPage
+    {
+        public CustomPopupPage()
+        {
+        }
+    }
+}

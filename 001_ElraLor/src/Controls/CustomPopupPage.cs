@@ -1,0 +1,27 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+
+namespace ElraLor.Controls
+{
+    public partial class CustomPopupPage : PopupPage
+    {
+        /// <summary>
+        /// Sets a faint tinted overlay when the popup starts appearing; backgroundGrid must exist
+        /// in the subclass XAML.
+        /// </summary>
+        protected override void OnAppearingAnimationBegin()
+        {
+            base.OnAppearingAnimationBegin();
+            this.backgroundGrid.BackgroundColor = new Color(0.3019607843137255, 0.24705882352941178, 0.4117647058823529, 0.1);
+        }
+
+        /// <summary>
+        /// Clears the overlay to fully transparent as the popup leaves.
+        /// </summary>
+        protected override void OnDisappearingAnimationBegin()
+        {
+            base.OnDisappearingAnimationBegin();
+            this.backgroundGrid.BackgroundColor = Color.FromRgba(0, 0, 0, 0.0);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ElraLor.Model
+{
+    public class DirectZoneParameter
+    {
+        public System.Guid ZoneId { get; set; }
+        public System.Guid SiteId { get; set; }
+    }
+}
