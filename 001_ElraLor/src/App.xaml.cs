@@ -17,7 +17,6 @@ using Microsoft.AppCenter.Crashes;
 using Syncfusion.Licensing;
 
 using FFImageLoading;
-using FFImageLoading.Work;
 using FFImageLoading.Transformations;
 
 using Xamarin.Forms;
@@ -38,11 +37,11 @@ using ElraLor.Views;
 using ElraLor.BLE;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
-using ElraLor.Extensions;
 using ElraLor.Common.Constants;
 using ElraLor.Common.DependancyService;
 using ElraLor.Model;
 using ElraLor.Resx;
+using Logger = ElraLor.Common.Utils.Logger;
 
 namespace ElraLor
 {
@@ -411,6 +410,79 @@ namespace ElraLor
             {
                 Logger.LogException(ex, "UnsubscribeFromMessageCenterMessages", typeof(App).ToString(), "");
             }
+        }
+
+        /// <summary>
+        /// Registers the configuration, the services and every page under its navigation name.
+        /// Popups go through the popup navigation service.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            LoadConfiguration(containerRegistry);
+
+            containerRegistry.RegisterPopupNavigationService();
+
+            containerRegistry.RegisterSingleton<IClient, Services.Client>();
+            containerRegistry.RegisterSingleton<IAPIService, Services.APIService>();
+            containerRegistry.RegisterSingleton<DialogMessages>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<LoginSignup>();
+            containerRegistry.RegisterForNavigation<SitesPage>();
+            containerRegistry.RegisterForNavigation<SchedulesList>();
+            containerRegistry.RegisterForNavigation<SettingsPage>();
+            containerRegistry.RegisterForNavigation<AddApplianceAdvanced>();
+            containerRegistry.RegisterForNavigation<AddApplianceName>();
+            containerRegistry.RegisterForNavigation<AddApplianceSuccess>();
+            containerRegistry.RegisterForNavigation<AddApplianceTakeOwnership>();
+            containerRegistry.RegisterForNavigation<AddApplianceToZone>();
+            containerRegistry.RegisterForNavigation<AddApplianceVerifyPage>();
+            containerRegistry.RegisterForNavigation<AddEditApplianceBLE>();
+            containerRegistry.RegisterForNavigation<AddEditSite>();
+            containerRegistry.RegisterForNavigation<AddSchedule>();
+            containerRegistry.RegisterForNavigation<AddSiteSuccess>();
+            containerRegistry.RegisterForNavigation<AddZone>();
+            containerRegistry.RegisterForNavigation<AddZoneAppliance>();
+            containerRegistry.RegisterForNavigation<AddZoneSuccess>();
+            containerRegistry.RegisterForNavigation<CopyScheduleSuccess, ViewModels.SetScheduleSuccessViewModel>();
+            containerRegistry.RegisterForNavigation<DialogApplianceContext>();
+            containerRegistry.RegisterForNavigation<DialogCopyToDay>();
+            containerRegistry.RegisterForNavigation<DialogDatePicker>();
+            containerRegistry.RegisterForNavigation<DialogDeleteUser>();
+            containerRegistry.RegisterForNavigation<DialogEmailAddressInput>();
+            containerRegistry.RegisterForNavigation<DialogMessageResetDaySchedule>();
+            containerRegistry.RegisterForNavigation<DialogMessageTerms>();
+            containerRegistry.RegisterForNavigation<DialogNotificationOptions>();
+            containerRegistry.RegisterForNavigation<DialogOverride>();
+            containerRegistry.RegisterForNavigation<DialogOverrideContext>();
+            containerRegistry.RegisterForNavigation<DialogScheduleContext>();
+            containerRegistry.RegisterForNavigation<DialogSchedulePeriodModeAndTime>();
+            containerRegistry.RegisterForNavigation<DialogScheduleWeeklyView, ViewModels.DialogScheduleWeeklyViewViewModel>();
+            containerRegistry.RegisterForNavigation<DialogTimePicker>();
+            containerRegistry.RegisterForNavigation<DialogWifiContext>();
+            containerRegistry.RegisterForNavigation<DialogWifiPasswordInput>();
+            containerRegistry.RegisterForNavigation<DialogWifiSSIDInput>();
+            containerRegistry.RegisterForNavigation<EditApplianceNetwork>();
+            containerRegistry.RegisterForNavigation<InfoCardPage>();
+            containerRegistry.RegisterForNavigation<MoveApplianceSuccess>();
+            containerRegistry.RegisterForNavigation<MoveAppliancesPage>();
+            containerRegistry.RegisterForNavigation<NotificationsPage>();
+            containerRegistry.RegisterForNavigation<PrivacyAndTermsPage>();
+            containerRegistry.RegisterForNavigation<RenameAppliance>();
+            containerRegistry.RegisterForNavigation<ScanQRCodePage>();
+            containerRegistry.RegisterForNavigation<ScheduleDetailsPage>();
+            containerRegistry.RegisterForNavigation<SelectSchedule>();
+            containerRegistry.RegisterForNavigation<SelectZone>();
+            containerRegistry.RegisterForNavigation<SetScheduleSuccess>();
+            containerRegistry.RegisterForNavigation<SetZoneTemperaturePage>();
+            containerRegistry.RegisterForNavigation<SiteDetailsPage>();
+            containerRegistry.RegisterForNavigation<SiteOverviewPage>();
+            containerRegistry.RegisterForNavigation<SiteSettingsPage>();
+            containerRegistry.RegisterForNavigation<TransferOwnershipPage>();
+            containerRegistry.RegisterForNavigation<TransferOwnershipSuccess>();
+            containerRegistry.RegisterForNavigation<WifiList>();
+            containerRegistry.RegisterForNavigation<ZoneOverviewPage>();
+            containerRegistry.RegisterForNavigation<ZoneSettingsPage>();
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using Android.Content;
 using Android.Support.V4.App;
 using static Android.App.ActivityManager;
 using ZXing.Net.Mobile.Forms.Android;
-using FFImageLoading.Config;
 using Rg.Plugins.Popup;
 using Plugin.Permissions;
 using Android.Runtime;
@@ -46,7 +45,7 @@ namespace ElraLor.Droid
         internal static readonly string CHANNEL_ID = "my_notification_channel";
         internal static readonly int NOTIFICATION_ID = 100;
 
-        private PairingRequestBroadcastReciever bleBroadcastReceiver;
+        private PairingRequestBroadcastReciever bleBroadcastReceiver = new PairingRequestBroadcastReciever();
         private bool IsReceiverRegistered;
 
         internal static MainActivity Instance { get; private set; }
@@ -247,7 +246,7 @@ namespace ElraLor.Droid
             var ignore1 = typeof(FFImageLoading.Forms.Platform.CachedImageView);
             var ignore2 = typeof(FFImageLoading.Transformations.TransformationBase);
 
-            Configuration config = new Configuration();
+            var config = new FFImageLoading.Config.Configuration();
             config.VerboseLogging = true;
             config.VerbosePerformanceLogging = true;
             config.VerboseMemoryCacheLogging = true;

@@ -1,4 +1,3 @@
-using ElraLor.Converters;
 using Microsoft.AppCenter.Crashes;
 using Syncfusion.SfPicker.XForms;
 using System;

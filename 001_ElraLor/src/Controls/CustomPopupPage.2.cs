@@ -6,7 +6,7 @@ namespace ElraLor.Controls
     /// <summary>
     /// A PopupPage subtype; it adds no behavior of its own.
     /// </summary>
-    public class CustomPopupPage : PopupPage
+    public partial class CustomPopupPage : PopupPage
     {
         public CustomPopupPage()
         {

@@ -5,9 +5,11 @@ namespace ElraLor.Controls
 {
     public partial class CustomPopupPage : PopupPage
     {
+        // The overlay is the root Grid of the subclass layout, else the popup page itself.
+        private VisualElement backgroundGrid => (VisualElement)(Content as Grid) ?? this;
+
         /// <summary>
-        /// Sets a faint tinted overlay when the popup starts appearing; backgroundGrid must exist
-        /// in the subclass XAML.
+        /// Sets a faint tinted overlay when the popup starts appearing.
         /// </summary>
         protected override void OnAppearingAnimationBegin()
         {

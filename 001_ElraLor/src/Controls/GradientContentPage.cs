@@ -1,4 +1,3 @@
-using ElraLor.Converters;
 using Xamarin.Forms;
 
 namespace ElraLor.Controls

@@ -1,5 +1,4 @@
 using System;
-using ElraLor.Common.Network;
 using ElraLor.Common.Validation;
 using ElraLor.Common.Constants;
 using System.ComponentModel.DataAnnotations;

@@ -1,4 +1,3 @@
-using ElraLor.Common.Network;
 using System;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;

@@ -1,4 +1,3 @@
-using ElraLor.Annotations;
 
 namespace ElraLor.Model
 {

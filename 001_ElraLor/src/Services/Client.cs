@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Logger = ElraLor.Common.Utils.Logger;
 
 namespace ElraLor.Services
 {

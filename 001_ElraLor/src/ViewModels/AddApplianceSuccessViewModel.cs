@@ -4,6 +4,7 @@ using ElraLor.Common.Utils;
 using ElraLor.Model;
 using Prism.Navigation;
 using System;
+using System.Reactive.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 using FFImageLoading.Work;

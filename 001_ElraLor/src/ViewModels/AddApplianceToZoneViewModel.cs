@@ -4,7 +4,6 @@ using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;
-using ElraLor.Validation;
 using Newtonsoft.Json;
 using Prism.AppModel;
 using Prism.Commands;

@@ -1,4 +1,4 @@
-using ElraLor.BLE.BLECache;
+using static ElraLor.BLE.BLECache;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Prism.Navigation;
@@ -393,11 +393,11 @@ namespace ElraLor.ViewModels
                     ConnectToApplianceDialogType connectiontype;
                     if (_pageType == AddEditApplianceBLEPageType.EditAppliance)
                     {
-                        connectiontype = ConnectToApplianceDialogType.ChangeAppliance;
+                        connectiontype = ConnectToApplianceDialogType.BLEBondAndRead;
                     }
                     else
                     {
-                        connectiontype = ConnectToApplianceDialogType.AddAppliance;
+                        connectiontype = ConnectToApplianceDialogType.BLEBonding;
                     }
 
                     var param = new NavigationParameters

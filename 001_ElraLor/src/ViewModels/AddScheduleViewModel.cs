@@ -10,7 +10,6 @@ using Prism.Navigation;
 using Xamarin.Forms;
 using Akavache;
 using ElraLor.Resx;
-using ElraLor.Common.Utils.Extensions;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
 using System.Reactive.Linq;
@@ -234,7 +233,7 @@ namespace ElraLor.ViewModels
                     {
                         // A missing or unreadable cache entry falls back to an empty list, so the
                         // duplicate check passes and creation goes ahead.
-                        var schedulesResult = await (Akavache.BlobCache.LocalMachine.GetObject<List<DirectSchedule>>(string.Format(CachedContentKeys.Schedules))).Catch(Observable.Return(new List<DirectSchedule>())).GetAwaiter();
+                        var schedulesResult = await (Akavache.BlobCache.LocalMachine.GetObject<List<DirectSchedule>>(string.Format(CacheKeys.Schedules))).Catch(Observable.Return(new List<DirectSchedule>())).GetAwaiter();
                         var schedules = schedulesResult ?? new List<DirectSchedule>();
 
                         // Names count as duplicates only within the same site, after trimming, and
@@ -259,7 +258,7 @@ namespace ElraLor.ViewModels
                                         // The whole list is written back, so the new schedule is
                                         // present for the next duplicate check without another
                                         // download.
-                                        await (Akavache.BlobCache.LocalMachine.InsertObject<List<DirectSchedule>>(string.Format(CachedContentKeys.Schedules), schedules));
+                                        await (Akavache.BlobCache.LocalMachine.InsertObject<List<DirectSchedule>>(string.Format(CacheKeys.Schedules), schedules));
 
 
 

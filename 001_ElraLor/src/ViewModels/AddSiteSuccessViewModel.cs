@@ -1,6 +1,5 @@
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
-using ElraLor.Common.Utils.Extensions;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using Prism.Navigation;
@@ -52,7 +51,7 @@ namespace ElraLor.ViewModels
                 this._SiteId = parameters.GetValue<Guid>("siteId");
                 try
                 {
-                    var zoneRes = await (Akavache.BlobCache.LocalMachine.GetObject<List<DirectZone>>(string.Format(ElraLor.Common.Constants.CachedContentKeys.Zones, this._SiteId))).Catch(Observable.Return(new List<DirectZone>())).GetAwaiter();
+                    var zoneRes = await (Akavache.BlobCache.LocalMachine.GetObject<List<DirectZone>>(string.Format(ElraLor.Common.Constants.CacheKeys.ZonesInSite, this._SiteId))).Catch(Observable.Return(new List<DirectZone>())).GetAwaiter();
                     var zones = zoneRes ?? new List<DirectZone>();
 
                     this._HasZonesAlready = zones.Count > 0;

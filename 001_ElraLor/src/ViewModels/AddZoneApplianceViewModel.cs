@@ -1,3 +1,4 @@
+using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Views;

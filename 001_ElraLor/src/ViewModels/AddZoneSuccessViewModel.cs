@@ -1,5 +1,6 @@
 using ElraLor.Common.Utils;
 using ElraLor.Resx;
+using ElraLor.Views;
 using FFImageLoading;
 using Prism.Navigation;
 using System;

@@ -421,9 +421,17 @@ namespace ElraLor.ViewModels
 
         /// <summary>
         /// Opens the dialog page as a navigation, passing the message as "messageToDisplay".
+        /// addRetryButton shows a copy of the message with a second "Try again" button.
         /// </summary>
-        protected async Task ShowDialogMessage(DialogMessage message, bool withImage = true)
+        protected async Task ShowDialogMessage(DialogMessage message, bool withImage = true, bool addRetryButton = false)
         {
+            if (addRetryButton)
+            {
+                message = message.Clone();
+                message.Button2Visible = true;
+                message.Button2Text = LanguageResources.TryAgainUppercase;
+            }
+
             var param = new NavigationParameters { { "messageToDisplay", message } };
 
             if (withImage)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using ElraLor.Common.Base;
 using ElraLor.Common.Validation;
 using ElraLor.Interfaces;
 using ElraLor.Model;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using ElraLor.Common.Base;
 using ElraLor.Interfaces;
 using ElraLor.Services;
 using Prism.Navigation;

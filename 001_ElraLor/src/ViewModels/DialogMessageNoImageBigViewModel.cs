@@ -1,4 +1,3 @@
-using ElraLor.Common.Base;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
 using Prism.Navigation;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using ElraLor.Common.Base;
 using ElraLor.Resx;
 using Prism.Navigation;
 using Xamarin.Forms;

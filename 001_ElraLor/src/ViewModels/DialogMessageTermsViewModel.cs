@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ElraLor.Common.Base;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using Prism.Navigation;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using ElraLor.Common.Base;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;

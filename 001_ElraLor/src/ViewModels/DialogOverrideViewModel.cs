@@ -1,9 +1,7 @@
 using ElraLor.Common.Constants;
-using ElraLor.Common.Messages;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
 using ElraLor.Resx;
-using ElraLor.Services.Interfaces;
 using Prism.Navigation;
 using Prism.Services;
 using System;

@@ -9,7 +9,6 @@ using Prism.Navigation;
 using Prism.Services;
 using Prism.Plugin.Popups;
 using Xamarin.Forms;
-using ElraLor.ResxCommon;
 
 namespace ElraLor.ViewModels
 {

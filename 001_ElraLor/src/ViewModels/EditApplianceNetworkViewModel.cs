@@ -1,3 +1,5 @@
+using Akavache;
+using ElraLor.BLE;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
@@ -198,6 +200,25 @@ namespace ElraLor.ViewModels
             {
                 Logger.LogException(ex, "OnNavigatedTo", typeof(EditApplianceNetworkViewModel).ToString());
             }
+        }
+
+        /// <summary>
+        /// The appliance counts as online while its Bluetooth link to the phone is up. The page
+        /// rechecks this on every phone connectivity change; the answer is only logged.
+        /// </summary>
+        public bool IsApplianceOnline()
+        {
+            bool isOnline = false;
+            try
+            {
+                isOnline = BLECache.TargetBLEDevice?.State == BLEDeviceState.Connected;
+                Logger.LogEvent("Appliance online: " + isOnline, nameof(IsApplianceOnline), typeof(EditApplianceNetworkViewModel).ToString());
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException(ex, nameof(IsApplianceOnline), typeof(EditApplianceNetworkViewModel).ToString());
+            }
+            return isOnline;
         }
 
         private async void ExecuteBackCommand(object obj)

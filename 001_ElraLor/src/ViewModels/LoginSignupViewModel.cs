@@ -17,6 +17,7 @@ using ElraLor.Model;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using DependencyService = Xamarin.Forms.DependencyService;
+using Logger = ElraLor.Common.Utils.Logger;
 
 namespace ElraLor.ViewModels
 {
@@ -214,7 +215,7 @@ namespace ElraLor.ViewModels
                     {
                         await OnPasswordReset();
                     }
-                    else if ((ex as MsalException)?.ErrorCode != MsalError.AuthenticationCanceled && (ex as MsalException)?.ErrorCode != "access_denied")
+                    else if ((ex as MsalException)?.ErrorCode != MsalError.AuthenticationCanceledError && (ex as MsalException)?.ErrorCode != "access_denied")
                     {
                         Logger.LogException(ex, "ExecuteUserSignInSignUpCommand",
                             typeof(LoginSignupViewModel).ToString(), "");

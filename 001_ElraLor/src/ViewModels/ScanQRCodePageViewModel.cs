@@ -6,7 +6,6 @@ using ElraLor.Common.Constants;
 using Prism.Navigation;
 using Xamarin.Forms;
 using xDevice = Xamarin.Forms.Device;
-using dResultType = ElraLor.Common.Constants.DialogResultTypes;
 
 
 namespace ElraLor.ViewModels

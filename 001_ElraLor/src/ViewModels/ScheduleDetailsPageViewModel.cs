@@ -540,13 +540,13 @@ namespace ElraLor.ViewModels
 
                     switch (Periods[i].Mode)
                     {
-                        case (int)ScheduleMode.HOLIDAY:
+                        case (int)ScheduleMode.Comfort:
                             pointer.Color = Color.FromHex("#E4385C");
                             break;
-                        case (int)ScheduleMode.DOWN:
+                        case (int)ScheduleMode.Eco:
                             pointer.Color = Color.FromHex("90A6CE");
                             break;
-                        case (int)ScheduleMode.UP:
+                        case (int)ScheduleMode.Away:
                             pointer.Color = Color.FromHex("85B987");
                             break;
                         default:

@@ -1,7 +1,5 @@
 using Acr.UserDialogs;
 using Akavache;
-using MelviLio.Commons;
-using MelviLio.Commons.Extensions;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;

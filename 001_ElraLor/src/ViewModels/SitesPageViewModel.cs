@@ -6,7 +6,6 @@ using Prism.Navigation;
 using Akavache;
 using System.Reactive.Linq;
 using Xamarin.Forms;
-using ElraLor.Properties;
 using System.Windows.Input;
 using Prism.Services;
 using System.Threading.Tasks;

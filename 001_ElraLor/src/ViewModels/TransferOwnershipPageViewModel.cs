@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using Prism.Navigation;
-using ElraLor.Utils;
 using System.Reactive.Linq;
 using ElraLor.Resx;
 using ElraLor.Common.Utils;
@@ -322,7 +321,7 @@ namespace ElraLor.ViewModels
                     // the shared error handler shows the transfer-failed message.
                     switch(result)
                     {
-                        case (int)PTransferOwnershipResult.Success:
+                        case (int)TransferOwnershipResultCodes.Successful:
                             Logger.LogEvent("Transfer ownership successful - updating cache", "TransferOwnership", GetType().ToString());
 
                             // update the user's cache for sites so that their access is updated
@@ -370,10 +369,10 @@ namespace ElraLor.ViewModels
 
                             _ = await NavigationService.NavigateAsync("TransferOwnershipSuccess", param2);
                             break;
-                        case (int)PTransferOwnershipResult.NotPrimaryUser:
+                        case (int)TransferOwnershipResultCodes.NotPrimaryUser:
                             Logger.LogEvent("Transfer ownership failed - not primary user", "TransferOwnership", GetType().ToString());
                             throw new Exception("User requesting transfer ownership is not primary user");
-                        case (int)PTransferOwnershipResult.UserDoesNotExist:
+                        case (int)TransferOwnershipResultCodes.ToUserDoesNotExist:
                             Logger.LogEvent("Transfer ownership failed - user does not exist", "TransferOwnership", GetType().ToString());
                             throw new Exception("User does not exist");
                         default:

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Akavache;
-using ElraLor.Common.Common;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
@@ -1302,7 +1301,7 @@ namespace ElraLor.ViewModels
                     // example when the switch is reset from code.
                     if (SelectedZone.DirectZoneSetting.IsApplianceChildLocked != newValue)
                     {
-                        short lockStatus = newValue ? (short)DirectLockStatus.ChildLockOn : (short)DirectLockStatus.NoLock;
+                        short lockStatus = newValue ? (short)ELockStatus.ChildLock : (short)ELockStatus.NotLocked;
 
                         using (IProgressDialog progressDialog = _dialogs.Loading(LanguageResources.Saving))
                         {
@@ -1354,7 +1353,7 @@ namespace ElraLor.ViewModels
                     // On a local failure the switch is flipped back to the state it had before the
                     // tap.
                     LockToggleValue = !(bool)obj;
-                    HandleError(ex, "ExecuteToggleLockCommand");
+                    HandleError(ex, "ExecuteToggleLockCommand", "ZoneOverviewPageViewModel");
                 }
                 finally { CanNavigate = true; }
             }
@@ -1378,7 +1377,7 @@ namespace ElraLor.ViewModels
             }
             catch (Exception ex)
             {
-                HandleError(ex, "OnResume");
+                HandleError(ex, "OnResume", "ZoneOverviewPageViewModel");
             }
         }
 

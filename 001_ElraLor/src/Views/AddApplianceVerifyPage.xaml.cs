@@ -10,6 +10,11 @@ namespace ElraLor.Views {
 
     public partial class AddApplianceVerifyPage : ContentPage {
 
+        private StackLayout mainLayout;
+        private Grid grdHeader;
+        private StaticLabel lblApplianceId, lblPin;
+        private RoundedEntry txtScannedQRApplianceID, txtScannedPin, txtApplianceId, txtPin;
+
         private void InitializeComponent() {
             var negateBooleanConverter = new NegateBooleanConverter();
             var qrPinToStringConverter = new QRPinToStringConverter();

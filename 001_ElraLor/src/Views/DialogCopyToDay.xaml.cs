@@ -12,6 +12,11 @@ namespace ElraLor.Views
 {
 	public partial class DialogCopyToDay : CustomPopupPage
 	{
+		public DialogCopyToDay()
+		{
+			InitializeComponent();
+		}
+
 		/// <summary>
 		/// Day index 0 is Monday and 6 is Sunday.
 		/// </summary>

@@ -14,6 +14,10 @@ namespace ElraLor.Views
         private static readonly Color SeparatorColor = Color.FromRgb(236, 236, 236);
         private static readonly Color HourLabelColor = Color.FromRgb(91, 111, 129);
 
+        private SfLinearGauge daySummaryMon, daySummaryTue, daySummaryWed, daySummaryThu, daySummaryFri, daySummarySat, daySummarySun;
+        private LinearScale daySummaryHourScaleMon, daySummaryHourScaleTue, daySummaryHourScaleWed, daySummaryHourScaleThu, daySummaryHourScaleFri, daySummaryHourScaleSat, daySummaryHourScaleSun;
+        private LinearScale daySummaryOverallScaleMon, daySummaryOverallScaleTue, daySummaryOverallScaleWed, daySummaryOverallScaleThu, daySummaryOverallScaleFri, daySummaryOverallScaleSat, daySummaryOverallScaleSun;
+
         private void InitializeComponent() {
             CloseWhenBackgroundIsClicked = true;
             Animation = new ScaleAnimation

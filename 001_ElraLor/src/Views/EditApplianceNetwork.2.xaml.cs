@@ -10,21 +10,11 @@ using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EditApplianceNetwork : ContentPage
 	{
-		public EditApplianceNetwork()
-		{
-			InitializeComponent();
-		}
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            // Subscribes on every appearance, and nothing in this page unsubscribes, so each
-            // return to the page adds another handler and the recheck runs once per subscription.
-            Connectivity.ConnectivityChanged += Current_ConnectivityChanged;
-        }
+        private Grid grdHeader;
+        private Label lblProxy, lblStaticIP;
+        private StackLayout stkProxy, stkStaticIP, mainLayout;
 
         /// <summary>
         /// Runs on every phone connectivity change while subscribed, so the appliance's online

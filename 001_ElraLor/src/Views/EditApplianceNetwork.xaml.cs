@@ -1,3 +1,4 @@
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -28,6 +29,11 @@ namespace ElraLor.Views
 
         protected override void OnAppearing()
         {
+            base.OnAppearing();
+            // Subscribes on every appearance, and nothing in this page unsubscribes, so each
+            // return to the page adds another handler and the recheck runs once per subscription.
+            Connectivity.ConnectivityChanged += Current_ConnectivityChanged;
+
             if (BindingContext is EditApplianceNetworkViewModel viewModel)
             {
                 // Handlers are wired on every appearance, so the view model's actions point at

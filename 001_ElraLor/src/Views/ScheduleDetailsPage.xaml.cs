@@ -13,6 +13,7 @@ namespace ElraLor.Views
         public ScheduleDetailsPage()
         {
             InitializeComponent();
+            lstPeriods.ItemTemplate = new DataTemplate(new PeriodItemTemplate(this).LoadDataTemplate);
 
             // Hides the navigation bar, so there is no bar back button.
             NavigationPage.SetHasNavigationBar(this, false);

@@ -5,7 +5,12 @@ using Xamarin.Forms.Internals;
 
 namespace ElraLor.Views {
     public partial class SiteOverviewPage : ContentPage {
-        private sealed partial class af {
+        private sealed partial class ZoneItemTemplate {
+            internal SiteOverviewPage Root;
+
+            // The row's parents for resource and name lookups: the page that hosts the list.
+            private object[] parentValues => new object[] { Root };
+
             /// <summary>
             /// Builds one list row as a ViewCell whose binding context is a zone item. The grid has
             /// two rows and three columns, and each child's placement is set with Grid attached

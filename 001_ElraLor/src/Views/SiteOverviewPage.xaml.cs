@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
@@ -12,6 +13,10 @@ namespace ElraLor.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SiteOverviewPage : ContentPage
     {
+        private SiteOverviewPage Page;
+        private ListView lstZones;
+        private ContentView vwNoZones;
+
         public SiteOverviewPage()
         {
             InitializeComponent();
@@ -45,6 +50,8 @@ namespace ElraLor.Views
             }
 
             Page = this;
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("Page", Page);
 
             var siteIconConverter = new ZoneAppliancesToSiteIconConverter();
             var overrideModeToIconConverter = new SiteOverrideModeToIconConverter();

@@ -9,6 +9,8 @@ namespace ElraLor.Views
     {
         private sealed partial class ApplianceItemTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one list row in code: a two-row grid with the appliance icon, a name/model
             /// text stack and a tap area for the context menu. Bindings resolve against each row's

@@ -15,6 +15,7 @@ namespace ElraLor.Views
         public ZoneOverviewPage()
         {
             this.InitializeComponent();
+            this.lstAppliances.ItemTemplate = new DataTemplate(new ApplianceItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 
             NavigationPage.SetHasNavigationBar(this, false);
 

@@ -2,6 +2,8 @@ using ElraLor.Common.DependancyService;
 using ElraLor.Common.Utils;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.KeyboardHelper))]
+
 namespace ElraLor.Droid.DependancyObjects
 {
     public class KeyboardHelper : IKeyboardHelper

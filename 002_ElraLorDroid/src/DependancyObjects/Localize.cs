@@ -5,6 +5,8 @@ using System;
 using System.Globalization;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.Localize))]
+
 namespace ElraLor.Droid.DependancyObjects
 {
     public class Localize : ILocalize

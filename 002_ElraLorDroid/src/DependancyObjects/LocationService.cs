@@ -1,8 +1,9 @@
 using Android.Content;
 using Android.Locations;
 using ElraLor.Common.DependancyService;
-using ElraLor.Common.GeoLocation;
 using System;
+
+[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.LocationService))]
 
 namespace ElraLor.Droid.DependancyObjects
 {

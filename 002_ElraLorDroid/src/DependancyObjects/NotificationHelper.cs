@@ -3,6 +3,8 @@ using ElraLor.Common.Utils;
 using System;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.NotificationHelper))]
+
 namespace ElraLor.Droid.DependancyObjects
 {
     public class NotificationHelper : INotificationHelper

@@ -1,6 +1,8 @@
 using ElraLor.Common.DependancyService;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.StatusBarStyleManager))]
+
 namespace ElraLor.Droid.DependancyObjects
 {
     /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using ElraLor.Common.DependancyService;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.Timezone))]
+
 namespace ElraLor.Droid.DependancyObjects
 {
 	public class Timezone : ITimezone

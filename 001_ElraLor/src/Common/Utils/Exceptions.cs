@@ -66,4 +66,18 @@ namespace ElraLor.Common.Utils
         {
         }
     }
+
+    /// <summary>
+    /// Thrown when a call needs the network and the device has no internet connection.
+    /// </summary>
+    public class NoInternetException : Exception
+    {
+        public NoInternetException(string message) : base(message)
+        {
+        }
+
+        public NoInternetException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
 }

@@ -1,0 +1,9 @@
+using System;
+
+namespace ElraLor.BLE.Events
+{
+    public class DeviceDiscoveredEventArgs : EventArgs
+    {
+        public IDevice Device { get; set; }
+    }
+}

@@ -1,0 +1,101 @@
+// The stand-in phone's start, in the order of the Android head's MainActivity.OnCreate: platform, libraries, then new App(...), started.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using ElraLor.Common.DependancyService;
+using FFImageLoading;
+using FFImageLoading.Config;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Prism;
+using Prism.Ioc;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace ElraLor.Host
+{
+    public static class Program
+    {
+        /// <summary>Arguments: --offline starts the phone without network; --culture NAME sets its language (en-GB).</summary>
+        public static void Main(string[] args)
+        {
+            var phone = new Phone();
+            var culture = Array.IndexOf(args, "--culture");
+            Localize.Culture = new CultureInfo(culture >= 0 && culture + 1 < args.Length ? args[culture + 1] : "en-GB");
+            phone.Loop.Invoke(() =>
+            {
+                Setup(phone, args.Contains("--offline"));
+                return 0;
+            });
+            phone.Run(() =>
+            {
+                var app = new App(new PhonePlatformInitializer());
+                Xamarin.Forms.Application.Current = app;
+                app.SendStart();
+            });
+            Environment.Exit(0);
+        }
+
+        // What Forms.Init and InitalizeExternalComponents give the app on Android, and the phone's own settings as commands.
+        static void Setup(Phone phone, bool offline)
+        {
+            DependencyService.Register<ILocalize, Localize>();
+            DependencyService.Register<ITimezone, Droid.DependancyObjects.Timezone>();
+            DependencyService.Register<IKeyboardHelper, KeyboardHelper>();
+            DependencyService.Register<IStatusBarStyleManager, StatusBarStyleManager>();
+            DependencyService.Register<ILocationService, LocationService>();
+            DependencyService.Register<INotificationHelper, NotificationHelper>();
+
+            UserDialogs.Instance = new ScreenDialogs(phone.Screen);
+            ImageService.Instance.Initialize(new Configuration { VerboseLogging = true });
+            Screen.Popups = () => PopupNavigation.Instance.PopupStack.ToList();
+            Screen.ClosePopup = page => PopupNavigation.Instance.PopAsync();
+            Screen.TapBackground = page => ((PopupPage)page).SendBackgroundClick();
+            Screen.TabMark = (tabs, index) => tabs is Controls.BottomTabbedPage bottom && bottom.HasUnreadNotifications && bottom.TabIndexForNotificationIcon == index ? " (new)" : "";
+
+            var denied = new HashSet<Permission>();
+            var permissions = PermissionsImplementation.Current;
+            permissions.Ask = permission => Task.FromResult(denied.Contains(permission) ? PermissionStatus.Denied : PermissionStatus.Granted);
+            permissions.SettingsOpened += () => phone.Screen.Notice("the app's settings open");
+            phone.Commands["deny"] = name =>
+            {
+                denied.Add(Permission(name));
+                permissions.SetStatus(Permission(name), PermissionStatus.Denied);
+            };
+            phone.Commands["grant"] = name =>
+            {
+                denied.Remove(Permission(name));
+                permissions.SetStatus(Permission(name), PermissionStatus.Granted);
+            };
+            phone.Commands["location"] = state => LocationService.On = state == "on" || (state == "off" ? false : throw new PhoneException("location on|off"));
+
+            IDisposable offlineLine = null;
+            Action<bool> network = on =>
+            {
+                offlineLine?.Dispose();
+                offlineLine = on ? null : phone.Screen.Show("(phone offline)");
+                Connectivity.SetNetworkAccess(on ? NetworkAccess.Internet : NetworkAccess.None);
+            };
+            network(!offline);
+            phone.Commands["offline"] = _ => network(false);
+            phone.Commands["online"] = _ => network(true);
+            phone.Commands["sleep"] = _ => Xamarin.Forms.Application.Current.SendSleep();
+            phone.Commands["resume"] = _ => Xamarin.Forms.Application.Current.SendResume();
+        }
+
+        static Permission Permission(string name) => Enum.TryParse<Permission>(name, true, out var permission) ? permission : throw new PhoneException("deny|grant camera|location");
+
+        // Like Android's AndroidPlatformInitializer: the platform adds no types to the container.
+        sealed class PhonePlatformInitializer : IPlatformInitializer
+        {
+            public void RegisterTypes(IContainerRegistry containerRegistry)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,43 @@
+// Stand-in for Microsoft.AppCenter (AppCenter, Analytics, Crashes): writes each call as one line to System.Diagnostics.Trace.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static void Start(string appSecret, params Type[] services)
+        {
+            Trace.WriteLine($"AppCenter started: {string.Join(", ", services.Select(s => s.Name))}");
+        }
+
+        internal static string Describe(IDictionary<string, string> properties)
+        {
+            return properties == null ? "" : " {" + string.Join(", ", properties.Select(p => p.Key + "=" + p.Value)) + "}";
+        }
+    }
+}
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public static class Analytics
+    {
+        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
+        {
+            Trace.WriteLine($"AppCenter event: {name}{AppCenter.Describe(properties)}");
+        }
+    }
+}
+
+namespace Microsoft.AppCenter.Crashes
+{
+    public static class Crashes
+    {
+        public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
+        {
+            Trace.WriteLine($"AppCenter error: {exception.GetType().FullName}: {exception.Message}{AppCenter.Describe(properties)}");
+        }
+    }
+}
