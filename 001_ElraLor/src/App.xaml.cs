@@ -20,7 +20,6 @@ using FFImageLoading;
 using FFImageLoading.Transformations;
 
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
 using Prism;
@@ -424,13 +423,13 @@ namespace ElraLor
 
             containerRegistry.RegisterSingleton<IClient, Services.Client>();
             containerRegistry.RegisterSingleton<IAPIService, Services.APIService>();
-            containerRegistry.RegisterSingleton<DialogMessages>();
 
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<LoginSignup>();
             containerRegistry.RegisterForNavigation<SitesPage>();
             containerRegistry.RegisterForNavigation<SchedulesList>();
             containerRegistry.RegisterForNavigation<SettingsPage>();
+            containerRegistry.RegisterForNavigation<MainPage>();
             containerRegistry.RegisterForNavigation<AddApplianceAdvanced>();
             containerRegistry.RegisterForNavigation<AddApplianceName>();
             containerRegistry.RegisterForNavigation<AddApplianceSuccess>();
@@ -445,25 +444,34 @@ namespace ElraLor
             containerRegistry.RegisterForNavigation<AddZoneAppliance>();
             containerRegistry.RegisterForNavigation<AddZoneSuccess>();
             containerRegistry.RegisterForNavigation<CopyScheduleSuccess, ViewModels.SetScheduleSuccessViewModel>();
+            containerRegistry.RegisterForNavigation<DialogAddAppliance>();
+            containerRegistry.RegisterForNavigation<DialogApplianceBLEConnectionError>();
             containerRegistry.RegisterForNavigation<DialogApplianceContext>();
+            containerRegistry.RegisterForNavigation<DialogConnectingToAppliance>();
             containerRegistry.RegisterForNavigation<DialogCopyToDay>();
             containerRegistry.RegisterForNavigation<DialogDatePicker>();
             containerRegistry.RegisterForNavigation<DialogDeleteUser>();
             containerRegistry.RegisterForNavigation<DialogEmailAddressInput>();
             containerRegistry.RegisterForNavigation<DialogMessageResetDaySchedule>();
             containerRegistry.RegisterForNavigation<DialogMessageTerms>();
+            containerRegistry.RegisterForNavigation<DialogMessageWithImage>();
+            containerRegistry.RegisterForNavigation<DialogMessageNoImage>();
+            containerRegistry.RegisterForNavigation<DialogNotification>();
             containerRegistry.RegisterForNavigation<DialogNotificationOptions>();
             containerRegistry.RegisterForNavigation<DialogOverride>();
             containerRegistry.RegisterForNavigation<DialogOverrideContext>();
+            containerRegistry.RegisterForNavigation<DialogSFPicker>();
             containerRegistry.RegisterForNavigation<DialogScheduleContext>();
             containerRegistry.RegisterForNavigation<DialogSchedulePeriodModeAndTime>();
             containerRegistry.RegisterForNavigation<DialogScheduleWeeklyView, ViewModels.DialogScheduleWeeklyViewViewModel>();
             containerRegistry.RegisterForNavigation<DialogTimePicker>();
+            containerRegistry.RegisterForNavigation<DialogTransferOwnership>();
             containerRegistry.RegisterForNavigation<DialogWifiContext>();
             containerRegistry.RegisterForNavigation<DialogWifiPasswordInput>();
             containerRegistry.RegisterForNavigation<DialogWifiSSIDInput>();
             containerRegistry.RegisterForNavigation<EditApplianceNetwork>();
             containerRegistry.RegisterForNavigation<InfoCardPage>();
+            containerRegistry.RegisterForNavigation<InfoPage>();
             containerRegistry.RegisterForNavigation<MoveApplianceSuccess>();
             containerRegistry.RegisterForNavigation<MoveAppliancesPage>();
             containerRegistry.RegisterForNavigation<NotificationsPage>();
@@ -472,6 +480,7 @@ namespace ElraLor
             containerRegistry.RegisterForNavigation<ScanQRCodePage>();
             containerRegistry.RegisterForNavigation<ScheduleDetailsPage>();
             containerRegistry.RegisterForNavigation<SelectSchedule>();
+            containerRegistry.RegisterForNavigation<SelectSite>();
             containerRegistry.RegisterForNavigation<SelectZone>();
             containerRegistry.RegisterForNavigation<SetScheduleSuccess>();
             containerRegistry.RegisterForNavigation<SetZoneTemperaturePage>();
@@ -480,6 +489,7 @@ namespace ElraLor
             containerRegistry.RegisterForNavigation<SiteSettingsPage>();
             containerRegistry.RegisterForNavigation<TransferOwnershipPage>();
             containerRegistry.RegisterForNavigation<TransferOwnershipSuccess>();
+            containerRegistry.RegisterForNavigation<UsersPage>();
             containerRegistry.RegisterForNavigation<WifiList>();
             containerRegistry.RegisterForNavigation<ZoneOverviewPage>();
             containerRegistry.RegisterForNavigation<ZoneSettingsPage>();

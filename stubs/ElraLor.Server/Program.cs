@@ -307,18 +307,15 @@ Post<ZoneBody>("DirectSite/DeleteZone", (me, d) =>
     store.DeleteZone(ZoneOf(me, d.SiteId, d.Id));
     return null;
 });
-Post<ZoneTemperature>("DirectZones/UpdateZoneComfortTemperature", (me, r) =>
+foreach (var (kind, set) in new (string, Action<ZoneSetting, short>)[] { ("Comfort", (s, t) => s.ComfortTemp = t), ("Eco", (s, t) => s.EcoTemp = t) })
 {
-    var zone = ZoneOf(me, r.SiteId, r.ZoneId);
-    zone.Setting.ComfortTemp = Temperature(r.NewTemperature);
-    return store.Command(store.SiteFor(me, r.SiteId), new[] { zone }, $"comfort {r.NewTemperature}");
-});
-Post<ZoneTemperature>("DirectZones/UpdateZoneEcoTemperature", (me, r) =>
-{
-    var zone = ZoneOf(me, r.SiteId, r.ZoneId);
-    zone.Setting.EcoTemp = Temperature(r.NewTemperature);
-    return store.Command(store.SiteFor(me, r.SiteId), new[] { zone }, $"eco {r.NewTemperature}");
-});
+    Post<ZoneTemperature>($"DirectZones/UpdateZone{kind}Temperature", (me, r) =>
+    {
+        var zone = ZoneOf(me, r.SiteId, r.ZoneId);
+        set(zone.Setting, Temperature(r.NewTemperature));
+        return store.Command(store.SiteFor(me, r.SiteId), new[] { zone }, $"{kind.ToLowerInvariant()} {r.NewTemperature}");
+    });
+}
 Post<ZoneLock>("DirectZones/UpdateZoneLock", (me, r) =>
 {
     var zone = ZoneOf(me, r.SiteId, r.ZoneId);
@@ -482,7 +479,7 @@ Post<string>("Notification/UnregisterFromNotificationsByRegistrationId", (me, id
     return null;
 });
 
-Console.WriteLine($"ElraLor stand-in cloud: {store.Appliances.Count} appliances");
+app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"ElraLor stand-in cloud on {string.Join(", ", app.Urls)}, {store.Appliances.Count} appliances"));
 app.Run();
 
 record SiteBody(Guid Id, string Name, int? TimeZoneId, string Timezone, string TimeZoneName, double? Latitude, double? Longitude);

@@ -42,6 +42,8 @@ namespace Syncfusion.SfPicker.XForms
         public bool ShowHeader { get; set; }
         public bool ShowFooter { get; set; }
         public bool EnableLooping { get; set; }
+        /// <summary>The item property shown in a row; the item itself when empty.</summary>
+        public string DisplayMemberPath { get; set; }
 
         /// <summary>Hook for the phone (the user turning the wheels): selects row rows[i] of column i; looping wraps, otherwise clamps.</summary>
         public void Select(params int[] rows)

@@ -1,5 +1,6 @@
 // Drives the stand-in phone (stubs/ElraLor.Host) in a child process with the same typed lines a person uses.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace ElraLor.Tests
 
         readonly Process process;
         readonly StringBuilder output = new StringBuilder();
-        readonly StringBuilder log = new StringBuilder();
+        readonly ConcurrentQueue<string> log = new ConcurrentQueue<string>();
         readonly char[] buffer = new char[4096];
 
         /// <summary>Starts the phone with the arguments (e.g. "--offline"), its data (cache, preferences) in a fresh folder.</summary>
@@ -32,13 +33,7 @@ namespace ElraLor.Tests
             arguments.ToList().ForEach(start.ArgumentList.Add);
             start.Environment["XDG_DATA_HOME"] = DataFolder;
             process = Process.Start(start);
-            process.ErrorDataReceived += (sender, e) =>
-            {
-                lock (log)
-                {
-                    log.AppendLine(e.Data);
-                }
-            };
+            process.ErrorDataReceived += (sender, e) => log.Enqueue(e.Data);
             process.BeginErrorReadLine();
             Screen = ReadScreen();
         }
@@ -49,16 +44,7 @@ namespace ElraLor.Tests
         public string Screen { get; private set; }
 
         /// <summary>What the app wrote to its log so far.</summary>
-        public string Log
-        {
-            get
-            {
-                lock (log)
-                {
-                    return log.ToString();
-                }
-            }
-        }
+        public string Log => string.Join("\n", log);
 
         /// <summary>Types one command line and returns the screen printed after it.</summary>
         public string Do(string command)

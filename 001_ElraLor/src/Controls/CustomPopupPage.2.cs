@@ -1,4 +1,3 @@
-using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
 
 namespace ElraLor.Controls

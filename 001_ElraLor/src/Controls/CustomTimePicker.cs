@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using Syncfusion.SfPicker.XForms;
-using Xamarin.Forms;
-using System.Timers;
 
 namespace ElraLor.Controls
 {

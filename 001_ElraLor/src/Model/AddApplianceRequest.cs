@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using ElraLor.Common.Validation;
-using ElraLor.Resx;
 
 namespace ElraLor.Model
 {

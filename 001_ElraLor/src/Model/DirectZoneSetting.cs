@@ -1,6 +1,5 @@
 using ElraLor.Common.Validation;
 using System;
-using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,6 +1,5 @@
 using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;
-using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

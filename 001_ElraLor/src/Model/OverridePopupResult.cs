@@ -1,7 +1,6 @@
 using System;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;
-using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

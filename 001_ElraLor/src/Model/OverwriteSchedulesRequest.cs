@@ -1,8 +1,6 @@
-using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,6 +1,5 @@
 using System;
 using ElraLor.Common.Validation;
-using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

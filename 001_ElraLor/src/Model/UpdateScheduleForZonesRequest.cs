@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using ElraLor.Common.Validation;
 
 namespace ElraLor.Model

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ElraLor.Common.Validation;
-using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.DataAnnotations;
 using ElraLor.Common.Validation;
 
 namespace ElraLor.Model

@@ -1,4 +1,3 @@
-using ElraLor.Common.Constants;
 
 namespace ElraLor.Model
 {

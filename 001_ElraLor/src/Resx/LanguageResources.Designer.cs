@@ -43,6 +43,7 @@ namespace ElraLor.Resx
         public static string ApplianceNameAlreadyExistsDetail => ResourceManager.GetString("ApplianceNameAlreadyExistsDetail", Culture);
         public static string ApplianceNameAlreadyExistsTitle => ResourceManager.GetString("ApplianceNameAlreadyExistsTitle", Culture);
         public static string AppliancesRemovedButZoneNotDeleted => ResourceManager.GetString("AppliancesRemovedButZoneNotDeleted", Culture);
+        public static string AppliancesUppercase => ResourceManager.GetString("AppliancesUppercase", Culture);
         public static string AreYourSureYouWantToResetTheDaySchedule => ResourceManager.GetString("AreYourSureYouWantToResetTheDaySchedule", Culture);
         public static string AreYouSureCancelAddSiteDetail => ResourceManager.GetString("AreYouSureCancelAddSiteDetail", Culture);
         public static string AreYouSureTitle => ResourceManager.GetString("AreYouSureTitle", Culture);
@@ -66,6 +67,7 @@ namespace ElraLor.Resx
         public static string ChangeWiFiConnection => ResourceManager.GetString("ChangeWiFiConnection", Culture);
         public static string ChangeZoneSchedule => ResourceManager.GetString("ChangeZoneSchedule", Culture);
         public static string CheckApplianceListUppercase => ResourceManager.GetString("CheckApplianceListUppercase", Culture);
+        public static string ChildLock => ResourceManager.GetString("ChildLock", Culture);
         public static string ChooseWhichDaysYouWantToCopyTheScheduleTo => ResourceManager.GetString("ChooseWhichDaysYouWantToCopyTheScheduleTo", Culture);
         public static string Clear => ResourceManager.GetString("Clear", Culture);
         public static string comfort => ResourceManager.GetString("comfort", Culture);

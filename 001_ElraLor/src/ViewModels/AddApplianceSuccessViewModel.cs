@@ -1,4 +1,3 @@
-using FFImageLoading;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
@@ -7,7 +6,6 @@ using System;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
-using FFImageLoading.Work;
 using Akavache;
 
 namespace ElraLor.ViewModels

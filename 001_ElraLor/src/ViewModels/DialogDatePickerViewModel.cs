@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Input;
 using ElraLor.Interfaces;
-using ElraLor.Services;
 using Prism.Navigation;
 using Xamarin.Forms;
 using ElraLor.Common.Utils;
-using Xamarin.Essentials;
 
 namespace ElraLor.ViewModels
 {

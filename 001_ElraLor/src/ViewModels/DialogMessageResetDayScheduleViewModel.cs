@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Input;
 using ElraLor.Resx;
 using Prism.Navigation;

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using Prism.Navigation;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace ElraLor.ViewModels

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;

@@ -1,9 +1,7 @@
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
-using ElraLor.Resx;
 using Prism.Navigation;
-using Prism.Services;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;

@@ -1,6 +1,4 @@
-using System;
 using System.Windows.Input;
-using ElraLor.Common.Utils;
 using Prism.Navigation;
 using Xamarin.Forms;
 

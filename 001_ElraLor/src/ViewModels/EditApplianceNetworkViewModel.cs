@@ -1,4 +1,3 @@
-using Akavache;
 using ElraLor.BLE;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;

@@ -1,6 +1,4 @@
-using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
-using ElraLor.Resx;
 using Prism.Navigation;
 using System;
 using System.Windows.Input;

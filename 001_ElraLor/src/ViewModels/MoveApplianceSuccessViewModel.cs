@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using Akavache;
 using ElraLor.Common.Utils;
 using FFImageLoading;
 using ElraLor.Resx;

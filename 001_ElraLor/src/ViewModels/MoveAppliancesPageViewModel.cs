@@ -11,7 +11,6 @@ using System.Reactive.Linq;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
-using ElraLor.Resx;
 using Constants = ElraLor.Common.Constants;
 
 namespace ElraLor.ViewModels
@@ -27,6 +26,7 @@ namespace ElraLor.ViewModels
 		public ICommand ApplianceSelectedCommand { get; set; }
 		public ICommand SelectZoneCommand { get; set; }
 		public ICommand NavigateBackToZoneCommand { get; set; }
+		public ICommand RefreshApplaincesCommand { get; set; }
 
 		private bool _IsRefreshing;
 		public bool IsRefreshing
@@ -78,6 +78,7 @@ namespace ElraLor.ViewModels
 			ApplianceSelectedCommand = new Command(ExecuteApplianceSelectedCommand);
 			SelectZoneCommand = new Command(ExecuteSelectZoneCommand);
 			NavigateBackToZoneCommand = new Command(ExecuteNavigateBackToZoneCommand);
+			RefreshApplaincesCommand = new Command(ExecuteRefreshApplaincesCommand);
 		}
 
 		/// <summary>
@@ -127,6 +128,13 @@ namespace ElraLor.ViewModels
 			{
 				Logger.LogException(ex, nameof(OnNavigatingTo), typeof(MoveAppliancesPageViewModel).ToString());
 			}
+		}
+
+		private async void ExecuteRefreshApplaincesCommand(object obj)
+		{
+			IsRefreshing = true;
+			await RefreshAppliancesFromCache();
+			IsRefreshing = false;
 		}
 
 		/// <summary>

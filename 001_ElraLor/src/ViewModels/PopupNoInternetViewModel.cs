@@ -1,5 +1,4 @@
 using Prism.Navigation;
-using Rg.Plugins.Popup.Contracts;
 
 
 namespace ElraLor.ViewModels

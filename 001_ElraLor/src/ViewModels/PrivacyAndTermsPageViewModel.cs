@@ -1,6 +1,5 @@
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
-using Prism.Commands;
 using ElraLor.Model;
 using Prism.Navigation;
 using System;

@@ -1,11 +1,8 @@
-using Prism.Commands;
 using Prism.Services;
 using System;
 using System.Windows.Input;
-using ElraLor.Common.Constants;
 using Prism.Navigation;
 using Xamarin.Forms;
-using xDevice = Xamarin.Forms.Device;
 
 
 namespace ElraLor.ViewModels

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;

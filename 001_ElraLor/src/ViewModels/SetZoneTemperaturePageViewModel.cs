@@ -1,4 +1,3 @@
-using Acr.UserDialogs;
 using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
@@ -6,12 +5,10 @@ using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;
 using Prism.Navigation;
-using Syncfusion.SfPicker.XForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Timers;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;

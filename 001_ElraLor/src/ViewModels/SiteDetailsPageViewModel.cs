@@ -1,4 +1,3 @@
-using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
 using Prism.Navigation;

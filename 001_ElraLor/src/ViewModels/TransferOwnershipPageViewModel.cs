@@ -13,7 +13,6 @@ using ElraLor.Model;
 using ElraLor.Common.Constants;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Akavache;
 
 namespace ElraLor.ViewModels
 {

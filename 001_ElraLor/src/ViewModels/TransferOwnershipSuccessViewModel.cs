@@ -1,7 +1,6 @@
 using ElraLor.Common.Utils;
 using ElraLor.Resx;
 using FFImageLoading;
-using FFImageLoading.Work;
 using Prism.Navigation;
 using System;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.DependancyService;
 using ElraLor.Common.Utils;

@@ -1,5 +1,4 @@
 using System;
-using ElraLor.Common.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,4 @@
 using System;
-using ElraLor.Common.Utils;
-using FFImageLoading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

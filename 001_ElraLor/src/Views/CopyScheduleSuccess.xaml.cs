@@ -1,4 +1,3 @@
-using ElraLor.Common.Utils;
 using FFImageLoading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

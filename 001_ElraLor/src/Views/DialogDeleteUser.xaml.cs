@@ -1,5 +1,4 @@
 using ElraLor.Controls;
-using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

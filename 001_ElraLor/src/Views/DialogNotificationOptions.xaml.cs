@@ -1,5 +1,3 @@
-using ElraLor.ViewModels;
-using Prism.Navigation;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

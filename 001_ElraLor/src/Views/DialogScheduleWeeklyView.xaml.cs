@@ -1,7 +1,6 @@
 namespace ElraLor.Views {
     using ElraLor.Controls;
     using Prism.Navigation;
-    using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,5 +1,4 @@
 using ElraLor.Controls;
-using Prism.Navigation;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

@@ -1,9 +1,6 @@
-using ElraLor.Common.Utils;
-using ElraLor.ViewModels;
 using FFImageLoading.Forms;
 using Prism.Navigation;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views
 {

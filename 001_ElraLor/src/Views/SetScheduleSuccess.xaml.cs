@@ -1,7 +1,5 @@
 using ElraLor.Common.Utils;
 using FFImageLoading;
-using FFImageLoading.Forms;
-using FFImageLoading.Work;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,3 @@
-using ElraLor.Resources.Strings;
-using System.ComponentModel.DataAnnotations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,3 @@
-using ElraLor.Common;
-using ElraLor.Common.Interfaces;
-using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

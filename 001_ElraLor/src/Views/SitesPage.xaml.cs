@@ -1,8 +1,4 @@
-using ElraLor.Common.Components;
-using ElraLor.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

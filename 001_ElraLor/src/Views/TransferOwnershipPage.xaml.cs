@@ -1,6 +1,5 @@
 namespace ElraLor.Views
 {
-	using ElraLor.Common.Behaviors;
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
 

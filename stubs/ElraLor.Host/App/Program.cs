@@ -54,7 +54,7 @@ namespace ElraLor.Host
             UserDialogs.Instance = new ScreenDialogs(phone.Screen);
             ImageService.Instance.Initialize(new Configuration { VerboseLogging = true });
             Screen.Popups = () => PopupNavigation.Instance.PopupStack.ToList();
-            Screen.ClosePopup = page => PopupNavigation.Instance.PopAsync();
+            Screen.PopupBack = pageBack => Rg.Plugins.Popup.Popup.SendBackPressed(pageBack);
             Screen.TapBackground = page => ((PopupPage)page).SendBackgroundClick();
             Screen.TabMark = (tabs, index) => tabs is Controls.BottomTabbedPage bottom && bottom.HasUnreadNotifications && bottom.TabIndexForNotificationIcon == index ? " (new)" : "";
 

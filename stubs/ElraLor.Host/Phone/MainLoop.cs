@@ -1,7 +1,6 @@
 // The phone's main thread: one loop that runs posted work, timers and await continuations in order.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -10,7 +9,6 @@ namespace ElraLor.Host
     public sealed class MainLoop : SynchronizationContext
     {
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
-        readonly HashSet<Timer> timers = new HashSet<Timer>();
         readonly Thread thread;
         long lastWork = Environment.TickCount64;
         volatile bool running;
@@ -28,7 +26,7 @@ namespace ElraLor.Host
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
+        public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
         public override SynchronizationContext CreateCopy() => this;
 
@@ -69,34 +67,13 @@ namespace ElraLor.Host
         /// <summary>Calls the callback on the loop after each interval for as long as it returns true, as Device.StartTimer does.</summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
-            Timer timer = null;
-            timer = new Timer(_ => Post(() =>
+            Task.Delay(interval).ContinueWith(_ => Post(() =>
             {
-                bool again = false;
-                try
+                if (callback())
                 {
-                    again = callback();
-                }
-                finally
-                {
-                    lock (timers)
-                    {
-                        if (again)
-                        {
-                            timer.Change(interval, Timeout.InfiniteTimeSpan);
-                        }
-                        else if (timers.Remove(timer))
-                        {
-                            timer.Dispose();
-                        }
-                    }
+                    StartTimer(interval, callback);
                 }
             }));
-            lock (timers)
-            {
-                timers.Add(timer);
-                timer.Change(interval, Timeout.InfiniteTimeSpan);
-            }
         }
 
         /// <summary>Blocks until the loop has had nothing to do for the quiet time (or the limit passes).</summary>

@@ -11,10 +11,10 @@ namespace ElraLor.Host
 {
     public sealed class Screen
     {
-        /// <summary>Hooks for the popup library: its stack of popup pages (top last), a popup's background tapped, and closing it.</summary>
+        /// <summary>Hooks for the popup library: its stack of popup pages (top last), a popup's background tapped, the back key.</summary>
         public static Func<IReadOnlyList<Page>> Popups = () => Array.Empty<Page>();
         public static Action<Page> TapBackground = page => { };
-        public static Action<Page> ClosePopup = page => { };
+        public static Action<Action> PopupBack = pageBack => pageBack();
 
         /// <summary>Hook for what a renderer draws on a tab besides its title (e.g. a badge).</summary>
         public static Func<TabbedPage, int, string> TabMark = (tabs, index) => "";
@@ -440,20 +440,14 @@ namespace ElraLor.Host
             }
         }
 
-        /// <summary>The hardware back key as Android passes it: the top popup first, then the page on top; false when the app would close.</summary>
-        public bool Back()
+        /// <summary>The hardware back key as Android's MainActivity passes it: to the popup library, then to the page on top.</summary>
+        public void Back() => PopupBack(() =>
         {
-            var popup = Popups().LastOrDefault();
-            if (popup != null)
+            if (!TopModalOrMain().SendBackButtonPressed())
             {
-                if (!popup.SendBackButtonPressed())
-                {
-                    ClosePopup(popup);
-                }
-                return true;
+                Notice("back at the first page: the app would close");
             }
-            return TopModalOrMain().SendBackButtonPressed();
-        }
+        });
 
         /// <summary>Taps outside the popup on top.</summary>
         public void Background() => TapBackground(Popups().LastOrDefault() ?? throw new PhoneException("no popup on the screen"));

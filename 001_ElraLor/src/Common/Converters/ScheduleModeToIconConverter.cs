@@ -1,4 +1,3 @@
-using ElraLor.Resx;
 using Xamarin.Forms;
 
 namespace ElraLor.Common.Converters

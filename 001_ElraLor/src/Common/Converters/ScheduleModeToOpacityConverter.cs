@@ -1,4 +1,3 @@
-using ElraLor.Model;
 using System;
 using Xamarin.Forms;
 

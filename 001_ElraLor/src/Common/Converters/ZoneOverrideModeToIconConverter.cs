@@ -1,7 +1,5 @@
-using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
-using System.Globalization;
 using Xamarin.Forms;
 
 namespace ElraLor.Common.Converters

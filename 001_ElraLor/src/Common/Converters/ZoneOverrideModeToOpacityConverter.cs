@@ -1,4 +1,3 @@
-using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
 using Xamarin.Forms;

@@ -1,0 +1,14 @@
+using ElraLor.Controls;
+using Xamarin.Forms.Xaml;
+
+namespace ElraLor.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DialogAddAppliance : CustomPopupPage
+    {
+        public DialogAddAppliance()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ElraLor.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UsersPage : ContentPage
+    {
+        public UsersPage()
+        {
+            InitializeComponent();
+
+            // The page draws its own header, so the platform navigation bar is hidden.
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+    }
+}
