@@ -423,6 +423,7 @@ namespace ElraLor
 
             containerRegistry.RegisterSingleton<IClient, Services.Client>();
             containerRegistry.RegisterSingleton<IAPIService, Services.APIService>();
+            containerRegistry.RegisterSingleton<IAuthenticationService, Services.AuthenticationService>();
 
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<LoginSignup>();

@@ -7,7 +7,8 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using ElraLor.Common.DependancyService;
 using FFImageLoading;
-using FFImageLoading.Config;
+using Microsoft.Identity.Client;
+using Microsoft.Identity.Client.Extensibility;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Prism;
@@ -27,11 +28,7 @@ namespace ElraLor.Host
             var phone = new Phone();
             var culture = Array.IndexOf(args, "--culture");
             Localize.Culture = new CultureInfo(culture >= 0 && culture + 1 < args.Length ? args[culture + 1] : "en-GB");
-            phone.Loop.Invoke(() =>
-            {
-                Setup(phone, args.Contains("--offline"));
-                return 0;
-            });
+            phone.Loop.Invoke(() => Setup(phone, args.Contains("--offline")));
             phone.Run(() =>
             {
                 var app = new App(new PhonePlatformInitializer());
@@ -51,8 +48,23 @@ namespace ElraLor.Host
             DependencyService.Register<ILocationService, LocationService>();
             DependencyService.Register<INotificationHelper, NotificationHelper>();
 
+            // The phone's browser and network for the B2C sign-in pages: a page's question stays on
+            // the screen until "answer TEXT" (or "close", which closes the browser).
+            TaskCompletionSource<string> answer = null;
+            DependencyService.RegisterSingleton<ICustomWebUi>(new PhoneBrowser(async question =>
+            {
+                answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+                using (phone.Screen.Show("browser: " + question + " (answer TEXT | close)", alert: true))
+                {
+                    return await answer.Task;
+                }
+            }));
+            DependencyService.RegisterSingleton<IMsalHttpClientFactory>(new PhoneNetwork());
+            phone.Commands["answer"] = text => (answer ?? throw new PhoneException("the browser asks nothing")).TrySetResult(text);
+            phone.Commands["close"] = _ => answer?.TrySetResult(null);
+
             UserDialogs.Instance = new ScreenDialogs(phone.Screen);
-            ImageService.Instance.Initialize(new Configuration { VerboseLogging = true });
+            ImageService.Instance.Initialize(new FFImageLoading.Config.Configuration { VerboseLogging = true });
             Screen.Popups = () => PopupNavigation.Instance.PopupStack.ToList();
             Screen.PopupBack = pageBack => Rg.Plugins.Popup.Popup.SendBackPressed(pageBack);
             Screen.TapBackground = page => ((PopupPage)page).SendBackgroundClick();

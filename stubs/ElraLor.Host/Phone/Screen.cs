@@ -155,7 +155,7 @@ namespace ElraLor.Host
             }
             switch (element)
             {
-                case NavigationPage nav:
+                case NavigationPage nav when nav.CurrentPage != null:
                     if (NavigationPage.GetHasNavigationBar(nav.CurrentPage) && !string.IsNullOrEmpty(nav.CurrentPage.Title))
                     {
                         Line(pad, "title: " + nav.CurrentPage.Title);
@@ -166,7 +166,10 @@ namespace ElraLor.Host
                     Line(pad, "== " + tabs.GetType().Name + " ==");
                     Line(pad, "tabs: " + string.Join("  ", tabs.Children.Select((child, i) => Number(new Tab(tabs, child))
                         + (child == tabs.CurrentPage ? "*" : "") + (string.IsNullOrEmpty(child.Title) ? child.GetType().Name : child.Title) + TabMark(tabs, i))));
-                    Visit(tabs.CurrentPage, pad, quiet);
+                    if (tabs.CurrentPage != null)
+                    {
+                        Visit(tabs.CurrentPage, pad, quiet);
+                    }
                     return;
                 case Page page:
                     Line(pad, "== " + page.GetType().Name + " ==");
