@@ -26,7 +26,7 @@ namespace Prism
 
         public static new PrismApplicationBase Current => Application.Current as PrismApplicationBase;
 
-        protected IContainerProvider Container { get; }
+        public IContainerProvider Container { get; }
 
         protected INavigationService NavigationService { get; set; }
 

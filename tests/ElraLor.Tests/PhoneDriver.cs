@@ -32,6 +32,7 @@ namespace ElraLor.Tests
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ElraLor.Host.dll"));
             arguments.ToList().ForEach(start.ArgumentList.Add);
             start.Environment["XDG_DATA_HOME"] = DataFolder;
+            start.Environment["ELRALOR_SERVER_URL"] = Cloud.Url;
             process = Process.Start(start);
             process.ErrorDataReceived += (sender, e) => log.Enqueue(e.Data);
             process.BeginErrorReadLine();
@@ -60,6 +61,27 @@ namespace ElraLor.Tests
             Do("wait " + text + " " + seconds);
             return !Screen.Contains("!! wait: ") ? Screen : throw new Exception("\"" + text + "\" did not show; the screen:\n" + Screen + "\nthe log:\n" + Log);
         }
+
+        /// <summary>Signs up a new account on the stand-in cloud (LOG IN, the B2C pages, the terms) and waits for MainPage.</summary>
+        public string SignUp(string email = null, string first = "Ann", string last = "Smith")
+        {
+            Cloud.Ensure();
+            Email = email ?? "user-" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
+            Wait("== LoginSignup ==");
+            Do("tap " + Number("LOG IN"));
+            Wait("browser: Email");
+            Do("answer " + Email);
+            Wait("first name");
+            Do("answer " + first);
+            Wait("last name");
+            Do("answer " + last);
+            Wait("== DialogMessageTerms ==");
+            Do("tap " + Number("I agree"));
+            return Wait("== MainPage ==");
+        }
+
+        /// <summary>The email of the account signed up last.</summary>
+        public string Email { get; private set; }
 
         /// <summary>The number of the first element whose line contains the text (e.g. for "tap N").</summary>
         public int Number(string text)

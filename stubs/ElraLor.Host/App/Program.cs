@@ -32,6 +32,8 @@ namespace ElraLor.Host
             phone.Run(() =>
             {
                 var app = new App(new PhonePlatformInitializer());
+                // The phone's setting points the app at the stand-in cloud.
+                app.Container.Resolve<ElraLor.Configuration.IConfiguration>().ApiBaseUrl = PhoneNetwork.ServerUrl.ToString().TrimEnd('/');
                 Xamarin.Forms.Application.Current = app;
                 app.SendStart();
             });
