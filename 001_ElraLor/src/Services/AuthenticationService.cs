@@ -15,7 +15,8 @@ namespace ElraLor.Services
     /// <summary>
     /// Signs the user in with Azure AD B2C through MSAL. A platform that registers an ICustomWebUi
     /// (its browser) or an IMsalHttpClientFactory (its network) with the DependencyService has them
-    /// used; otherwise MSAL's own defaults apply.
+    /// used; otherwise MSAL's own defaults apply. The same goes for a TokenCacheCallback, with which
+    /// a platform that keeps no token cache of its own loads and saves MSAL's.
     /// </summary>
     public class AuthenticationService : IAuthenticationService
     {
@@ -40,6 +41,13 @@ namespace ElraLor.Services
                 builder = builder.WithIosKeychainSecurityGroup(_settings.IOSKeyChainGroup);
 
             _pca = builder.Build();
+
+            var tokenCache = DependencyService.Get<TokenCacheCallback>();
+            if (tokenCache != null)
+            {
+                _pca.UserTokenCache.SetBeforeAccess(tokenCache);
+                _pca.UserTokenCache.SetAfterAccess(tokenCache);
+            }
         }
 
         public async Task<UserContext> SignInAsync()

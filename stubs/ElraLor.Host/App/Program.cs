@@ -62,6 +62,15 @@ namespace ElraLor.Host
                 }
             }));
             DependencyService.RegisterSingleton<IMsalHttpClientFactory>(new PhoneNetwork());
+            // Android's MSAL keeps its token cache on the phone; here it is a file in the phone's data.
+            var tokenCacheFile = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host.msal");
+            DependencyService.RegisterSingleton<TokenCacheCallback>(access =>
+            {
+                if (access.HasStateChanged)
+                    System.IO.File.WriteAllBytes(tokenCacheFile, access.TokenCache.SerializeMsalV3());
+                else if (System.IO.File.Exists(tokenCacheFile))
+                    access.TokenCache.DeserializeMsalV3(System.IO.File.ReadAllBytes(tokenCacheFile));
+            });
             phone.Commands["answer"] = text => (answer ?? throw new PhoneException("the browser asks nothing")).TrySetResult(text);
             phone.Commands["close"] = _ => answer?.TrySetResult(null);
 
