@@ -479,6 +479,9 @@ Post<string>("Notification/UnregisterFromNotificationsByRegistrationId", (me, id
     return null;
 });
 
+// Stand-in for Firebase's delivery to a phone: it fetches the messages sent to its handle (the phone's "push").
+app.MapGet("/push/{handle}", (string handle) => Results.Json(store.Pushes.Remove(handle, out var queue) ? queue : new()));
+
 app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine($"ElraLor stand-in cloud on {string.Join(", ", app.Urls)}, {store.Appliances.Count} appliances"));
 app.Run();
 

@@ -87,6 +87,8 @@ namespace ElraLor.Server
         public readonly List<Schedule> Schedules = new List<Schedule>();
         public readonly List<Note> Notes = new List<Note>();
         public readonly Dictionary<string, (string UserId, string Handle)> Registrations = new Dictionary<string, (string, string)>();
+        /// <summary>Push messages waiting for the phone with each handle (the data keys Firebase delivers).</summary>
+        public readonly Dictionary<string, List<Dictionary<string, string>>> Pushes = new();
         public readonly List<string> Commands = new List<string>();
         public readonly Schedule Default;
 
@@ -132,7 +134,7 @@ namespace ElraLor.Server
             });
             var to = Find(email);
             foreach (var r in Registrations.Values.Where(r => to != null && r.UserId == to.Id))
-                Console.WriteLine($"push to {r.Handle}: {title}");
+                (Pushes.TryGetValue(r.Handle, out var queue) ? queue : Pushes[r.Handle] = new()).Add(new() { ["title"] = title, ["body"] = content, ["type"] = type, ["subtype"] = subtype });
         }
 
         /// <summary>Sends a command to the appliances of the zones; 504 when none of them replies.</summary>

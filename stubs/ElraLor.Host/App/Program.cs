@@ -100,6 +100,7 @@ namespace ElraLor.Host
             phone.Commands["online"] = _ => network(true);
             phone.Commands["sleep"] = _ => Xamarin.Forms.Application.Current.SendSleep();
             phone.Commands["resume"] = _ => Xamarin.Forms.Application.Current.SendResume();
+            phone.Commands["push"] = _ => NotificationHelper.Deliver();
         }
 
         static Permission Permission(string name) => Enum.TryParse<Permission>(name, true, out var permission) ? permission : throw new PhoneException("deny|grant camera|location");

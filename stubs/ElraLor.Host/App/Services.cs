@@ -1,9 +1,16 @@
 // The phone's platform services that the app asks for through DependencyService, in the shape of the Android head's DependancyObjects.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
+using ElraLor.Common.Constants;
 using ElraLor.Common.DependancyService;
+using Newtonsoft.Json;
+using Xamarin.Forms;
 
 namespace ElraLor.Host
 {
@@ -59,24 +66,44 @@ namespace ElraLor.Host
         }
     }
 
-    // Push registration and the app icon's badge count, which the screen shows.
+    // Push as Firebase gives it on Android (MyFirebaseMessagingService, NotificationHelper): registering or unregistering
+    // deletes the instance id, so a new handle reaches the app on a worker thread; the handle survives restarts. The app
+    // icon's badge count shows on the screen.
     public sealed class NotificationHelper : INotificationHelper
     {
-        public static bool Registered;
         public static int Count;
-        static IDisposable badge;
+        static IDisposable badge, shown;
+        static readonly string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Firebase.handle");
 
-        public void RegisterForPushNotifications()
-        {
-            Registered = true;
-            Console.WriteLine("push notifications registered");
-        }
+        public void RegisterForPushNotifications() => NewHandle();
 
-        public void UnregisterForPushNotifications()
+        public void UnregisterForPushNotifications() => NewHandle();
+
+        static void NewHandle() => Task.Run(() =>
         {
-            Registered = false;
-            Console.WriteLine("push notifications unregistered");
-        }
+            var handle = Guid.NewGuid().ToString("N");
+            File.WriteAllText(file, handle);
+            Console.WriteLine("push handle " + handle);
+            MessagingCenter.Send(new PushNotificationRegistrationMessage { PNSHandel = handle }, MessageCenterTypes.PushNotificationHandleReceivedMessage, handle);
+        });
+
+        /// <summary>The "push" command: Firebase delivers what the cloud sent to this phone's handle, each message as OnMessageReceived does.</summary>
+        public static void Deliver() => Task.Run(async () =>
+        {
+            if (Xamarin.Essentials.Connectivity.NetworkAccess != Xamarin.Essentials.NetworkAccess.Internet)
+            {
+                return;
+            }
+            using var client = new HttpClient();
+            var handle = File.Exists(file) ? File.ReadAllText(file) : "none";
+            foreach (var data in JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(await client.GetStringAsync(new Uri(PhoneNetwork.ServerUrl, "push/" + handle))))
+            {
+                // Like Android's notification id 0: the newest replaces the one shown.
+                shown?.Dispose();
+                shown = Phone.Current.Screen.Show("(notification: " + data["title"] + ": " + data["body"] + ")");
+                MessagingCenter.Send(new NotificationReceivedMessage(), MessageCenterTypes.NotificationReceivedMessage);
+            }
+        });
 
         public void UpdateNotificationCount(int number)
         {

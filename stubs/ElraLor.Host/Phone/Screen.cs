@@ -208,9 +208,12 @@ namespace ElraLor.Host
                     return;
                 case ListView list:
                     Line(pad, Number(list) + "list:" + Off(list));
-                    for (int i = 0; i < list.TemplatedItems.Count; i++)
+                    // A grouped list's rows are each group's header followed by its items (the row index counts both).
+                    var cells = Enumerable.Range(0, list.TemplatedItems.Count).SelectMany(i => list.IsGroupingEnabled
+                        ? ((ITemplatedItemsList<Cell>)list.TemplatedItems).GetGroup(i).Prepend(list.TemplatedItems[i]) : new[] { list.TemplatedItems[i] }).ToList();
+                    for (int i = 0; i < cells.Count; i++)
                     {
-                        var cell = list.TemplatedItems[i];
+                        var cell = cells[i];
                         var mark = Equals(list.SelectedItem, cell.BindingContext) ? "*" : "";
                         Line(pad + "  ", Number(new Row(list, i, cell)) + mark + RowText(cell));
                         if (cell is ViewCell viewCell)

@@ -1,0 +1,185 @@
+// Jobs 9-14, A3-A5: site users, invitations, ownership, notifications and push, with two phones on one cloud.
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace ElraLor.Tests
+{
+    public class UsersTests
+    {
+        [Fact]
+        public void TheOwnerInvitesAnEmailAndSeesTheInvitationSent()
+        {
+            using var owner = Owner();
+            Invite(owner, "guest-" + System.Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com");
+            Assert.Contains("Olive Owner | Owner", owner.Screen);
+        }
+
+        [Fact]
+        public void TheOwnerCancelsAPendingInvitation()
+        {
+            using var owner = Owner();
+            Invite(owner, "guest-" + System.Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com");
+            Tap(owner, "ic_small_delete");
+            Tap(owner, "Remove site access");
+            owner.Wait("NO USERS");
+        }
+
+        [Fact]
+        public void TheInvitedUserAcceptsOnTheSecondPhoneAndGetsTheSite()
+        {
+            using var owner = Owner();
+            using var second = Second(owner);
+            Accept(second);
+            Tap(second, "Go to sites");
+            Assert.Contains("Home", second.Wait("== SitesPage =="));
+        }
+
+        [Fact]
+        public void TheOwnerTransfersOwnershipToTheUserWhoAccepted()
+        {
+            using var owner = Owner();
+            using var second = Second(owner);
+            Accept(second);
+            owner.Do("back");
+            Tap(owner, "Transfer site ownership", "== SiteSettingsPage ==");
+            Tap(owner, "Sam Second");
+            Tap(owner, "Transfer ownership", "== DialogTransferOwnership ==");
+            Tap(owner, "DONE", "is now the owner");
+            owner.Wait("== SitesPage ==");
+        }
+
+        [Fact]
+        public void OpeningAnUnreadNotificationShowsItAndMarksItRead()
+        {
+            using var phone = new PhoneDriver();
+            phone.SignUp();
+            OpenNotifications(phone);
+            Tap(phone, "Add your site", "1 new");
+            phone.Wait("Welcome to ElraLor");
+            phone.Do("back");
+            phone.Wait("== NotificationsPage ==");
+            WaitGone(phone, "1 new");
+            Assert.DoesNotContain("app badge", phone.Screen);
+        }
+
+        [Fact]
+        public void OneNotificationIsDeletedFromItsMenuThenTheRestBySelectAll()
+        {
+            using var owner = Owner();
+            using var second = Second(owner, push: false);
+            OpenNotifications(second);
+            Tap(second, "ic_small_dots", "invited you");
+            Tap(second, "Delete notification");
+            Tap(second, "YES", "== DialogMessageNoImage ==");
+            WaitGone(second, "invited you");
+            Tap(second, "Clear", "== NotificationsPage ==");
+            Tap(second, "Select all");
+            Tap(second, "ic_small_delete");
+            Tap(second, "YES", "== DialogMessageNoImage ==");
+            WaitGone(second, "Add your site");
+        }
+
+        [Fact]
+        public void ThePushHandleIsRegisteredSoAPushFromTheCloudRaisesTheBadge()
+        {
+            using var owner = Owner();
+            using var second = Second(owner, push: false);
+            second.Wait("(app badge: 1)");
+            second.Do("push");
+            second.Wait("(notification: Site invitation: Olive Owner invited you to use Home.)");
+            second.Wait("(app badge: 2)");
+        }
+
+        [Fact]
+        public void WhenTheOwnerRemovesTheUserWhileTheyViewTheSiteTheyAreSentBackToTheSites()
+        {
+            using var owner = Owner();
+            using var second = Second(owner);
+            Accept(second);
+            Tap(second, "Go to sites");
+            Tap(second, "Home |");
+            second.Wait("== SiteOverviewPage ==");
+            owner.Do("back");
+            Tap(owner, "Users", "== SiteSettingsPage ==");
+            Tap(owner, "ic_small_delete", "Sam Second");
+            Tap(owner, "Remove site access");
+            owner.Wait("NO USERS");
+            second.Do("sleep");
+            second.Do("resume");
+            second.Wait("Your access to a site has been removed.");
+            Assert.Contains("NO SITES FOUND", second.Wait("== SitesPage =="));
+        }
+
+        // Waits for the page (else the text itself), then taps the first element with the text.
+        static void Tap(PhoneDriver phone, string text, string page = null)
+        {
+            phone.Wait(page ?? text);
+            phone.Do("tap " + phone.Number(text));
+        }
+
+        static void WaitGone(PhoneDriver phone, string text)
+        {
+            for (int i = 0; i < 100 && phone.Do("screen").Contains(text); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.DoesNotContain(text, phone.Screen);
+        }
+
+        // Olive signs up, adds the site Home (location denied: no location asked) and opens its Users page.
+        static PhoneDriver Owner()
+        {
+            var phone = new PhoneDriver();
+            phone.SignUp(first: "Olive", last: "Owner");
+            phone.Do("deny location");
+            Tap(phone, "ic_add_hub_white");
+            Tap(phone, "DONE", "== InfoCardPage ==");
+            phone.Wait("== AddEditSite ==");
+            phone.Do("type " + phone.Number("Enter a site name") + " Home");
+            Tap(phone, "Create site");
+            Tap(phone, "DONE", "== AddSiteSuccess ==");
+            Tap(phone, "ic_add_dots_white", "== SiteOverviewPage ==");
+            Tap(phone, "Users", "== SiteSettingsPage ==");
+            phone.Wait("== UsersPage ==");
+            return phone;
+        }
+
+        static void Invite(PhoneDriver owner, string email)
+        {
+            Tap(owner, "ic_small_add");
+            owner.Wait("== DialogEmailAddressInput ==");
+            owner.Do("type " + owner.Number("Email address") + " " + email);
+            Tap(owner, "Send invite");
+            owner.Wait("Invitation sent");
+        }
+
+        // Sam signs up on a second phone and Olive invites him; with push, Firebase delivers the invitation.
+        static PhoneDriver Second(PhoneDriver owner, bool push = true)
+        {
+            var phone = new PhoneDriver();
+            phone.SignUp(first: "Sam", last: "Second");
+            Invite(owner, phone.Email);
+            if (push)
+            {
+                phone.Do("push");
+            }
+            return phone;
+        }
+
+        static void OpenNotifications(PhoneDriver phone)
+        {
+            phone.Do("tap " + Regex.Match(phone.Screen, @"\[(\d+)\] \*?Settings").Groups[1].Value);
+            Tap(phone, "Notifications", "== SettingsPage ==");
+            phone.Wait("== NotificationsPage ==");
+        }
+
+        static void Accept(PhoneDriver second)
+        {
+            OpenNotifications(second);
+            Tap(second, "invited you");
+            Tap(second, "YES", "== DialogNotification ==");
+            second.Wait("Site access");
+        }
+    }
+}
