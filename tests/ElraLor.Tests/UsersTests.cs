@@ -1,4 +1,5 @@
 // Jobs 9-14, A3-A5: site users, invitations, ownership, notifications and push, with two phones on one cloud.
+using System;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -7,24 +8,28 @@ namespace ElraLor.Tests
 {
     public class UsersTests
     {
+        // Job 10
         [Fact]
         public void TheOwnerInvitesAnEmailAndSeesTheInvitationSent()
         {
             using var owner = Owner();
-            Invite(owner, "guest-" + System.Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com");
-            Assert.Contains("Olive Owner | Owner", owner.Screen);
+            var email = "guest-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            Invite(owner, email);
+            Assert.Contains(email + " | Invitation sent", owner.Screen);
         }
 
+        // Job 11
         [Fact]
         public void TheOwnerCancelsAPendingInvitation()
         {
             using var owner = Owner();
-            Invite(owner, "guest-" + System.Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com");
+            Invite(owner, "guest-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com");
             Tap(owner, "ic_small_delete");
             Tap(owner, "Remove site access");
             owner.Wait("NO USERS");
         }
 
+        // Job 12
         [Fact]
         public void TheInvitedUserAcceptsOnTheSecondPhoneAndGetsTheSite()
         {
@@ -32,9 +37,10 @@ namespace ElraLor.Tests
             using var second = Second(owner);
             Accept(second);
             Tap(second, "Go to sites");
-            Assert.Contains("Home", second.Wait("== SitesPage =="));
+            Assert.Contains("Home | 0 zones", second.Wait("== SitesPage =="));
         }
 
+        // Job 9
         [Fact]
         public void TheOwnerTransfersOwnershipToTheUserWhoAccepted()
         {
@@ -49,6 +55,7 @@ namespace ElraLor.Tests
             owner.Wait("== SitesPage ==");
         }
 
+        // Job 13
         [Fact]
         public void OpeningAnUnreadNotificationShowsItAndMarksItRead()
         {
@@ -63,11 +70,12 @@ namespace ElraLor.Tests
             Assert.DoesNotContain("app badge", phone.Screen);
         }
 
+        // Job 14
         [Fact]
         public void OneNotificationIsDeletedFromItsMenuThenTheRestBySelectAll()
         {
             using var owner = Owner();
-            using var second = Second(owner, push: false);
+            using var second = Second(owner);
             OpenNotifications(second);
             Tap(second, "ic_small_dots", "invited you");
             Tap(second, "Delete notification");
@@ -80,17 +88,19 @@ namespace ElraLor.Tests
             WaitGone(second, "Add your site");
         }
 
+        // A3, A4: the cloud only pushes to a registered handle
         [Fact]
         public void ThePushHandleIsRegisteredSoAPushFromTheCloudRaisesTheBadge()
         {
             using var owner = Owner();
-            using var second = Second(owner, push: false);
+            using var second = Second(owner);
             second.Wait("(app badge: 1)");
             second.Do("push");
             second.Wait("(notification: Site invitation: Olive Owner invited you to use Home.)");
             second.Wait("(app badge: 2)");
         }
 
+        // A5: the 403 path
         [Fact]
         public void WhenTheOwnerRemovesTheUserWhileTheyViewTheSiteTheyAreSentBackToTheSites()
         {
@@ -128,9 +138,8 @@ namespace ElraLor.Tests
         }
 
         // Olive signs up, adds the site Home (location denied: no location asked) and opens its Users page.
-        static PhoneDriver Owner()
+        static PhoneDriver Owner() => Started(phone =>
         {
-            var phone = new PhoneDriver();
             phone.SignUp(first: "Olive", last: "Owner");
             phone.Do("deny location");
             Tap(phone, "ic_add_hub_white");
@@ -142,7 +151,29 @@ namespace ElraLor.Tests
             Tap(phone, "ic_add_dots_white", "== SiteOverviewPage ==");
             Tap(phone, "Users", "== SiteSettingsPage ==");
             phone.Wait("== UsersPage ==");
-            return phone;
+        });
+
+        // Sam signs up on a second phone, and Olive invites him.
+        static PhoneDriver Second(PhoneDriver owner) => Started(phone =>
+        {
+            phone.SignUp(first: "Sam", last: "Second");
+            Invite(owner, phone.Email);
+        });
+
+        // A new phone after the steps; it is closed if they fail.
+        static PhoneDriver Started(Action<PhoneDriver> steps)
+        {
+            var phone = new PhoneDriver();
+            try
+            {
+                steps(phone);
+                return phone;
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
         }
 
         static void Invite(PhoneDriver owner, string email)
@@ -152,19 +183,6 @@ namespace ElraLor.Tests
             owner.Do("type " + owner.Number("Email address") + " " + email);
             Tap(owner, "Send invite");
             owner.Wait("Invitation sent");
-        }
-
-        // Sam signs up on a second phone and Olive invites him; with push, Firebase delivers the invitation.
-        static PhoneDriver Second(PhoneDriver owner, bool push = true)
-        {
-            var phone = new PhoneDriver();
-            phone.SignUp(first: "Sam", last: "Second");
-            Invite(owner, phone.Email);
-            if (push)
-            {
-                phone.Do("push");
-            }
-            return phone;
         }
 
         static void OpenNotifications(PhoneDriver phone)

@@ -100,6 +100,7 @@ namespace ElraLor.Host
             phone.Commands["online"] = _ => network(true);
             phone.Commands["sleep"] = _ => Xamarin.Forms.Application.Current.SendSleep();
             phone.Commands["resume"] = _ => Xamarin.Forms.Application.Current.SendResume();
+            // push: Firebase delivers now what the cloud has sent to this phone's push handle.
             phone.Commands["push"] = _ => NotificationHelper.Deliver();
         }
 

@@ -98,9 +98,9 @@ namespace ElraLor.Host
             var handle = File.Exists(file) ? File.ReadAllText(file) : "none";
             foreach (var data in JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(await client.GetStringAsync(new Uri(PhoneNetwork.ServerUrl, "push/" + handle))))
             {
-                // Like Android's notification id 0: the newest replaces the one shown.
+                // Shown as a heads-up for a few seconds; like Android's notification id 0, the newest replaces the one shown.
                 shown?.Dispose();
-                shown = Phone.Current.Screen.Show("(notification: " + data["title"] + ": " + data["body"] + ")");
+                shown = Phone.Current.Screen.Show("(notification: " + data["title"] + ": " + data["body"] + ")", duration: TimeSpan.FromSeconds(5));
                 MessagingCenter.Send(new NotificationReceivedMessage(), MessageCenterTypes.NotificationReceivedMessage);
             }
         });
