@@ -163,7 +163,7 @@ namespace ElraLor.ViewModels
                     {
                         switch (message.Result)
                         {
-                            case "Button1": //yes
+                            case "Button2": //yes
                                 // Blocks further commands while connections close and the page
                                 // navigates away. The finally restores it even if closing or
                                 // navigating throws.
@@ -196,7 +196,7 @@ namespace ElraLor.ViewModels
                                     CanNavigate = true;
                                 }
                                 break;
-                            case "Button2": //no
+                            case "Button1": //no
                                 break;
                         }
                     }

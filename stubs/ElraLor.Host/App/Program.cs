@@ -49,6 +49,7 @@ namespace ElraLor.Host
             DependencyService.Register<IStatusBarStyleManager, StatusBarStyleManager>();
             DependencyService.Register<ILocationService, LocationService>();
             DependencyService.Register<INotificationHelper, NotificationHelper>();
+            PhoneBluetooth.Setup(phone);
 
             // The phone's browser and network for the B2C sign-in pages: a page's question stays on
             // the screen until "answer TEXT" (or "close", which closes the browser).
