@@ -95,12 +95,12 @@ namespace ElraLor.ViewModels
                     var _buttonTitle = _messageButton.Result;
 
                     // Only the cancel confirmation is acted on; other dialog results that arrive
-                    // here are ignored, and Button2 just keeps the user on this screen.
+                    // here are ignored, and Button1 ("NO") just keeps the user on this screen.
                     if (_messageButton.Title == _dialogMessages.ConfirmCancel.Title)
                     {
                         switch (_messageButton.Result)
                         {
-                            case "Button1":
+                            case "Button2":
                                 CanNavigate = false;
                                 try
                                 {
@@ -123,7 +123,7 @@ namespace ElraLor.ViewModels
                                 }
 
                                 break;
-                            case "Button2":
+                            case "Button1":
 
                                 break;
                         }

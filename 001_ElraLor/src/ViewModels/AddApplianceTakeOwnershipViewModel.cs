@@ -60,8 +60,8 @@ namespace ElraLor.ViewModels
                 {
                     switch (status.Result)
                     {
-                        //OK BUTTON
-                        case "Button1":
+                        //YES BUTTON
+                        case "Button2":
                             // Blocks the commands from starting another navigation while the cache
                             // is being cleared.
                             CanNavigate = false;

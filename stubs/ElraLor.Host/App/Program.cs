@@ -86,6 +86,7 @@ namespace ElraLor.Host
                 denied.Remove(Permission(name));
                 permissions.SetStatus(Permission(name), PermissionStatus.Granted);
             };
+            phone.Commands["scan"] = file => Camera.Show(file);
             phone.Commands["location"] = state => LocationService.On = state == "on" || (state == "off" ? false : throw new PhoneException("location on|off"));
 
             IDisposable offlineLine = null;
