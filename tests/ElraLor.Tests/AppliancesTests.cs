@@ -1,6 +1,5 @@
 // Jobs 24 and 27-30: add an appliance by its ID and security code (typed or from the QR code), rename it,
 // move it or several to another zone, delete it. Each test uses its own simulated appliances (stubs/appliances.json).
-using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -37,6 +36,8 @@ namespace ElraLor.Tests
             phone.Do("tap " + phone.Number("Next"));
             Assert.Contains("ElraLor Panel 500", phone.Wait("== AddApplianceName =="));
             phone.Do("type " + phone.Number("Enter a custom name") + " Hall heater");
+            // Naming always leads into the Wi-Fi set-up over Bluetooth, which has no skip; the rest of adding
+            // (the zone, DialogAddAppliance, AddApplianceSuccess) runs in AddAppliance below.
             phone.Do("tap " + phone.Number("Save name"));
             phone.Wait("Wi-Fi setup");
         }
