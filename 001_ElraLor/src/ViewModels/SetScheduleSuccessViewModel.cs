@@ -49,9 +49,12 @@ namespace ElraLor.ViewModels
                     // Wraps the name in single quotes, so Night is shown as 'Night'.
                     _ScheduleName = $"'{parameters.GetValue<string>("scheduleName")}'";
 
-                    if (parameters.ContainsKey("zoneNames"))
+                    // CopyScheduleSuccess shares this view model; SelectSchedule passes the
+                    // overwritten schedules' names as "scheduleNames" instead of "zoneNames".
+                    var namesKey = parameters.ContainsKey("zoneNames") ? "zoneNames" : "scheduleNames";
+                    if (parameters.ContainsKey(namesKey))
                     {
-                        var zones = parameters.GetValue<List<String>>("zoneNames");
+                        var zones = parameters.GetValue<List<String>>(namesKey);
 
                         // Joins every zone but the last with commas and adds the last with " & ",
                         // so ["Hall","Kitchen","Bed"] gives "Hall, Kitchen & Bed". A single zone

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 
 namespace ElraLor.Host
@@ -48,7 +49,7 @@ namespace ElraLor.Host
             }
         }
 
-        sealed record Row(ListView List, int Index, Cell Cell);
+        sealed record Row(ListView List, int Index, Cell Cell, int Group = -1);
 
         sealed record Item(View Owner, int Index, object Value);
 
@@ -149,7 +150,9 @@ namespace ElraLor.Host
             }
             if (element is View tappable && !(element is Button) && Tapper(tappable) != null)
             {
-                Line(pad, Number(tappable) + Summary(tappable) + Off(tappable));
+                // An empty tappable view (a frame laid over an icon) is named by its AutomationId, as Android's accessibility reads it.
+                var summary = Summary(tappable);
+                Line(pad, Number(tappable) + (summary == "" && !string.IsNullOrEmpty(tappable.AutomationId) ? "(" + tappable.AutomationId + ")" : summary) + Off(tappable));
                 Children(element, pad + "  ", true);
                 return;
             }
@@ -186,7 +189,7 @@ namespace ElraLor.Host
                     Line(pad, Number(input) + "edit: " + typed + (string.IsNullOrEmpty(hint) ? "" : " (" + hint + ")") + Off(input));
                     return;
                 case Button button:
-                    Line(pad, Number(button) + "<" + button.Text + ">" + Off(button));
+                    Line(pad, (button.InputTransparent ? "" : Number(button)) + "<" + button.Text + ">" + Off(button));
                     return;
                 case Switch toggle:
                     Line(pad, Number(toggle) + "switch: " + (toggle.IsToggled ? "on" : "off") + Off(toggle));
@@ -200,6 +203,10 @@ namespace ElraLor.Host
                 case TimePicker time:
                     Line(pad, Number(time) + "time: " + DateTime.Today.Add(time.Time).ToString(string.IsNullOrEmpty(time.Format) ? "t" : time.Format) + Off(time));
                     return;
+                case SfPicker wheels when Wheels(wheels) is List<IList> columns:
+                    var turned = wheels.SelectedItem as IList;
+                    Line(pad, Number(wheels) + "wheels: " + string.Join(" | ", columns.Select((column, i) => turned?.Count > i ? turned[i] : column.Cast<object>().FirstOrDefault())) + Off(wheels));
+                    return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning && !quiet)
                     {
@@ -208,11 +215,15 @@ namespace ElraLor.Host
                     return;
                 case ListView list:
                     Line(pad, Number(list) + "list:" + Off(list));
-                    for (int i = 0; i < list.TemplatedItems.Count; i++)
+                    foreach (var row in Rows(list))
                     {
-                        var cell = list.TemplatedItems[i];
+                        var cell = row.Cell;
+                        if (row.Group >= 0 && row.Index == 0)
+                        {
+                            Line(pad + "  ", "-- " + RowText(list.TemplatedItems[row.Group]) + " --");
+                        }
                         var mark = Equals(list.SelectedItem, cell.BindingContext) ? "*" : "";
-                        Line(pad + "  ", Number(new Row(list, i, cell)) + mark + RowText(cell));
+                        Line(pad + "  ", Number(row) + mark + RowText(cell));
                         if (cell is ViewCell viewCell)
                         {
                             Visit(viewCell.View, pad + "    ", true);
@@ -271,7 +282,7 @@ namespace ElraLor.Host
                     views[item] = view;
                 }
                 var mark = Equals(selected, item) || Equals(index, i) ? "*" : "";
-                Line(pad + "  ", Number(new Item(owner, i, item)) + mark + (view == null ? item?.ToString() : Summary(view)));
+                Line(pad + "  ", Number(new Item(owner, i, item)) + mark + (view == null ? Shown(owner, item) : Summary(view)));
                 if (view != null)
                 {
                     Visit(view, pad + "    ", true);
@@ -281,6 +292,16 @@ namespace ElraLor.Host
         }
 
         static object Prop(object target, string name) => target.GetType().GetProperty(name)?.GetValue(target);
+
+        // An item's text: the property the view names in DisplayMemberPath (SfPicker), else the item itself.
+        static string Shown(View owner, object item) => Prop(owner, "DisplayMemberPath") is string path && path != "" && item != null ? Prop(item, path)?.ToString() : item?.ToString();
+
+        // A wheel picker's columns (each item of its ItemsSource a list of rows), or null for a one-column picker.
+        static List<IList> Wheels(SfPicker picker)
+        {
+            var columns = picker.ItemsSource?.Cast<object>().ToList();
+            return columns?.Count > 0 && columns.All(column => column is IList) ? columns.Cast<IList>().ToList() : null;
+        }
 
         static ImageSource Image(Element element) => element is Image image ? image.Source : Prop(element, "Source") as ImageSource;
 
@@ -294,6 +315,23 @@ namespace ElraLor.Host
         {
             var words = label.FormattedText?.ToString() ?? label.Text;
             return string.IsNullOrWhiteSpace(words) ? null : words.Replace("\n", " ").Trim();
+        }
+
+        // A list's rows; in a grouped list, the rows of each group (under its header cell).
+        static IEnumerable<Row> Rows(ListView list) => Enumerable.Range(0, list.TemplatedItems.Count).SelectMany(i => !list.IsGroupingEnabled
+            ? new[] { new Row(list, i, list.TemplatedItems[i]) }
+            : ((ITemplatedItemsList<Cell>)list.TemplatedItems).GetGroup(i).Select((cell, index) => new Row(list, index, cell, i)));
+
+        static void TapRow(Row row)
+        {
+            if (row.Group < 0)
+            {
+                row.List.NotifyRowTapped(row.Index, row.Cell);
+            }
+            else
+            {
+                row.List.NotifyRowTapped(row.Group, row.Index, row.Cell);
+            }
         }
 
         static string RowText(Cell cell) => cell is ViewCell viewCell ? Summary(viewCell.View) : (cell as TextCell)?.Text + " " + (cell as TextCell)?.Detail;
@@ -352,7 +390,7 @@ namespace ElraLor.Host
                     toggle.IsToggled = !toggle.IsToggled;
                     break;
                 case Row row:
-                    row.List.NotifyRowTapped(row.Index, row.Cell);
+                    TapRow(row);
                     break;
                 case Item item:
                     Select(item.Owner, item.Index, item.Value);
@@ -400,15 +438,19 @@ namespace ElraLor.Host
                 case TimePicker time:
                     time.Time = DateTime.Parse(value).TimeOfDay;
                     break;
+                case SfPicker wheels when Wheels(wheels) is List<IList> columns:
+                    var parts = value.Split(new[] { ':', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    wheels.Select(parts.Length == columns.Count ? columns.Select((column, i) => Find(column.Cast<object>().Select(row => row?.ToString()).ToList(), parts[i])).ToArray()
+                        : throw new PhoneException("give one value per wheel (" + columns.Count + "), e.g. 07:30"));
+                    break;
                 case ListView list:
-                    var cells = Enumerable.Range(0, list.TemplatedItems.Count).Select(i => list.TemplatedItems[i]).ToList();
-                    var index = Find(cells.Select(RowText).ToList(), value);
-                    list.NotifyRowTapped(index, cells[index]);
+                    var rows = Rows(list).ToList();
+                    TapRow(rows[Find(rows.Select(row => RowText(row.Cell)).ToList(), value)]);
                     break;
                 case View owner when Prop(owner, "ItemsSource") is IEnumerable items:
                     var all = items.Cast<object>().ToList();
                     var views = itemViews.GetOrCreateValue(owner);
-                    var chosen = Find(all.Select(item => views.TryGetValue(item, out var view) ? Summary(view) : item?.ToString()).ToList(), value);
+                    var chosen = Find(all.Select(item => views.TryGetValue(item, out var view) ? Summary(view) : Shown(owner, item)).ToList(), value);
                     Select(owner, chosen, all[chosen]);
                     break;
                 default:
