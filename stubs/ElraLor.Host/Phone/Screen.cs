@@ -189,7 +189,7 @@ namespace ElraLor.Host
                     Line(pad, Number(input) + "edit: " + typed + (string.IsNullOrEmpty(hint) ? "" : " (" + hint + ")") + Off(input));
                     return;
                 case Button button:
-                    Line(pad, (button.InputTransparent ? "" : Number(button)) + "<" + button.Text + ">" + Off(button));
+                    Line(pad, Number(button) + "<" + button.Text + ">" + Off(button));
                     return;
                 case Switch toggle:
                     Line(pad, Number(toggle) + "switch: " + (toggle.IsToggled ? "on" : "off") + Off(toggle));
