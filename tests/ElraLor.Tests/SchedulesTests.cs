@@ -179,7 +179,7 @@ namespace ElraLor.Tests
             }
         }
 
-        // A fresh account with the site Home (and a zone), on the Schedules tab.
+        // A fresh account with the site Home (saved without a location) and the zone if given, on the Schedules tab.
         static PhoneDriver Start(string zone = null)
         {
             var phone = new PhoneDriver();
@@ -188,8 +188,8 @@ namespace ElraLor.Tests
             Tap(phone, "DONE");
             phone.Wait("== AddEditSite ==");
             phone.Do("type " + phone.Number("Enter a site name") + " Home");
+            phone.Do("deny location");
             Tap(phone, "Create site");
-            Tap(phone, "YES, CONTINUE");
             Tap(phone, "DONE");
             phone.Wait("== SiteOverviewPage ==");
             if (zone != null)
