@@ -231,6 +231,11 @@ namespace ElraLor.Host
                     Line(pad, "(img " + ImageName(source) + ")");
                 }
             }
+            else if (element is View wheels && Columns(wheels) != null)
+            {
+                var shown = (Prop(wheels, "SelectedItem") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
+                Line(pad, Number(wheels) + "wheels: " + string.Join(" | ", shown) + Off(wheels));
+            }
             else if (Prop(element, "ItemsSource") is IEnumerable items && element is View owner)
             {
                 Items(owner, items, pad);
@@ -260,7 +265,8 @@ namespace ElraLor.Host
             int i = 0;
             foreach (var item in items)
             {
-                View view = null;
+                // A carousel's SfCarouselItem brings its own view (ItemContent).
+                View view = Prop(item, "ItemContent") is View own ? views[item] = own : null;
                 if (template != null && !views.TryGetValue(item, out view))
                 {
                     var chosen = template is DataTemplateSelector selector ? selector.SelectTemplate(item, owner) : template;
@@ -280,13 +286,20 @@ namespace ElraLor.Host
             }
         }
 
+        // A wheel picker's columns: an ItemsSource whose items are all lists (e.g. hours and minutes); null otherwise.
+        static List<List<object>> Columns(View owner) => Prop(owner, "ItemsSource") is IEnumerable items && items.Cast<object>().ToList() is var all
+            && all.Count > 0 && all.All(column => column is IEnumerable && !(column is string)) ? all.Select(column => ((IEnumerable)column).Cast<object>().ToList()).ToList() : null;
+
         static object Prop(object target, string name) => target.GetType().GetProperty(name)?.GetValue(target);
 
         static ImageSource Image(Element element) => element is Image image ? image.Source : Prop(element, "Source") as ImageSource;
 
         static string ImageName(ImageSource source) => (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri?.ToString() ?? source?.GetType().Name;
 
-        static string Off(VisualElement element) => element.IsEnabled ? "" : " (disabled)";
+        static string Off(VisualElement element) => Enabled(element) ? "" : " (disabled)";
+
+        // A disabled layout takes its children's touches, as Android's renderers do.
+        static bool Enabled(Element element) => element == null || (!(element is VisualElement visual) || visual.IsEnabled) && Enabled(element.Parent);
 
         static TapGestureRecognizer Tapper(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
@@ -327,7 +340,9 @@ namespace ElraLor.Host
                 }
             }
             Collect(view);
-            return string.Join(" | ", words.Count > 0 ? words : images);
+            // A view that shows nothing itself (e.g. a tap area over a picture) goes by its AutomationId.
+            var shown = string.Join(" | ", words.Count > 0 ? words : images);
+            return shown == "" && !string.IsNullOrEmpty(view.AutomationId) ? "#" + view.AutomationId : shown;
         }
 
         object Target(int number)
@@ -337,7 +352,7 @@ namespace ElraLor.Host
                 throw new PhoneException("no element [" + number + "] on the screen");
             }
             var target = targets[number - 1];
-            return target is VisualElement visual && !visual.IsEnabled ? throw new PhoneException("[" + number + "] is disabled") : target;
+            return target is VisualElement visual && !Enabled(visual) ? throw new PhoneException("[" + number + "] is disabled") : target;
         }
 
         /// <summary>Taps element n as a finger would; runs on the loop.</summary>
@@ -404,6 +419,12 @@ namespace ElraLor.Host
                     var cells = Enumerable.Range(0, list.TemplatedItems.Count).Select(i => list.TemplatedItems[i]).ToList();
                     var index = Find(cells.Select(RowText).ToList(), value);
                     list.NotifyRowTapped(index, cells[index]);
+                    break;
+                case View wheels when Columns(wheels) is var columns && columns != null:
+                    // Turns each wheel to its value (values split by spaces or colons), as the user does.
+                    var parts = value.Split(new[] { ' ', ':' }, StringSplitOptions.RemoveEmptyEntries);
+                    var rows = parts.Length == columns.Count ? columns.Select((column, i) => Find(column.Select(row => row?.ToString()).ToList(), parts[i])).ToArray() : throw new PhoneException("give " + columns.Count + " values");
+                    wheels.GetType().GetMethod("Select").Invoke(wheels, new object[] { rows });
                     break;
                 case View owner when Prop(owner, "ItemsSource") is IEnumerable items:
                     var all = items.Cast<object>().ToList();
