@@ -984,9 +984,8 @@ namespace ElraLor.ViewModels
 
         /// <summary>
         /// Fire-and-forget fetch of the zone from the cloud. The new zone is assigned on the main
-        /// thread, but UpdateDisplay is called from the background and may run before that
-        /// assignment, so the values it computes can come from the old zone. Its own UI writes are
-        /// marshalled to the main thread.
+        /// thread and UpdateDisplay runs right after it there, so the values it computes come from
+        /// the returned zone.
         /// </summary>
         private void RefreshZoneFromServer()
         {
@@ -1005,8 +1004,8 @@ namespace ElraLor.ViewModels
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             SelectedZone = zoneReturned;
+                            UpdateDisplay();
                         });
-                        UpdateDisplay();
                     }
                 }
                 catch (Exception ex)
