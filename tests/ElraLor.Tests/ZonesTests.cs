@@ -28,7 +28,7 @@ namespace ElraLor.Tests
         static void AddZone(PhoneDriver phone, string name)
         {
             Tap(phone, "ic_add_to");
-            Tap(phone, "#btnZone");
+            Tap(phone, "btnZone");
             phone.Wait("== InfoCardPage ==");
             Tap(phone, "DONE");
             phone.Wait("== AddZone ==");
@@ -60,15 +60,15 @@ namespace ElraLor.Tests
         {
             using var phone = NewSite();
             // The mode bar is enabled only when a zone holds an appliance (adding one needs Bluetooth).
-            Assert.Contains("#btnEco (disabled)", phone.Screen);
-            Assert.Contains("is disabled", Tap(phone, "#btnNormal"));
+            Assert.Contains("is disabled", Tap(phone, "btnEco"));
+            Assert.Contains("is disabled", Tap(phone, "btnNormal"));
         }
 
         [Fact]
         public void AZoneComfortOverrideUntilASetTimeShowsItsEndAndNormalReturnsToTheSchedule()
         {
             using var phone = OpenNewZone();
-            Tap(phone, "#btnComfort");
+            Tap(phone, "btnComfort");
             Tap(phone, "Continuous");
             Tap(phone, "Until a set date");
             // The date and the time follow the duration on the dialog.
@@ -81,7 +81,7 @@ namespace ElraLor.Tests
             Tap(phone, "Confirm");
             Assert.Matches(@"\] Until \d\d-\w{3}-\d{4} 08:15\n", phone.Wait("== ZoneOverviewPage =="));
 
-            Tap(phone, "#btnNormal");
+            Tap(phone, "btnNormal");
             Assert.DoesNotMatch("08:15", phone.Wait("Default 24h | Until"));
         }
 
@@ -99,7 +99,7 @@ namespace ElraLor.Tests
         public void TheComfortTemperatureFromTheCarouselAndTheEcoOneFromSettingsAreKept()
         {
             using var phone = OpenNewZone();
-            Tap(phone, "#btnEditTemperature");
+            Tap(phone, "btnEditTemperature");
             phone.Do("pick " + phone.Number("items:") + " 23");
             Tap(phone, "SET TEMPERATURE");
             Assert.Matches(@"\] \*23\n", phone.Wait("Child lock"));

@@ -231,11 +231,6 @@ namespace ElraLor.Host
                     Line(pad, "(img " + ImageName(source) + ")");
                 }
             }
-            else if (element is View wheels && Columns(wheels) != null)
-            {
-                var shown = (Prop(wheels, "SelectedItem") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
-                Line(pad, Number(wheels) + "wheels: " + string.Join(" | ", shown) + Off(wheels));
-            }
             else if (Prop(element, "ItemsSource") is IEnumerable items && element is View owner)
             {
                 Items(owner, items, pad);
@@ -285,10 +280,6 @@ namespace ElraLor.Host
                 i++;
             }
         }
-
-        // A wheel picker's columns: an ItemsSource whose items are all lists (e.g. hours and minutes); null otherwise.
-        static List<List<object>> Columns(View owner) => Prop(owner, "ItemsSource") is IEnumerable items && items.Cast<object>().ToList() is var all
-            && all.Count > 0 && all.All(column => column is IEnumerable && !(column is string)) ? all.Select(column => ((IEnumerable)column).Cast<object>().ToList()).ToList() : null;
 
         static object Prop(object target, string name) => target.GetType().GetProperty(name)?.GetValue(target);
 
@@ -340,9 +331,7 @@ namespace ElraLor.Host
                 }
             }
             Collect(view);
-            // A view that shows nothing itself (e.g. a tap area over a picture) goes by its AutomationId.
-            var shown = string.Join(" | ", words.Count > 0 ? words : images);
-            return shown == "" && !string.IsNullOrEmpty(view.AutomationId) ? "#" + view.AutomationId : shown;
+            return string.Join(" | ", words.Count > 0 ? words : images);
         }
 
         object Target(int number)
@@ -419,12 +408,6 @@ namespace ElraLor.Host
                     var cells = Enumerable.Range(0, list.TemplatedItems.Count).Select(i => list.TemplatedItems[i]).ToList();
                     var index = Find(cells.Select(RowText).ToList(), value);
                     list.NotifyRowTapped(index, cells[index]);
-                    break;
-                case View wheels when Columns(wheels) is var columns && columns != null:
-                    // Turns each wheel to its value (values split by spaces or colons), as the user does.
-                    var parts = value.Split(new[] { ' ', ':' }, StringSplitOptions.RemoveEmptyEntries);
-                    var rows = parts.Length == columns.Count ? columns.Select((column, i) => Find(column.Select(row => row?.ToString()).ToList(), parts[i])).ToArray() : throw new PhoneException("give " + columns.Count + " values");
-                    wheels.GetType().GetMethod("Select").Invoke(wheels, new object[] { rows });
                     break;
                 case View owner when Prop(owner, "ItemsSource") is IEnumerable items:
                     var all = items.Cast<object>().ToList();
