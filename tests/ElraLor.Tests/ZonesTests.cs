@@ -6,8 +6,8 @@ namespace ElraLor.Tests
 {
     public class ZonesTests
     {
-        // Signs up, adds a site (location denied, so none is asked for) and waits on its overview.
-        static PhoneDriver NewSite(string name = "Home")
+        // Signs up, adds the site Home (location denied, so none is asked for) and waits on its overview.
+        static PhoneDriver NewSite()
         {
             var phone = new PhoneDriver();
             phone.SignUp();
@@ -16,7 +16,7 @@ namespace ElraLor.Tests
             phone.Wait("== InfoCardPage ==");
             Tap(phone, "DONE");
             phone.Wait("== AddEditSite ==");
-            phone.Do("type " + phone.Number("Enter a site name") + " " + name);
+            phone.Do("type " + phone.Number("Enter a site name") + " Home");
             Tap(phone, "Create site");
             phone.Wait("== AddSiteSuccess ==");
             Tap(phone, "DONE");
@@ -33,19 +33,18 @@ namespace ElraLor.Tests
             Tap(phone, "DONE");
             phone.Wait("== AddZone ==");
             phone.Do("type " + phone.Number("Enter a custom name") + " " + name);
-            Tap(phone, "ic_sofa");
             Tap(phone, "Create zone");
             phone.Wait("== AddZoneSuccess ==");
             Tap(phone, "DONE");
             phone.Wait("] " + name);
         }
 
-        // A new site with one zone, opened on its ZoneOverviewPage.
-        static PhoneDriver OpenNewZone(string name = "Kitchen")
+        // A new site with one zone, Kitchen, opened on its ZoneOverviewPage.
+        static PhoneDriver OpenNewZone()
         {
             var phone = NewSite();
-            AddZone(phone, name);
-            Tap(phone, "] " + name);
+            AddZone(phone, "Kitchen");
+            Tap(phone, "] Kitchen");
             phone.Wait("== ZoneOverviewPage ==");
             phone.Wait("Child lock");
             return phone;
@@ -133,7 +132,8 @@ namespace ElraLor.Tests
             phone.Wait("== SitesPage ==");
             TapTab(phone, "Schedules");
             Tap(phone, "ic_add_to");
-            Tap(phone, "Home");
+            phone.Wait("Home |");
+            Tap(phone, "Home |");
             phone.Wait("== AddSchedule ==");
             phone.Do("type " + phone.Number("Enter a schedule name") + " Workdays");
             phone.Do("type " + phone.Number("Add a description") + " Office hours");
