@@ -271,7 +271,8 @@ namespace ElraLor.Host
             int i = 0;
             foreach (var item in items)
             {
-                View view = null;
+                // A carousel's SfCarouselItem brings its own view (ItemContent).
+                View view = Prop(item, "ItemContent") is View own ? views[item] = own : null;
                 if (template != null && !views.TryGetValue(item, out view))
                 {
                     var chosen = template is DataTemplateSelector selector ? selector.SelectTemplate(item, owner) : template;
@@ -307,7 +308,10 @@ namespace ElraLor.Host
 
         static string ImageName(ImageSource source) => (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri?.ToString() ?? source?.GetType().Name;
 
-        static string Off(VisualElement element) => element.IsEnabled ? "" : " (disabled)";
+        static string Off(VisualElement element) => Enabled(element) ? "" : " (disabled)";
+
+        // A disabled layout takes its children's touches, as Android's renderers do.
+        static bool Enabled(Element element) => element == null || (!(element is VisualElement visual) || visual.IsEnabled) && Enabled(element.Parent);
 
         static TapGestureRecognizer Tapper(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
@@ -375,7 +379,7 @@ namespace ElraLor.Host
                 throw new PhoneException("no element [" + number + "] on the screen");
             }
             var target = targets[number - 1];
-            return target is VisualElement visual && !visual.IsEnabled ? throw new PhoneException("[" + number + "] is disabled") : target;
+            return target is VisualElement visual && !Enabled(visual) ? throw new PhoneException("[" + number + "] is disabled") : target;
         }
 
         /// <summary>Taps element n as a finger would; runs on the loop.</summary>
