@@ -220,7 +220,7 @@ namespace ElraLor.Tests
         {
             var lines = phone.Screen.Split('\n').ToList();
             var at = lines.FindIndex(line => line.Contains("(img " + image + ")"));
-            var frame = lines.Take(at).Last(line => Regex.IsMatch(line, @"^\s*\[\d+\]\s*$"));
+            var frame = lines.Take(at).Last(line => Regex.IsMatch(line, @"^\s*\[\d+\]\s*(\(\w+\))?\s*$"));
             return int.Parse(Regex.Match(frame, @"\d+").Value);
         }
 
