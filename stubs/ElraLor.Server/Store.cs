@@ -17,7 +17,7 @@ namespace ElraLor.Server
     public class Account
     {
         public string Id = Guid.NewGuid().ToString();
-        public string Email, FirstName, LastName, Device;
+        public string Email, FirstName, LastName, Device, Password;
         public bool TermsAccepted, Registered;
     }
 
