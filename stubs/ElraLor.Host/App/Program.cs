@@ -62,6 +62,15 @@ namespace ElraLor.Host
                 }
             }));
             DependencyService.RegisterSingleton<IMsalHttpClientFactory>(new PhoneNetwork());
+            // Android's MSAL keeps its token cache on the phone; here it is a file in the phone's data.
+            var tokenCacheFile = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host.msal");
+            DependencyService.RegisterSingleton<TokenCacheCallback>(access =>
+            {
+                if (access.HasStateChanged)
+                    System.IO.File.WriteAllBytes(tokenCacheFile, access.TokenCache.SerializeMsalV3());
+                else if (System.IO.File.Exists(tokenCacheFile))
+                    access.TokenCache.DeserializeMsalV3(System.IO.File.ReadAllBytes(tokenCacheFile));
+            });
             phone.Commands["answer"] = text => (answer ?? throw new PhoneException("the browser asks nothing")).TrySetResult(text);
             phone.Commands["close"] = _ => answer?.TrySetResult(null);
 
@@ -100,6 +109,8 @@ namespace ElraLor.Host
             phone.Commands["online"] = _ => network(true);
             phone.Commands["sleep"] = _ => Xamarin.Forms.Application.Current.SendSleep();
             phone.Commands["resume"] = _ => Xamarin.Forms.Application.Current.SendResume();
+            // push: Firebase delivers now what the cloud has sent to this phone's push handle.
+            phone.Commands["push"] = _ => NotificationHelper.Deliver();
         }
 
         static Permission Permission(string name) => Enum.TryParse<Permission>(name, true, out var permission) ? permission : throw new PhoneException("deny|grant camera|location");
