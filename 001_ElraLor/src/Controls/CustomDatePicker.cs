@@ -30,10 +30,9 @@ namespace ElraLor.Controls
         /// </summary>
         public void PopulateDateCollection()
         {
-            DateTime dateNow = DateTime.Today;
-
-            // The start day is shifted from device today and then converted to site time.
-            CurrentHubDate = App.GetDateTimeForSiteTimeZone(dateNow.AddDays(NumOfDaysFromToday));
+            // The start day is the site's today (converted from UTC now, as the conversion expects),
+            // shifted by NumOfDaysFromToday.
+            CurrentHubDate = App.GetDateTimeForSiteTimeZone(DateTime.UtcNow).Date.AddDays(NumOfDaysFromToday);
 
             Date = new ObservableCollection<object>();
 

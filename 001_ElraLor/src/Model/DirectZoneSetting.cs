@@ -69,9 +69,9 @@ namespace ElraLor.Model
                             // schedule period.
                             if (OverrideDateTo!=null && OverrideDateTo.HasValue)
                             {
-                                // This compares against the device's local today, not the site
-                                // date used above.
-                                if (OverrideDateTo.Value.Date == DateTime.Today.Date)
+                                // OverrideDateTo is in site time, so it is compared with the
+                                // site's today taken above.
+                                if (OverrideDateTo.Value.Date == nowTimeInSiteTZ.Date)
                                 {
                                     nextPeriodString = $"{OverrideDateTo.Value.ToString("HH:mm")}";
                                 }

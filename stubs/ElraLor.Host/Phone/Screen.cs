@@ -183,7 +183,9 @@ namespace ElraLor.Host
                 case InputView input:
                     var hint = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
                     var typed = (input as Entry)?.IsPassword == true ? new string('*', input.Text?.Length ?? 0) : input.Text;
-                    Line(pad, Number(input) + "edit: " + typed + (string.IsNullOrEmpty(hint) ? "" : " (" + hint + ")") + Off(input));
+                    // The app's BorderEffect (validation errors) draws a pink border on Android.
+                    var marked = input.Effects.Any(e => e.GetType().Name == "BorderEffect") ? " (error border)" : "";
+                    Line(pad, Number(input) + "edit: " + typed + (string.IsNullOrEmpty(hint) ? "" : " (" + hint + ")") + marked + Off(input));
                     return;
                 case Button button:
                     Line(pad, Number(button) + "<" + button.Text + ">" + Off(button));
