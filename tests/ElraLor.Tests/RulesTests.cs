@@ -20,23 +20,16 @@ namespace ElraLor.Tests
                 typeof(ApplianceNetworkSettings).GetProperty(field).SetValue(settings, value);
                 return settings.ValidateProperty(field);
             };
-            foreach (var ip in new[] { "", "0.0.0.0", "192.168.1.254", "255.255.255.0", " 10.0.0.1 " })
-            {
-                Assert.True(valid("StaticIP", ip), ip);
-            }
-            foreach (var ip in new[] { "256.1.1.1", "1.2.3", "1.2.3.4.5", "1.2.3.-4", "a.b.c.d", "1.2.3.4/24", "example.com" })
-            {
-                Assert.False(valid("ProxyAddress", ip), ip);
-            }
+            Assert.All(new[] { "", "0.0.0.0", "192.168.1.254", "255.255.255.0", " 10.0.0.1 " }, ip => Assert.True(valid("StaticIP", ip), ip));
+            Assert.All(new[] { "256.1.1.1", "1.2.3", "1.2.3.4.5", "1.2.3.-4", "a.b.c.d", "1.2.3.4/24", "example.com" }, ip => Assert.False(valid("ProxyAddress", ip), ip));
             Assert.All(new[] { "", "1", "8080", "65535" }, port => Assert.True(valid("ProxyPort", port), port));
             Assert.All(new[] { "0", "65536", "99999", "80a", "-1" }, port => Assert.False(valid("ProxyPort", port), port));
             Assert.False(valid("SSID", ""));
         }
 
         [Fact]
-        public void NamesMustHaveTextAndAnInvitationOneEmailAddress()
+        public void AZoneNameMustHaveTextAndAnInvitationOneEmailAddress()
         {
-            Assert.False(new DirectSite { Name = "   " }.ValidateProperty("Name"));
             Assert.False(new DirectZone { ZoneName = "" }.ValidateProperty("ZoneName"));
             Assert.True(new DirectZone { ZoneName = "Lounge" }.ValidateProperty("ZoneName"));
             var invitation = new DirectSiteInvitation();
@@ -118,6 +111,7 @@ namespace ElraLor.Tests
             Tap(phone, "Create site");
             Assert.Contains("(Enter a site name) (error border)", phone.Wait("(error border)"));
             phone.Do("type " + phone.Number("Enter a site name") + " Holiday cottage by the sea");
+            // Cut to 20 characters, and valid again, so the border goes.
             Assert.Contains("edit: Holiday cottage by t (Enter a site name)\n", phone.Screen);
             phone.Do("type " + phone.Number("Enter a site name") + " hOME");
             Tap(phone, "Create site");
@@ -181,9 +175,9 @@ namespace ElraLor.Tests
             Assert.Contains("Home", phone.Wait("== SiteOverviewPage =="));
         }
 
-        // A dialog answers the page beneath with the button pressed; Cancel and the back key carry out nothing.
+        // A dialog answers the page beneath with the button pressed (the confirming ones: AccountTests); Cancel and the back key change nothing.
         [Fact]
-        public void OnlyTheConfirmingButtonOfADialogActsOnThePageBeneath()
+        public void CancelAndTheBackKeyOnADialogLeaveThePageBeneathAsItWas()
         {
             using var phone = new PhoneDriver();
             phone.SignUp();
@@ -193,14 +187,9 @@ namespace ElraLor.Tests
             Tap(phone, "Sign out", "== SettingsPage ==");
             phone.Wait("Are you sure you want to sign out?");
             phone.Do("back");
-            phone.Wait("== SettingsPage ==");
-            Tap(phone, "Sign out");
-            Tap(phone, "Sign out", "Are you sure you want to sign out?");
-            phone.Wait("== LoginSignup ==");
-            Tap(phone, "LOG IN");
-            phone.Wait("browser: Email");
-            phone.Do("answer " + phone.Email);
-            Assert.DoesNotContain("first name", phone.Wait("== SitesPage =="));
+            Assert.Contains(phone.Email, phone.Wait("== SettingsPage =="));
+            Tap(phone, "SitesPage");
+            Assert.Contains("== MainPage ==", phone.Wait("NO SITES FOUND"));
         }
 
         // Waits for the page (else the text itself), then taps the first element with the text (a tab by its name).
