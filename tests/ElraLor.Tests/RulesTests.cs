@@ -80,7 +80,7 @@ namespace ElraLor.Tests
             phone.Do("tap " + After(phone, "(Time zone)"));
             phone.Wait("== DialogSFPicker ==");
             phone.Do("pick " + phone.Number("items:") + " " + site.Index);
-            Tap(phone, "OK");
+            Tap(phone, "] OK");
             Tap(phone, "Create site", site.Index == 0 ? "Date Line" : "Auckland");
             Tap(phone, "DONE", "== AddSiteSuccess ==");
             AddZone(phone, "Lounge");
