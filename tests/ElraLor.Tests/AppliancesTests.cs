@@ -129,7 +129,7 @@ namespace ElraLor.Tests
         }
 
         // A new account with a site and the zones, on the site overview.
-        static PhoneDriver SiteWithZones(params string[] zones)
+        internal static PhoneDriver SiteWithZones(params string[] zones)
         {
             var phone = new PhoneDriver();
             phone.SignUp();
@@ -142,7 +142,7 @@ namespace ElraLor.Tests
 
         // From the site overview: the appliance added by its typed ID and PIN, its Wi-Fi set up over
         // Bluetooth (job 25: the phone's network "Smith Home" of stubs/wifi.json), then put in the zone.
-        static void AddAppliance(PhoneDriver phone, string id, string pin, string name, string zone)
+        internal static void AddAppliance(PhoneDriver phone, string id, string pin, string name, string zone)
         {
             phone.Do("tap " + phone.Number("ic_add_to"));
             phone.Wait("== AddZoneAppliance ==");

@@ -192,6 +192,25 @@ namespace ElraLor.Tests
             Assert.Contains("== MainPage ==", phone.Wait("NO SITES FOUND"));
         }
 
+        // The cloud answers 504 when no appliance of the zone replies (ELR100004 is offline, stubs/appliances.json):
+        // the Client throws DeviceDidNotReplyException and the page shows its own error dialog. A class of its own, as it adds an appliance.
+        public class NoReply
+        {
+            [Fact]
+            public void AnEcoTemperatureForAZoneWhoseApplianceIsOfflineShowsTheTemperatureError()
+            {
+                using var phone = AppliancesTests.SiteWithZones("Lounge");
+                AppliancesTests.AddAppliance(phone, "ELR100004", "968214", "Towel rail", "Lounge");
+                Tap(phone, "Lounge |");
+                Tap(phone, "ic_add_dots_white", "== ZoneOverviewPage ==");
+                Tap(phone, "Eco mode temperature", "== ZoneSettingsPage ==");
+                phone.Wait("== SetZoneTemperaturePage ==");
+                phone.Do("pick " + phone.Number("items:") + " 16");
+                Tap(phone, "SET TEMPERATURE");
+                Assert.Contains("Something went wrong while updating the temperature.", phone.Wait("Could not update temperature"));
+            }
+        }
+
         // Waits for the page (else the text itself), then taps the first element with the text (a tab by its name).
         static void Tap(PhoneDriver phone, string text, string page = null)
         {

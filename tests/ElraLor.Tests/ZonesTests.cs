@@ -54,13 +54,22 @@ namespace ElraLor.Tests
 
         static string TapTab(PhoneDriver phone, string title) => phone.Do("tap " + Regex.Match(phone.Screen, @"tabs:.*\[(\d+)\] \*?" + title).Groups[1].Value);
 
-        [Fact]
-        public void WithoutAnApplianceTheSiteWideModesCannotBeTapped()
+        // Adding the appliance over Bluetooth takes some 45 s, so this is a class of its own: it runs in parallel.
+        public class SiteWide
         {
-            using var phone = NewSite();
-            // The mode bar is enabled only when a zone holds an appliance (adding one needs Bluetooth).
-            Assert.Contains("is disabled", Tap(phone, "btnEco"));
-            Assert.Contains("is disabled", Tap(phone, "btnNormal"));
+            [Fact]
+            public void ASiteWideEcoOverrideShowsTheZoneInEcoAndNormalReturnsItToTheSchedule()
+            {
+                using var phone = AppliancesTests.SiteWithZones("Lounge");
+                AppliancesTests.AddAppliance(phone, "ELR100001", "482913", "Hall heater", "Lounge");
+                Tap(phone, "btnEco");
+                phone.Wait("== DialogOverride ==");
+                Tap(phone, "Confirm");
+                Assert.Contains("(img ic_eco_solid)", phone.Wait("] Lounge | 17°C | Eco"));
+                Tap(phone, "btnNormal");
+                // The default schedule keeps Comfort all day.
+                Assert.Contains("(img ic_schedule_white)\n", phone.Wait("] Lounge | 21°C | Comfort"));
+            }
         }
 
         [Fact]
