@@ -13,7 +13,7 @@ namespace ElraLor.Tests
     {
         static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
 
-        readonly Process process;
+        Process process;
         readonly StringBuilder output = new StringBuilder();
         readonly ConcurrentQueue<string> log = new ConcurrentQueue<string>();
         readonly char[] buffer = new char[4096];
@@ -22,6 +22,20 @@ namespace ElraLor.Tests
         public PhoneDriver(params string[] arguments)
         {
             DataFolder = Directory.CreateTempSubdirectory("elralor-phone-").FullName;
+            Start(arguments);
+        }
+
+        /// <summary>Quits the app and starts the phone again with the arguments and the same data, as when the app is reopened.</summary>
+        public string Restart(params string[] arguments)
+        {
+            Quit();
+            output.Clear();
+            Start(arguments);
+            return Screen;
+        }
+
+        void Start(string[] arguments)
+        {
             var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -114,6 +128,12 @@ namespace ElraLor.Tests
 
         public void Dispose()
         {
+            Quit();
+            Directory.Delete(DataFolder, true);
+        }
+
+        void Quit()
+        {
             try
             {
                 process.StandardInput.WriteLine("quit");
@@ -127,7 +147,6 @@ namespace ElraLor.Tests
                 process.Kill(true);
             }
             process.Dispose();
-            Directory.Delete(DataFolder, true);
         }
     }
 }

@@ -795,11 +795,13 @@ namespace ElraLor.ViewModels
 
                 var updatedSite = sitesList.FirstOrDefault(h => h.Id == SiteDetails.Id);
 
-                // Only Name, Timezone and TimeZoneId are copied into the cached entry.
-                // TimeZoneName and the coordinates in the cache keep their previous values.
+                // Name and the time zone (its name, id and Windows id, which the site-time
+                // conversions read) are copied into the cached entry. The coordinates in the
+                // cache keep their previous values.
                 updatedSite.Name = SiteDetails.Name;
                 updatedSite.Timezone = SiteDetails.Timezone;
                 updatedSite.TimeZoneId = SiteDetails.TimeZoneId;
+                updatedSite.TimeZoneName = SiteDetails.TimeZoneName;
 
                 await BlobCache.LocalMachine.InsertObject(CacheKeys.Sites, sitesList);
 

@@ -535,10 +535,17 @@ namespace ElraLor.ViewModels
                         // set by the callers in this class, so only the age decides here.
                         return force == true || elapsed > new TimeSpan(24, 0, 0);
                     }).Subscribe(timezones => {
-                        // A null result gives an empty list rather than leaving the previous one
-                        // in place.
+                        // The cache holds the server's Timezone items, the shape AddEditSite reads
+                        // under the same key; each becomes a ListItem with the Windows zone id in
+                        // ExtraInfo. A null result gives an empty list rather than leaving the
+                        // previous one in place.
                         if (timezones != null)
-                            ListItems = new ObservableCollection<ListItem>(timezones);
+                            ListItems = new ObservableCollection<ListItem>(timezones.Select(item => new ListItem
+                            {
+                                Id = item.Id,
+                                DisplayName = item.DisplayName,
+                                ExtraInfo = item.TimeZone
+                            }));
                         else
                             ListItems = new ObservableCollection<ListItem>();
                         try
@@ -576,10 +583,10 @@ namespace ElraLor.ViewModels
 
         /// <summary>
         /// Called by the cache only when a refresh is due. It throws NoInternetException when there
-        /// is no connection, and that exception goes to the subscription's error handler. The
-        /// server's TimeZone value is kept in ExtraInfo, while Id and DisplayName are copied over.
+        /// is no connection, and that exception goes to the subscription's error handler. The list
+        /// is returned as the server sends it: AddEditSite caches the same type under "Timezones".
         /// </summary>
-        public async Task<List<ListItem>> GetTimezonesFromServer()
+        public async Task<List<Timezone>> GetTimezonesFromServer()
         {
             Logger.LogEvent(String.Format("Calling API to get Timezones from server"), "GetTimezonesFromServer", typeof(DialogSFPickerViewModel).ToString());
 
@@ -588,13 +595,7 @@ namespace ElraLor.ViewModels
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                 throw new NoInternetException("No internet");
 
-            var timeZones = await _apiService.GetTimezones();
-            return timeZones.Select(item => new ListItem
-            {
-                Id = item.Id,
-                DisplayName = item.DisplayName,
-                ExtraInfo = item.TimeZone
-            }).ToList();
+            return await _apiService.GetTimezones();
         }
 
         /// <summary>

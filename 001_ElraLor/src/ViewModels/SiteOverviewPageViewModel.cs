@@ -384,6 +384,9 @@ namespace ElraLor.ViewModels
                         if (site != null) SelectedSite = site;
                     }
                 }
+                // The times shown are in the time zone of the site on show, also after a switch
+                // from SelectSite or an edit of the site's time zone.
+                if (SelectedSite != null) App.TimeZoneForSelectedSite = SelectedSite.TimeZoneName;
                 if (parameters.ContainsKey("refreshSite") && SelectedSite != null)
                 {
                     List<DirectZone> zones = await Observable.Catch(BlobCache.LocalMachine.GetObject<List<DirectZone>>($"Zones{SelectedSite.Id}"), Observable.Return(new List<DirectZone>()));

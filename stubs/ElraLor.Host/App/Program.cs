@@ -87,6 +87,10 @@ namespace ElraLor.Host
                 permissions.SetStatus(Permission(name), PermissionStatus.Granted);
             };
             phone.Commands["location"] = state => LocationService.On = state == "on" || (state == "off" ? false : throw new PhoneException("location on|off"));
+            // position LAT LON | none: the fix the phone's location service gives (none until set).
+            phone.Commands["position"] = place => Geolocation.DeviceLocation = place == "none" ? null
+                : place.Split(' ') is var at && at.Length == 2 && double.TryParse(at[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                    && double.TryParse(at[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude) ? new Location(latitude, longitude) : throw new PhoneException("position LAT LON | none");
 
             IDisposable offlineLine = null;
             Action<bool> network = on =>

@@ -271,7 +271,7 @@ namespace ElraLor.Host
                     views[item] = view;
                 }
                 var mark = Equals(selected, item) || Equals(index, i) ? "*" : "";
-                Line(pad + "  ", Number(new Item(owner, i, item)) + mark + (view == null ? item?.ToString() : Summary(view)));
+                Line(pad + "  ", Number(new Item(owner, i, item)) + mark + (view == null ? Shown(owner, item) : Summary(view)));
                 if (view != null)
                 {
                     Visit(view, pad + "    ", true);
@@ -281,6 +281,9 @@ namespace ElraLor.Host
         }
 
         static object Prop(object target, string name) => target.GetType().GetProperty(name)?.GetValue(target);
+
+        // An item without a template: its DisplayMemberPath property when the view names one, else the item itself.
+        static string Shown(View owner, object item) => (Prop(owner, "DisplayMemberPath") is string path && path != "" && item != null ? Prop(item, path) : item)?.ToString();
 
         static ImageSource Image(Element element) => element is Image image ? image.Source : Prop(element, "Source") as ImageSource;
 
@@ -408,7 +411,7 @@ namespace ElraLor.Host
                 case View owner when Prop(owner, "ItemsSource") is IEnumerable items:
                     var all = items.Cast<object>().ToList();
                     var views = itemViews.GetOrCreateValue(owner);
-                    var chosen = Find(all.Select(item => views.TryGetValue(item, out var view) ? Summary(view) : item?.ToString()).ToList(), value);
+                    var chosen = Find(all.Select(item => views.TryGetValue(item, out var view) ? Summary(view) : Shown(owner, item)).ToList(), value);
                     Select(owner, chosen, all[chosen]);
                     break;
                 default:
