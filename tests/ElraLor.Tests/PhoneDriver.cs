@@ -25,13 +25,12 @@ namespace ElraLor.Tests
             Start(arguments);
         }
 
-        /// <summary>Quits the app and starts the phone again with the arguments and the same data, as when the app is reopened.</summary>
-        public string Restart(params string[] arguments)
+        /// <summary>Quits the phone and starts it again with the arguments on the same data, as when the app is reopened.</summary>
+        public void Restart(params string[] arguments)
         {
             Quit();
             output.Clear();
             Start(arguments);
-            return Screen;
         }
 
         void Start(string[] arguments)

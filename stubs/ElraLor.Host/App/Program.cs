@@ -49,6 +49,7 @@ namespace ElraLor.Host
             DependencyService.Register<IStatusBarStyleManager, StatusBarStyleManager>();
             DependencyService.Register<ILocationService, LocationService>();
             DependencyService.Register<INotificationHelper, NotificationHelper>();
+            PhoneBluetooth.Setup(phone);
 
             // The phone's browser and network for the B2C sign-in pages: a page's question stays on
             // the screen until "answer TEXT" (or "close", which closes the browser).
@@ -62,6 +63,15 @@ namespace ElraLor.Host
                 }
             }));
             DependencyService.RegisterSingleton<IMsalHttpClientFactory>(new PhoneNetwork());
+            // Android's MSAL keeps its token cache on the phone; here it is a file in the phone's data.
+            var tokenCacheFile = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host.msal");
+            DependencyService.RegisterSingleton<TokenCacheCallback>(access =>
+            {
+                if (access.HasStateChanged)
+                    System.IO.File.WriteAllBytes(tokenCacheFile, access.TokenCache.SerializeMsalV3());
+                else if (System.IO.File.Exists(tokenCacheFile))
+                    access.TokenCache.DeserializeMsalV3(System.IO.File.ReadAllBytes(tokenCacheFile));
+            });
             phone.Commands["answer"] = text => (answer ?? throw new PhoneException("the browser asks nothing")).TrySetResult(text);
             phone.Commands["close"] = _ => answer?.TrySetResult(null);
 
@@ -86,6 +96,7 @@ namespace ElraLor.Host
                 denied.Remove(Permission(name));
                 permissions.SetStatus(Permission(name), PermissionStatus.Granted);
             };
+            phone.Commands["scan"] = file => Camera.Show(file);
             phone.Commands["location"] = state => LocationService.On = state == "on" || (state == "off" ? false : throw new PhoneException("location on|off"));
             // position LAT LON | none: the fix the phone's location service gives (none until set).
             phone.Commands["position"] = place => Geolocation.DeviceLocation = place == "none" ? null
@@ -104,6 +115,8 @@ namespace ElraLor.Host
             phone.Commands["online"] = _ => network(true);
             phone.Commands["sleep"] = _ => Xamarin.Forms.Application.Current.SendSleep();
             phone.Commands["resume"] = _ => Xamarin.Forms.Application.Current.SendResume();
+            // push: Firebase delivers now what the cloud has sent to this phone's push handle.
+            phone.Commands["push"] = _ => NotificationHelper.Deliver();
         }
 
         static Permission Permission(string name) => Enum.TryParse<Permission>(name, true, out var permission) ? permission : throw new PhoneException("deny|grant camera|location");

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 
 namespace ElraLor.Host
@@ -48,7 +49,7 @@ namespace ElraLor.Host
             }
         }
 
-        sealed record Row(ListView List, int Index, Cell Cell);
+        sealed record Row(ListView List, int Index, Cell Cell, int Group = -1);
 
         sealed record Item(View Owner, int Index, object Value);
 
@@ -149,7 +150,9 @@ namespace ElraLor.Host
             }
             if (element is View tappable && !(element is Button) && Tapper(tappable) != null)
             {
-                Line(pad, Number(tappable) + Summary(tappable) + Off(tappable));
+                // An empty tappable view (a frame laid over an icon) is named by its AutomationId, as Android's accessibility reads it.
+                var summary = Summary(tappable);
+                Line(pad, Number(tappable) + (summary == "" && !string.IsNullOrEmpty(tappable.AutomationId) ? "(" + tappable.AutomationId + ")" : summary) + Off(tappable));
                 Children(element, pad + "  ", true);
                 return;
             }
@@ -183,7 +186,9 @@ namespace ElraLor.Host
                 case InputView input:
                     var hint = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
                     var typed = (input as Entry)?.IsPassword == true ? new string('*', input.Text?.Length ?? 0) : input.Text;
-                    Line(pad, Number(input) + "edit: " + typed + (string.IsNullOrEmpty(hint) ? "" : " (" + hint + ")") + Off(input));
+                    // The app's BorderEffect (validation errors) draws a pink border on Android.
+                    var marked = input.Effects.Any(e => e.GetType().Name == "BorderEffect") ? " (error border)" : "";
+                    Line(pad, Number(input) + "edit: " + typed + (string.IsNullOrEmpty(hint) ? "" : " (" + hint + ")") + marked + Off(input));
                     return;
                 case Button button:
                     Line(pad, Number(button) + "<" + button.Text + ">" + Off(button));
@@ -200,6 +205,10 @@ namespace ElraLor.Host
                 case TimePicker time:
                     Line(pad, Number(time) + "time: " + DateTime.Today.Add(time.Time).ToString(string.IsNullOrEmpty(time.Format) ? "t" : time.Format) + Off(time));
                     return;
+                case SfPicker wheels when Wheels(wheels) is List<IList> columns:
+                    var turned = wheels.SelectedItem as IList;
+                    Line(pad, Number(wheels) + "wheels: " + string.Join(" | ", columns.Select((column, i) => turned?.Count > i ? turned[i] : column.Cast<object>().FirstOrDefault())) + Off(wheels));
+                    return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning && !quiet)
                     {
@@ -208,11 +217,15 @@ namespace ElraLor.Host
                     return;
                 case ListView list:
                     Line(pad, Number(list) + "list:" + Off(list));
-                    for (int i = 0; i < list.TemplatedItems.Count; i++)
+                    foreach (var row in Rows(list))
                     {
-                        var cell = list.TemplatedItems[i];
+                        var cell = row.Cell;
+                        if (row.Group >= 0 && row.Index == 0)
+                        {
+                            Line(pad + "  ", "-- " + RowText(list.TemplatedItems[row.Group]) + " --");
+                        }
                         var mark = Equals(list.SelectedItem, cell.BindingContext) ? "*" : "";
-                        Line(pad + "  ", Number(new Row(list, i, cell)) + mark + RowText(cell));
+                        Line(pad + "  ", Number(row) + mark + RowText(cell));
                         if (cell is ViewCell viewCell)
                         {
                             Visit(viewCell.View, pad + "    ", true);
@@ -260,7 +273,8 @@ namespace ElraLor.Host
             int i = 0;
             foreach (var item in items)
             {
-                View view = null;
+                // A carousel's SfCarouselItem brings its own view (ItemContent).
+                View view = Prop(item, "ItemContent") is View own ? views[item] = own : null;
                 if (template != null && !views.TryGetValue(item, out view))
                 {
                     var chosen = template is DataTemplateSelector selector ? selector.SelectTemplate(item, owner) : template;
@@ -282,14 +296,24 @@ namespace ElraLor.Host
 
         static object Prop(object target, string name) => target.GetType().GetProperty(name)?.GetValue(target);
 
-        // An item without a template: its DisplayMemberPath property when the view names one, else the item itself.
-        static string Shown(View owner, object item) => (Prop(owner, "DisplayMemberPath") is string path && path != "" && item != null ? Prop(item, path) : item)?.ToString();
+        // An item's text: the property the view names in DisplayMemberPath (SfPicker), else the item itself.
+        static string Shown(View owner, object item) => Prop(owner, "DisplayMemberPath") is string path && path != "" && item != null ? Prop(item, path)?.ToString() : item?.ToString();
+
+        // A wheel picker's columns (each item of its ItemsSource a list of rows), or null for a one-column picker.
+        static List<IList> Wheels(SfPicker picker)
+        {
+            var columns = picker.ItemsSource?.Cast<object>().ToList();
+            return columns?.Count > 0 && columns.All(column => column is IList) ? columns.Cast<IList>().ToList() : null;
+        }
 
         static ImageSource Image(Element element) => element is Image image ? image.Source : Prop(element, "Source") as ImageSource;
 
         static string ImageName(ImageSource source) => (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri?.ToString() ?? source?.GetType().Name;
 
-        static string Off(VisualElement element) => element.IsEnabled ? "" : " (disabled)";
+        static string Off(VisualElement element) => Enabled(element) ? "" : " (disabled)";
+
+        // A disabled layout takes its children's touches, as Android's renderers do.
+        static bool Enabled(Element element) => element == null || (!(element is VisualElement visual) || visual.IsEnabled) && Enabled(element.Parent);
 
         static TapGestureRecognizer Tapper(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
@@ -297,6 +321,23 @@ namespace ElraLor.Host
         {
             var words = label.FormattedText?.ToString() ?? label.Text;
             return string.IsNullOrWhiteSpace(words) ? null : words.Replace("\n", " ").Trim();
+        }
+
+        // A list's rows; in a grouped list, the rows of each group (under its header cell).
+        static IEnumerable<Row> Rows(ListView list) => Enumerable.Range(0, list.TemplatedItems.Count).SelectMany(i => !list.IsGroupingEnabled
+            ? new[] { new Row(list, i, list.TemplatedItems[i]) }
+            : ((ITemplatedItemsList<Cell>)list.TemplatedItems).GetGroup(i).Select((cell, index) => new Row(list, index, cell, i)));
+
+        static void TapRow(Row row)
+        {
+            if (row.Group < 0)
+            {
+                row.List.NotifyRowTapped(row.Index, row.Cell);
+            }
+            else
+            {
+                row.List.NotifyRowTapped(row.Group, row.Index, row.Cell);
+            }
         }
 
         static string RowText(Cell cell) => cell is ViewCell viewCell ? Summary(viewCell.View) : (cell as TextCell)?.Text + " " + (cell as TextCell)?.Detail;
@@ -340,7 +381,7 @@ namespace ElraLor.Host
                 throw new PhoneException("no element [" + number + "] on the screen");
             }
             var target = targets[number - 1];
-            return target is VisualElement visual && !visual.IsEnabled ? throw new PhoneException("[" + number + "] is disabled") : target;
+            return target is VisualElement visual && !Enabled(visual) ? throw new PhoneException("[" + number + "] is disabled") : target;
         }
 
         /// <summary>Taps element n as a finger would; runs on the loop.</summary>
@@ -355,7 +396,7 @@ namespace ElraLor.Host
                     toggle.IsToggled = !toggle.IsToggled;
                     break;
                 case Row row:
-                    row.List.NotifyRowTapped(row.Index, row.Cell);
+                    TapRow(row);
                     break;
                 case Item item:
                     Select(item.Owner, item.Index, item.Value);
@@ -403,10 +444,14 @@ namespace ElraLor.Host
                 case TimePicker time:
                     time.Time = DateTime.Parse(value).TimeOfDay;
                     break;
+                case SfPicker wheels when Wheels(wheels) is List<IList> columns:
+                    var parts = value.Split(new[] { ':', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    wheels.Select(parts.Length == columns.Count ? columns.Select((column, i) => Find(column.Cast<object>().Select(row => row?.ToString()).ToList(), parts[i])).ToArray()
+                        : throw new PhoneException("give one value per wheel (" + columns.Count + "), e.g. 07:30"));
+                    break;
                 case ListView list:
-                    var cells = Enumerable.Range(0, list.TemplatedItems.Count).Select(i => list.TemplatedItems[i]).ToList();
-                    var index = Find(cells.Select(RowText).ToList(), value);
-                    list.NotifyRowTapped(index, cells[index]);
+                    var rows = Rows(list).ToList();
+                    TapRow(rows[Find(rows.Select(row => RowText(row.Cell)).ToList(), value)]);
                     break;
                 case View owner when Prop(owner, "ItemsSource") is IEnumerable items:
                     var all = items.Cast<object>().ToList();
