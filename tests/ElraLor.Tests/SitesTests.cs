@@ -8,17 +8,15 @@ namespace ElraLor.Tests
     public class SitesTests
     {
         [Fact]
-        public void StartedWithASignedInUserInTheCacheTheAppOpensTheOnlySite()
+        public void StartedWithASignedInUserInTheCacheTheAppOpensTheOnlySiteAndItsOnlyZone()
         {
             using var phone = NewUser();
             AddSite(phone, "Home");
+            AddZone(phone, "Hall");
 
-            // Offline the app makes no calls, so what shows comes from the cache alone (the stand-in
-            // phone keeps MSAL's tokens in memory only, so online the session would end here).
-            phone.Restart("--offline");
-            phone.Wait("== PopupNoInternet ==");
-            phone.Do("online");
-            phone.Do("tap " + phone.Number("TRY AGAIN"));
+            phone.Restart();
+            Assert.Contains("Hall", phone.Wait("== ZoneOverviewPage =="));
+            phone.Do("tap " + phone.Number("ic_back_white"));
             Assert.Contains("Home", phone.Wait("== SiteOverviewPage =="));
         }
 
@@ -88,12 +86,13 @@ namespace ElraLor.Tests
         {
             using var phone = NewUser();
             AddSite(phone, "Villa", "Tokyo");
+            AddZone(phone, "Loft");
             AddSite(phone, "Attic");
             phone.Do("tap " + phone.Number("ic_control_hub"));
             phone.Wait("== SelectSite ==");
             phone.Do("tap " + phone.Number("Villa"));
-            phone.Wait("== SiteOverviewPage ==");
-            AssertOverrideEndsInAnHour(phone, "Asia/Tokyo");
+            phone.Wait("Loft");
+            AssertOverrideEndsInAnHour(phone, "Loft", "Asia/Tokyo");
         }
 
         [Fact]
@@ -101,7 +100,8 @@ namespace ElraLor.Tests
         {
             using var phone = NewUser();
             Assert.Contains("Tokyo flat", AddSite(phone, "Tokyo flat", "Tokyo"));
-            AssertOverrideEndsInAnHour(phone, "Asia/Tokyo");
+            AddZone(phone, "Loft");
+            AssertOverrideEndsInAnHour(phone, "Loft", "Asia/Tokyo");
         }
 
         [Fact]
@@ -109,6 +109,7 @@ namespace ElraLor.Tests
         {
             using var phone = NewUser();
             AddSite(phone, "Tokyo flat", "Tokyo");
+            AddZone(phone, "Loft");
             phone.Do("tap " + phone.Number("ic_add_dots_white"));
             phone.Do("tap " + phone.Number("Site details"));
             phone.Do("tap " + phone.Number("Site name"));
@@ -120,7 +121,7 @@ namespace ElraLor.Tests
             phone.Do("tap " + phone.Number("ic_back"));
             phone.Do("tap " + phone.Number("ic_back"));
             Assert.Contains("Maui", phone.Wait("== SiteOverviewPage =="));
-            AssertOverrideEndsInAnHour(phone, "Pacific/Honolulu");
+            AssertOverrideEndsInAnHour(phone, "Loft", "Pacific/Honolulu");
         }
 
         [Fact]
@@ -204,10 +205,10 @@ namespace ElraLor.Tests
             return phone.Wait(name);
         }
 
-        // On AddEditSite: the time zone's picker (the tappable frame after the time zone entry).
+        // On AddEditSite: picks the time zone whose name contains zone.
         static void PickTimeZone(PhoneDriver phone, string zone)
         {
-            phone.Do("tap " + (phone.Number("(Time zone)") + 1));
+            phone.Do("tap " + phone.Number("btnOpenTimezonePicker"));
             phone.Wait("== DialogSFPicker ==");
             phone.Wait(zone);
             phone.Do("pick " + phone.Number("items:") + " " + zone);
@@ -215,12 +216,12 @@ namespace ElraLor.Tests
             phone.Wait("== AddEditSite ==");
         }
 
-        // From a site overview: a zone named name (AddZoneAppliance's first frame after close is "Zone").
+        // From a site overview: adds a zone and returns to the overview.
         static void AddZone(PhoneDriver phone, string name)
         {
             phone.Do("tap " + phone.Number("ic_add_to"));
             phone.Wait("== AddZoneAppliance ==");
-            if (phone.Do("tap 2").Contains("== InfoCardPage =="))
+            if (phone.Do("tap " + phone.Number("btnZone")).Contains("== InfoCardPage =="))
             {
                 phone.Do("tap " + phone.Number("DONE"));
             }
@@ -228,15 +229,20 @@ namespace ElraLor.Tests
             phone.Do("type " + phone.Number("Enter a custom name") + " " + name);
             phone.Do("tap " + phone.Number("Create zone"));
             phone.Wait("ZONE ADDED");
+            phone.Do("tap " + phone.Number("DONE"));
+            phone.Wait("== SiteOverviewPage ==");
+            phone.Wait(name);
         }
 
-        // The site override dialog (Eco) proposes to end an hour from now in the site's time zone.
-        static void AssertOverrideEndsInAnHour(PhoneDriver phone, string zone)
+        // From a site overview: the zone's Eco override proposes to end an hour from now in the site's time zone.
+        static void AssertOverrideEndsInAnHour(PhoneDriver phone, string zoneName, string zone)
         {
-            phone.Do("tap " + (phone.Number("ic_add_dots_white") + 2));
+            phone.Do("tap " + phone.Number(zoneName));
+            phone.Wait("== ZoneOverviewPage ==");
+            phone.Do("tap " + phone.Number("btnEco"));
             var screen = phone.Wait("== DialogOverride ==");
             var end = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow.AddHours(1), TimeZoneInfo.FindSystemTimeZoneById(zone));
-            Assert.True(new[] { end, end.AddMinutes(-1) }.Any(t => screen.Contains("] " + t.ToString("HH:mm") + "\n")), screen);
+            Assert.True(new[] { end, end.AddMinutes(-1) }.Any(t => screen.Contains("] " + t.ToString("HH:mm"))), screen);
         }
     }
 }
