@@ -78,6 +78,7 @@ namespace ElraLor.Host
             UserDialogs.Instance = new ScreenDialogs(phone.Screen);
             ImageService.Instance.Initialize(new FFImageLoading.Config.Configuration { VerboseLogging = true });
             Screen.Popups = () => PopupNavigation.Instance.PopupStack.ToList();
+            Screen.LicenseNotice = () => Syncfusion.Licensing.SyncfusionLicenseProvider.LicenseNotice;
             Screen.PopupBack = pageBack => Rg.Plugins.Popup.Popup.SendBackPressed(pageBack);
             Screen.TapBackground = page => ((PopupPage)page).SendBackgroundClick();
             Screen.TabMark = (tabs, index) => tabs is Controls.BottomTabbedPage bottom && bottom.HasUnreadNotifications && bottom.TabIndexForNotificationIcon == index ? " (new)" : "";

@@ -20,6 +20,9 @@ namespace ElraLor.Host
         /// <summary>Hook for what a renderer draws on a tab besides its title (e.g. a badge).</summary>
         public static Func<TabbedPage, int, string> TabMark = (tabs, index) => "";
 
+        /// <summary>The licence notice that Syncfusion's controls show while unlicensed (null: none).</summary>
+        public static Func<string> LicenseNotice = () => null;
+
         readonly List<object> targets = new List<object>();
         readonly List<Page> shown = new List<Page>();
         readonly List<Overlay> overlays = new List<Overlay>();
@@ -124,7 +127,12 @@ namespace ElraLor.Host
             }
             else
             {
+                syncfusionShown = false;
                 Visit(page, "", false);
+                if (syncfusionShown && LicenseNotice() != null)
+                {
+                    Line("", "(" + LicenseNotice() + ")");
+                }
             }
             lock (overlays)
             {
@@ -132,6 +140,8 @@ namespace ElraLor.Host
             }
             return text.ToString();
         }
+
+        bool syncfusionShown;
 
         void Line(string pad, string line) => text.Append(pad).Append(line).Append('\n');
 
@@ -148,6 +158,7 @@ namespace ElraLor.Host
             {
                 return;
             }
+            syncfusionShown |= element.GetType().Namespace?.StartsWith("Syncfusion") == true;
             if (element is View tappable && !(element is Button) && Tapper(tappable) != null)
             {
                 // An empty tappable view (a frame laid over an icon) is named by its AutomationId, as Android's accessibility reads it.
