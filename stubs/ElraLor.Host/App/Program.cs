@@ -65,12 +65,15 @@ namespace ElraLor.Host
             DependencyService.RegisterSingleton<IMsalHttpClientFactory>(new PhoneNetwork());
             // Android's MSAL keeps its token cache on the phone; here it is a file in the phone's data.
             var tokenCacheFile = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host.msal");
+            // The file is read once: after that MSAL's own copy is the current one, and each change is written.
+            var tokenCacheRead = false;
             DependencyService.RegisterSingleton<TokenCacheCallback>(access =>
             {
                 if (access.HasStateChanged)
                     System.IO.File.WriteAllBytes(tokenCacheFile, access.TokenCache.SerializeMsalV3());
-                else if (System.IO.File.Exists(tokenCacheFile))
+                else if (!tokenCacheRead && System.IO.File.Exists(tokenCacheFile))
                     access.TokenCache.DeserializeMsalV3(System.IO.File.ReadAllBytes(tokenCacheFile));
+                tokenCacheRead = true;
             });
             phone.Commands["answer"] = text => (answer ?? throw new PhoneException("the browser asks nothing")).TrySetResult(text);
             phone.Commands["close"] = _ => answer?.TrySetResult(null);
