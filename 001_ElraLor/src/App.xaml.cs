@@ -17,9 +17,11 @@ using Microsoft.AppCenter.Crashes;
 using Syncfusion.Licensing;
 
 using FFImageLoading;
+using FFImageLoading.Work;
 using FFImageLoading.Transformations;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
 using Prism;

@@ -14,6 +14,7 @@ using Android.Content;
 using Android.Support.V4.App;
 using static Android.App.ActivityManager;
 using ZXing.Net.Mobile.Forms.Android;
+using FFImageLoading.Config;
 using Rg.Plugins.Popup;
 using Plugin.Permissions;
 using Android.Runtime;

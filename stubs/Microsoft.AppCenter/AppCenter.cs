@@ -1,7 +1,6 @@
-// Stand-in for Microsoft.AppCenter (AppCenter, Analytics, Crashes): writes each call as one line to System.Diagnostics.Trace.
+// Stand-in for Microsoft.AppCenter (AppCenter, Analytics, Crashes): writes each call as one line to the log (standard error).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 
 namespace Microsoft.AppCenter
@@ -10,7 +9,7 @@ namespace Microsoft.AppCenter
     {
         public static void Start(string appSecret, params Type[] services)
         {
-            Trace.WriteLine($"AppCenter started: {string.Join(", ", services.Select(s => s.Name))}");
+            Console.Error.WriteLine($"AppCenter started: {string.Join(", ", services.Select(s => s.Name))}");
         }
 
         internal static string Describe(IDictionary<string, string> properties)
@@ -26,7 +25,7 @@ namespace Microsoft.AppCenter.Analytics
     {
         public static void TrackEvent(string name, IDictionary<string, string> properties = null)
         {
-            Trace.WriteLine($"AppCenter event: {name}{AppCenter.Describe(properties)}");
+            Console.Error.WriteLine($"AppCenter event: {name}{AppCenter.Describe(properties)}");
         }
     }
 }
@@ -37,7 +36,7 @@ namespace Microsoft.AppCenter.Crashes
     {
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
-            Trace.WriteLine($"AppCenter error: {exception.GetType().FullName}: {exception.Message}{AppCenter.Describe(properties)}");
+            Console.Error.WriteLine($"AppCenter error: {exception.GetType().FullName}: {exception.Message}{AppCenter.Describe(properties)}");
         }
     }
 }

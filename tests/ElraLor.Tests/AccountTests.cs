@@ -23,6 +23,9 @@ namespace ElraLor.Tests
             var screen = phone.Wait("Beth Smith");
             Assert.Contains(email, screen);
             Assert.Contains("BS", screen);
+            // The next edit opens for the account as edited.
+            phone.Do("tap " + phone.Number("Edit profile"));
+            phone.Wait("browser: First name (Beth;");
         }
 
         [Fact]

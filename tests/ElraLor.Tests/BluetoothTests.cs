@@ -51,9 +51,12 @@ namespace ElraLor.Tests
                 ToNewZone(phone);
                 phone.Do("tap " + phone.Number("DONE"));
                 phone.Wait("== SiteOverviewPage ==");
-                phone.Do("tap " + phone.Number("Hall |"));
+                // The appliance keeps its settings while the phone is closed; the reopened app shows the only zone.
+                phone.Restart();
+                // Android keeps the location permission granted before; the stand-in phone is told so again.
+                phone.Do("grant location");
 
-                Assert.Contains("Smith Home", ReadBack(phone));
+                Assert.Contains("Wi-Fi name\nSmith Home\n", ReadBack(phone));
                 // The Wi-Fi name row sits above the proxy section's row and its first field.
                 phone.Do("tap " + (phone.Number("(Proxy server)") - 2));
                 phone.Wait("Smith Home 5G");

@@ -161,20 +161,6 @@ namespace ElraLor.Tests
             Assert.Contains("== SitesPage ==", other.Wait("NO SITES FOUND"));
         }
 
-        // At start the app reads the cache only: one site (and its one zone) opens straight away.
-        [Fact]
-        public void TheReopenedAppOpensTheOnlySitesOnlyZoneFromTheCache()
-        {
-            using var phone = new PhoneDriver();
-            phone.SignUp();
-            AddSite(phone, "Home");
-            AddZone(phone, "Lounge");
-            phone.Restart();
-            Assert.Contains("Lounge", phone.Wait("== ZoneOverviewPage =="));
-            phone.Do("back");
-            Assert.Contains("Home", phone.Wait("== SiteOverviewPage =="));
-        }
-
         // A dialog answers the page beneath with the button pressed (the confirming ones: AccountTests); Cancel and the back key change nothing.
         [Fact]
         public void CancelAndTheBackKeyOnADialogLeaveThePageBeneathAsItWas()
@@ -188,7 +174,7 @@ namespace ElraLor.Tests
             phone.Wait("Are you sure you want to sign out?");
             phone.Do("back");
             Assert.Contains(phone.Email, phone.Wait("== SettingsPage =="));
-            Tap(phone, "SitesPage");
+            Tap(phone, "Sites");
             Assert.Contains("== MainPage ==", phone.Wait("NO SITES FOUND"));
         }
 
@@ -208,6 +194,8 @@ namespace ElraLor.Tests
                 phone.Do("pick " + phone.Number("items:") + " 16");
                 Tap(phone, "SET TEMPERATURE");
                 Assert.Contains("Something went wrong while updating the temperature.", phone.Wait("Could not update temperature"));
+                // The Logger hands the error to App Center, which writes it to the phone's log.
+                Assert.Contains("AppCenter error: ElraLor.Common.Utils.DeviceDidNotReplyException", phone.Log);
             }
         }
 

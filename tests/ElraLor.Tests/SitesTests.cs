@@ -21,6 +21,25 @@ namespace ElraLor.Tests
         }
 
         [Fact]
+        public void PullingTheSiteListFetchesASiteAddedFromAnotherPhone()
+        {
+            using var phone = NewUser();
+            AddSite(phone, "Home");
+            phone.Do("back");
+            phone.Wait("== SitesPage ==");
+
+            using var other = new PhoneDriver();
+            SignIn(other, phone.Email);
+            other.Wait("Home");
+            other.Do("position 51.5 -0.12");
+            AddSite(other, "Cabin");
+
+            Assert.DoesNotContain("Cabin", phone.Do("screen"));
+            phone.Do("refresh " + phone.Number("list:"));
+            phone.Wait("Cabin");
+        }
+
+        [Fact]
         public void ResumingTheAppRefreshesTheSiteOnShow()
         {
             using var phone = NewUser();

@@ -150,7 +150,7 @@ namespace ElraLor.Tests
             phone.Wait("== ScheduleDetailsPage ==");
             Tap(phone, "ic_back");
             phone.Wait("== SchedulesList ==");
-            TapTab(phone, "SitesPage");
+            TapTab(phone, "Sites");
             Tap(phone, "Home |");
             phone.Wait("] Kitchen");
             Tap(phone, "] Kitchen");
@@ -184,14 +184,28 @@ namespace ElraLor.Tests
             Assert.Contains("] Lounge", phone.Wait("ZONES"));
         }
 
-        [Fact]
-        public void ADeletedEmptyZoneLeavesTheSiteWithoutZones()
+        // Adding the appliance over Bluetooth takes some 45 s, so this is a class of its own.
+        public class Delete
         {
-            using var phone = OpenNewZone();
-            Tap(phone, "ic_add_dots_white");
-            Tap(phone, "DELETE ZONE");
-            Tap(phone, "] Delete zone");
-            phone.Wait("NO ZONES");
+            [Fact]
+            public void TheApplianceOfADeletedZoneMovedToAnotherZoneIsListedThere()
+            {
+                using var phone = AppliancesTests.SiteWithZones("Lounge", "Bedroom");
+                AppliancesTests.AddAppliance(phone, "ELR100002", "731560", "Hall heater", "Lounge");
+                Tap(phone, "] Lounge");
+                phone.Wait("Hall heater |", 30);
+                Tap(phone, "ic_add_dots_white");
+                Tap(phone, "DELETE ZONE");
+                Tap(phone, "] Delete zone");
+                Tap(phone, "Move to another zone");
+                phone.Wait("== SelectZone ==");
+                Tap(phone, "Bedroom");
+                phone.Wait("DONE");
+                Tap(phone, "DONE");
+                Assert.DoesNotContain("] Lounge", phone.Wait("] Bedroom"));
+                Tap(phone, "] Bedroom");
+                phone.Wait("Hall heater | ElraLor Panel 1000", 30);
+            }
         }
     }
 }

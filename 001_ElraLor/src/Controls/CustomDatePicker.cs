@@ -1,6 +1,8 @@
+using Microsoft.AppCenter.Crashes;
 using Syncfusion.SfPicker.XForms;
 using System;
 using System.Collections.ObjectModel;
+using Xamarin.Forms;
 using System.Runtime.CompilerServices;
 
 namespace ElraLor.Controls

@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
 
 namespace ElraLor.Controls

@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
 using Syncfusion.SfPicker.XForms;
+using Xamarin.Forms;
+using System.Timers;
 
 namespace ElraLor.Controls
 {

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using ElraLor.Common.Validation;
+using ElraLor.Resx;
 
 namespace ElraLor.Model
 {

@@ -1,5 +1,6 @@
 using ElraLor.Common.Validation;
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

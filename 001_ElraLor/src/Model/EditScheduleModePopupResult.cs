@@ -1,5 +1,6 @@
 using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;
+using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,6 +1,7 @@
 using System;
 using ElraLor.Common.Validation;
 using ElraLor.Common.Constants;
+using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

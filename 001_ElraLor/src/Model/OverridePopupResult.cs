@@ -1,6 +1,7 @@
 using System;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;
+using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,6 +1,8 @@
+using ElraLor.Common.Constants;
 using ElraLor.Common.Validation;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ElraLor.Common.Validation;
+using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model
 {

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 using ElraLor.Common.Validation;
 
 namespace ElraLor.Model

@@ -1,3 +1,4 @@
+using ElraLor.Common.Constants;
 
 namespace ElraLor.Model
 {

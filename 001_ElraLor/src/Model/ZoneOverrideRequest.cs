@@ -1,5 +1,6 @@
 using System;
 using ElraLor.Common.Validation;
+using ElraLor.Common.Constants;
 using System.ComponentModel.DataAnnotations;
 
 namespace ElraLor.Model

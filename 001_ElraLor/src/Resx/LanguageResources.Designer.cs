@@ -364,6 +364,7 @@ namespace ElraLor.Resx
         public static string SiteNameAlreadyExistsDetail => ResourceManager.GetString("SiteNameAlreadyExistsDetail", Culture);
         public static string SiteNameAlreadyExistsTitle => ResourceManager.GetString("SiteNameAlreadyExistsTitle", Culture);
         public static string SiteSettings => ResourceManager.GetString("SiteSettings", Culture);
+        public static string Sites => ResourceManager.GetString("Sites", Culture);
         public static string SkipToManualEnter => ResourceManager.GetString("SkipToManualEnter", Culture);
         public static string SkipUppercase => ResourceManager.GetString("SkipUppercase", Culture);
         public static string SomethingWentWrongAddingScheduleDetail => ResourceManager.GetString("SomethingWentWrongAddingScheduleDetail", Culture);

@@ -109,7 +109,13 @@ namespace ElraLor.Services
             try
             {
                 var account = await GetSignInAccount();
-                return UpdateUserInfo(await Interactive(_settings.AuthorityEditProfile, account, Prompt.NoPrompt));
+                await Interactive(_settings.AuthorityEditProfile, account, Prompt.NoPrompt);
+                // The sign-in account keeps the profile of its own last token (the next edit and
+                // password reset open for its email): renew it, so that it stands as edited.
+                return UpdateUserInfo(await _pca.AcquireTokenSilent(_settings.Scopes, account)
+                    .WithB2CAuthority(_settings.Authority)
+                    .WithForceRefresh(true)
+                    .ExecuteAsync());
             }
             catch (Exception ex)
             {

@@ -5,6 +5,7 @@ using ElraLor.Model;
 using ElraLor.Resx;
 using Prism.Navigation;
 using System;
+using System.ComponentModel.DataAnnotations;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;

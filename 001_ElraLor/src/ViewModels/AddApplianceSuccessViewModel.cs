@@ -1,3 +1,4 @@
+using FFImageLoading;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
@@ -6,6 +7,7 @@ using System;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
+using FFImageLoading.Work;
 using Akavache;
 
 namespace ElraLor.ViewModels

@@ -4,6 +4,7 @@ using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;
+using Newtonsoft.Json;
 using Prism.AppModel;
 using Prism.Commands;
 using Prism.Navigation;

@@ -4,6 +4,7 @@ using ElraLor.Common.DependancyService;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
+using ElraLor.Resx;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Prism.Navigation;

@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using ElraLor.Model;
 using Akavache;
 using ElraLor.Common.DependancyService;
+using ElraLor.Common;
 using ElraLor.Resx;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows.Input;
 using Prism.Navigation;
 using Xamarin.Forms;
+using Akavache;
 using ElraLor.Resx;
 using Acr.UserDialogs;
 using Xamarin.Essentials;

@@ -1,11 +1,15 @@
+using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
+using ElraLor.Interfaces;
 using ElraLor.Model;
 using Prism.Navigation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
+using Xamarin.Essentials;
 using Xamarin.Forms;
+using Akavache;
 using ElraLor.Resx;
 using Acr.UserDialogs;
 using System.Reactive.Linq;

@@ -3,13 +3,16 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using Acr.UserDialogs;
+using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Interfaces;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
 using ElraLor.Resx;
+using ElraLor.Views;
 using Microsoft.AppCenter.Analytics;
 using Prism.Navigation;
+using Syncfusion.SfPicker.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
+using ElraLor.Common.Validation;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Common.Utils;
 using Prism.Navigation;
 using Xamarin.Forms;
+using Prism.Services;
 using ElraLor.Resx;
 using Acr.UserDialogs;
 using Xamarin.Essentials;

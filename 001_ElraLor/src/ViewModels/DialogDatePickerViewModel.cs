@@ -1,9 +1,11 @@
 using System;
 using System.Windows.Input;
 using ElraLor.Interfaces;
+using ElraLor.Services;
 using Prism.Navigation;
 using Xamarin.Forms;
 using ElraLor.Common.Utils;
+using Xamarin.Essentials;
 
 namespace ElraLor.ViewModels
 {

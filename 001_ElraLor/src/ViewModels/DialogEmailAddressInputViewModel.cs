@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using ElraLor.Common.DependancyService;
 using ElraLor.Common.Utils;
+using ElraLor.Common.Validation;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;

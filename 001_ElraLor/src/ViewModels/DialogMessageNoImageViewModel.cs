@@ -1,7 +1,9 @@
+using ElraLor.Common.Utils;
 using ElraLor.Model;
 using Prism.Navigation;
 using Xamarin.Forms;
 using System.Windows.Input;
+using System;
 
 namespace ElraLor.ViewModels
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Input;
 using ElraLor.Resx;
 using Prism.Navigation;

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using Prism.Navigation;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace ElraLor.ViewModels

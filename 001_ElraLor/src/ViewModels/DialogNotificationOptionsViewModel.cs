@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using ElraLor.Common.Constants;
+using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;

@@ -2,8 +2,11 @@ using System;
 using System.Windows.Input;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
+using ElraLor.Interfaces;
 using ElraLor.Model;
+using ElraLor.Resx;
 using Prism.Navigation;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace ElraLor.ViewModels

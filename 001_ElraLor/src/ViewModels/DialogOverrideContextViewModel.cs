@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;

@@ -1,7 +1,9 @@
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
+using ElraLor.Resx;
 using Prism.Navigation;
+using Prism.Services;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;

@@ -1,10 +1,12 @@
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
+using ElraLor.Resx;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using Prism.Navigation;
+using Prism.Services;
 using Prism.Plugin.Popups;
 using Xamarin.Forms;
 

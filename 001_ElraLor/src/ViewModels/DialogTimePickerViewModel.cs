@@ -4,7 +4,9 @@ using System.Windows.Input;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
+using ElraLor.Model;
 using Prism.Navigation;
+using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 
 namespace ElraLor.ViewModels

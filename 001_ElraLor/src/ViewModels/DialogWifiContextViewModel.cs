@@ -1,4 +1,6 @@
+using System;
 using System.Windows.Input;
+using ElraLor.Common.Utils;
 using Prism.Navigation;
 using Xamarin.Forms;
 

@@ -1,4 +1,6 @@
+using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
+using ElraLor.Resx;
 using Prism.Navigation;
 using System;
 using System.Windows.Input;

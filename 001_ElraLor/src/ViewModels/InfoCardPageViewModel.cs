@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
 using ElraLor.Resx;
 using Prism.Navigation;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace ElraLor.ViewModels

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using Akavache;
 using ElraLor.Common.Utils;
 using FFImageLoading;
 using ElraLor.Resx;

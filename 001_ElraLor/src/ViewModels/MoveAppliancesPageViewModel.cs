@@ -11,6 +11,7 @@ using System.Reactive.Linq;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
+using ElraLor.Resx;
 using Constants = ElraLor.Common.Constants;
 
 namespace ElraLor.ViewModels

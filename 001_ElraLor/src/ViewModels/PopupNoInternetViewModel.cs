@@ -1,4 +1,5 @@
 using Prism.Navigation;
+using Rg.Plugins.Popup.Contracts;
 
 
 namespace ElraLor.ViewModels

@@ -1,5 +1,6 @@
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
+using Prism.Commands;
 using ElraLor.Model;
 using Prism.Navigation;
 using System;

@@ -5,6 +5,7 @@ using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;
+using Prism.Commands;
 using Prism.Navigation;
 using System;
 using System.Collections.Generic;

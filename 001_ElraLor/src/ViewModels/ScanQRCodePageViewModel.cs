@@ -1,8 +1,11 @@
+using Prism.Commands;
 using Prism.Services;
 using System;
 using System.Windows.Input;
+using ElraLor.Common.Constants;
 using Prism.Navigation;
 using Xamarin.Forms;
+using xDevice = Xamarin.Forms.Device;
 
 
 namespace ElraLor.ViewModels

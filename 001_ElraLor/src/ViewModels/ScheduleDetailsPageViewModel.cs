@@ -3,7 +3,9 @@ using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;
+using ElraLor.Services;
 using ElraLor.Views;
+using Acr.UserDialogs;
 using Prism.Navigation;
 using Syncfusion.SfGauge.XForms;
 using System;
@@ -13,7 +15,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using Akavache;
 
 namespace ElraLor.ViewModels

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using System.Threading.Tasks;
+using ElraLor.Common;
 using ElraLor.Resx;
 using ElraLor.Common.Utils;
 using Prism.Navigation;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Acr.UserDialogs;
 using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;

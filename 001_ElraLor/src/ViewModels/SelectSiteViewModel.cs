@@ -9,6 +9,7 @@ using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;
 using ElraLor.Model;
+using Prism.AppModel;
 using Prism.Navigation;
 using Xamarin.Essentials;
 using Xamarin.Forms;

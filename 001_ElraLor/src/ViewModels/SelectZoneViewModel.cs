@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Interfaces;

@@ -1,3 +1,4 @@
+using Acr.UserDialogs;
 using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
@@ -5,10 +6,12 @@ using ElraLor.Interfaces;
 using ElraLor.Model;
 using ElraLor.Resx;
 using Prism.Navigation;
+using Syncfusion.SfPicker.XForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Timers;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -6,6 +6,7 @@ using Akavache;
 using Acr.UserDialogs;
 using ElraLor.Common.Constants;
 using ElraLor.Common.DependancyService;
+using ElraLor.ViewModels;
 using FFImageLoading;
 using FFImageLoading.Transformations;
 using Prism.Navigation;

@@ -1,3 +1,4 @@
+using ElraLor.Common.Constants;
 using ElraLor.Common.Utils;
 using ElraLor.Model;
 using Prism.Navigation;

@@ -13,6 +13,7 @@ using ElraLor.Model;
 using ElraLor.Common.Constants;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Akavache;
 
 namespace ElraLor.ViewModels
 {

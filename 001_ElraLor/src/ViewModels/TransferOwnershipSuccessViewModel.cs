@@ -1,6 +1,7 @@
 using ElraLor.Common.Utils;
 using ElraLor.Resx;
 using FFImageLoading;
+using FFImageLoading.Work;
 using Prism.Navigation;
 using System;
 using System.Windows.Input;

@@ -1,3 +1,4 @@
+using Akavache;
 using ElraLor.Common.Constants;
 using ElraLor.Common.DependancyService;
 using ElraLor.Common.Utils;

@@ -1,4 +1,5 @@
 using System;
+using ElraLor.Common.Utils;
 using FFImageLoading;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,13 @@
 using System.Diagnostics.CodeAnalysis;
+using ElraLor.Common.Utils;
 using ElraLor.Controls;
+using Prism.Commands;
+using Prism.Mvvm;
+using Prism.Navigation;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Services;
+using Rg.Plugins.Popup.Extensions;
 
 namespace ElraLor.Views
 {

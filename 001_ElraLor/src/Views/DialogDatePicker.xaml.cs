@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ElraLor.Common.Utils;
 using ElraLor.ViewModels;
 using Prism.Navigation;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

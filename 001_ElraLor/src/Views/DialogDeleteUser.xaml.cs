@@ -1,4 +1,5 @@
 using ElraLor.Controls;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

@@ -1,3 +1,6 @@
+using Rg.Plugins.Popup.Animations;
+using Xamarin.Essentials;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

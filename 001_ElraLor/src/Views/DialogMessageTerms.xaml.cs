@@ -1,5 +1,9 @@
+using ElraLor.Common.Utils;
 using ElraLor.Controls;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Animations;
 
 
 namespace ElraLor.Views

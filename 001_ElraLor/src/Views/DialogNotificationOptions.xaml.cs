@@ -1,3 +1,5 @@
+using ElraLor.ViewModels;
+using Prism.Navigation;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

@@ -1,3 +1,5 @@
+using System.Resources;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

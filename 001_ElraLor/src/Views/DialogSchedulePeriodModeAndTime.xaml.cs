@@ -1,4 +1,12 @@
+using ElraLor.Common.Constants;
+using ElraLor.Common.Converters;
+using ElraLor.Common.Effects;
+using ElraLor.Common.Utils;
 using ElraLor.Controls;
+using FFImageLoading.Forms;
+using Rg.Plugins.Popup.Animations;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

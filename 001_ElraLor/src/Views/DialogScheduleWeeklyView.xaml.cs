@@ -1,6 +1,7 @@
 namespace ElraLor.Views {
     using ElraLor.Controls;
     using Prism.Navigation;
+    using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]

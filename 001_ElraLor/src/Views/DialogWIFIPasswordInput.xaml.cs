@@ -1,4 +1,5 @@
 using ElraLor.Controls;
+using Prism.Navigation;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

@@ -1,3 +1,6 @@
+using Rg.Plugins.Popup.Enums;
+using Rg.Plugins.Popup.Extensions;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views

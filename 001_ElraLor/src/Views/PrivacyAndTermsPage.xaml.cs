@@ -1,3 +1,4 @@
+using ElraLor.Common.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,9 @@
+using ElraLor.Common.Utils;
+using ElraLor.ViewModels;
 using FFImageLoading.Forms;
 using Prism.Navigation;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ElraLor.Views
 {

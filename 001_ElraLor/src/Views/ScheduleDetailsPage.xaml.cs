@@ -2,6 +2,8 @@ using Xamarin.Forms;
 using Prism.Navigation;
 using Xamarin.Forms.Xaml;
 using ElraLor.ViewModels;
+using Xamarin.Forms.PlatformConfiguration;
+using static Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application;
 
 namespace ElraLor.Views
 {

@@ -1,5 +1,7 @@
 using ElraLor.Common.Utils;
 using FFImageLoading;
+using FFImageLoading.Forms;
+using FFImageLoading.Work;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

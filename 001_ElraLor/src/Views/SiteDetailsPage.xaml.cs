@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

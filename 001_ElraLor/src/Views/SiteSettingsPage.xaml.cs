@@ -1,3 +1,5 @@
+using ElraLor.Common;
+using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

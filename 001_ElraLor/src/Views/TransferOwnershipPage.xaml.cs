@@ -1,5 +1,6 @@
 namespace ElraLor.Views
 {
+	using ElraLor.Common.Behaviors;
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
 

@@ -5,8 +5,6 @@ using Android.Support.V4.Content;
 using ElraLor.Common.DependancyService;
 using System;
 
-[assembly: Xamarin.Forms.Dependency(typeof(ElraLor.Droid.DependancyObjects.CheckCameraPermissions))]
-
 namespace ElraLor.Droid.DependancyObjects
 {
 

@@ -1,8 +1,10 @@
-// Stand-in for an appliance's Bluetooth side: its GATT service of BLEConfiguration keeps what is written and joins the Wi-Fi of wifi.json when asked.
+// Stand-in for an appliance's Bluetooth side: its GATT service of BLEConfiguration keeps what is written (across restarts of the phone) and joins the Wi-Fi of wifi.json when asked.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using ElraLor.BLE;
 using ElraLor.BLE.Events;
@@ -20,6 +22,7 @@ namespace ElraLor.Host
 
         readonly string securityCode;
         readonly Dictionary<BleCharaceracteristics, byte[]> values = new Dictionary<BleCharaceracteristics, byte[]>();
+        readonly string savedFile;
         DateTime? requested;
         string requestedSsid, requestedPassword;
 
@@ -28,7 +31,17 @@ namespace ElraLor.Host
             Name = name;
             Id = PhoneBluetooth.IdOf(name);
             this.securityCode = securityCode;
+            // A heater keeps its settings when the phone is closed: here a file in the phone's data.
+            savedFile = Path.Combine(Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host." + name + ".json");
+            if (File.Exists(savedFile))
+            {
+                var saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(savedFile));
+                (values, requested, requestedSsid, requestedPassword) = (saved.Values, saved.Requested, saved.Ssid, saved.Password);
+            }
         }
+
+        /// <summary>What was written and the last connection request, as kept in the file.</summary>
+        sealed record Saved(Dictionary<BleCharaceracteristics, byte[]> Values, DateTime? Requested, string Ssid, string Password);
 
         /// <summary>An appliance's line in appliances.json (the fields the radio needs).</summary>
         public sealed class Record
@@ -118,6 +131,7 @@ namespace ElraLor.Host
                     requestedPassword = Text(BleCharaceracteristics.Password);
                     Console.WriteLine("Bluetooth: " + Name + " joins \"" + requestedSsid + "\"");
                 }
+                File.WriteAllText(savedFile, JsonSerializer.Serialize(new Saved(values, requested, requestedSsid, requestedPassword)));
             }
         }
 

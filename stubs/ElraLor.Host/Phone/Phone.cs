@@ -42,6 +42,7 @@ namespace ElraLor.Host
             Commands["type"] = rest => Screen.Type(Number(rest, out var text), text, false);
             Commands["enter"] = rest => Screen.Type(Number(rest, out var text), text == "" ? null : text, true);
             Commands["pick"] = rest => Screen.Pick(Number(rest, out var value), value);
+            Commands["refresh"] = rest => Screen.Refresh(Number(rest, out _));
             Commands["back"] = rest => Screen.Back();
             Commands["bg"] = rest => Screen.Background();
         }

@@ -227,7 +227,7 @@ namespace ElraLor.Host
                     }
                     return;
                 case ListView list:
-                    Line(pad, Number(list) + "list:" + Off(list));
+                    Line(pad, Number(list) + "list:" + (list.IsRefreshing ? " (refreshing)" : "") + Off(list));
                     foreach (var row in Rows(list))
                     {
                         var cell = row.Cell;
@@ -439,6 +439,18 @@ namespace ElraLor.Host
                 (input as IEntryController)?.SendCompleted();
                 (input as IEditorController)?.SendCompleted();
             }
+        }
+
+        /// <summary>Pulls list n down as Android's swipe-to-refresh does: only where pull-to-refresh is enabled and its command allows it.</summary>
+        public void Refresh(int number)
+        {
+            var list = Target(number) as ListView ?? throw new PhoneException("[" + number + "] is not a list");
+            var controller = (IListViewController)list;
+            if (!list.IsPullToRefreshEnabled || !controller.RefreshAllowed)
+            {
+                throw new PhoneException("[" + number + "] can't be pulled to refresh");
+            }
+            controller.SendRefreshing();
         }
 
         /// <summary>Picks a value in picker or list n: by its text, or by its 0-based index.</summary>

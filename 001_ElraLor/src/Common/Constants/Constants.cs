@@ -3,15 +3,15 @@ using System.Collections.Generic;
 namespace ElraLor.Common.Constants
 {
     /// <summary>
-    /// Fixed values of the app: Azure AD B2C policy names, the iOS keychain group, and the zone
-    /// icon and temperature colour lists.
+    /// Fixed values of the app: Azure AD B2C policy names (as ApplicationSettings holds them), the
+    /// iOS keychain group, and the zone icon and temperature colour lists.
     /// </summary>
     public static class Constants
     {
-        public const string PolicySignUpSignIn = "B2C_1_ElraLorSignupSignin";
-        public const string PolicyEditProfile = "B2C_1_ElraLorEditProfile";
-        public const string PolicyResetPassword = "B2C_1_ElraLorPasswordReset";
-        public const string PolicySignUp = "B2C_1_ElraLorSignUp";
+        public static string PolicySignUpSignIn => ApplicationSettings.PolicySignUpSignIn;
+        public static string PolicyEditProfile => ApplicationSettings.PolicyEditProfile;
+        public static string PolicyResetPassword => ApplicationSettings.PolicyResetPassword;
+        public static string PolicySignUp => ApplicationSettings.PolicySignUp;
         public const string IOSKeychainGroup = "com.microsoft.adalcache";
 
         /// <summary>

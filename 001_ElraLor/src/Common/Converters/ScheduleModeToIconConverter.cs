@@ -1,3 +1,4 @@
+using ElraLor.Resx;
 using Xamarin.Forms;
 
 namespace ElraLor.Common.Converters

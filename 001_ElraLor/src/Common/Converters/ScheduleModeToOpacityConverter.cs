@@ -1,3 +1,4 @@
+using ElraLor.Model;
 using System;
 using Xamarin.Forms;
 

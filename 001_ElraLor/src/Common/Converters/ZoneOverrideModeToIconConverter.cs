@@ -1,5 +1,7 @@
+using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 
 namespace ElraLor.Common.Converters
