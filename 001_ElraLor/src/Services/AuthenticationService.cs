@@ -71,10 +71,7 @@ namespace ElraLor.Services
                 if (account == null)
                     return new UserContext { IsLoggedOn = false };
 
-                var result = await _pca.AcquireTokenSilent(_settings.Scopes, account)
-                    .WithB2CAuthority(_settings.Authority)
-                    .ExecuteAsync();
-                return UpdateUserInfo(result);
+                return UpdateUserInfo(await Silent(account, false));
             }
             catch (MsalUiRequiredException)
             {
@@ -112,10 +109,7 @@ namespace ElraLor.Services
                 await Interactive(_settings.AuthorityEditProfile, account, Prompt.NoPrompt);
                 // The sign-in account keeps the profile of its own last token (the next edit and
                 // password reset open for its email): renew it, so that it stands as edited.
-                return UpdateUserInfo(await _pca.AcquireTokenSilent(_settings.Scopes, account)
-                    .WithB2CAuthority(_settings.Authority)
-                    .WithForceRefresh(true)
-                    .ExecuteAsync());
+                return UpdateUserInfo(await Silent(account, true));
             }
             catch (Exception ex)
             {
@@ -142,6 +136,14 @@ namespace ElraLor.Services
         {
             var accounts = await _pca.GetAccountsAsync(_settings.PolicySignUpSignIn);
             return accounts.FirstOrDefault();
+        }
+
+        private Task<AuthenticationResult> Silent(IAccount account, bool forceRefresh)
+        {
+            return _pca.AcquireTokenSilent(_settings.Scopes, account)
+                .WithB2CAuthority(_settings.Authority)
+                .WithForceRefresh(forceRefresh)
+                .ExecuteAsync();
         }
 
         private Task<AuthenticationResult> Interactive(string authority, IAccount account, Prompt prompt)

@@ -64,7 +64,7 @@ namespace ElraLor.Host
             }));
             DependencyService.RegisterSingleton<IMsalHttpClientFactory>(new PhoneNetwork());
             // Android's MSAL keeps its token cache on the phone; here it is a file in the phone's data.
-            var tokenCacheFile = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host.msal");
+            var tokenCacheFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ElraLor.Host.msal");
             // The file is read once: after that MSAL's own copy is the current one, and each change is written.
             var tokenCacheRead = false;
             DependencyService.RegisterSingleton<TokenCacheCallback>(access =>

@@ -32,7 +32,7 @@ namespace ElraLor.Host
             Id = PhoneBluetooth.IdOf(name);
             this.securityCode = securityCode;
             // A heater keeps its settings when the phone is closed: here a file in the phone's data.
-            savedFile = Path.Combine(Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)).FullName, "ElraLor.Host." + name + ".json");
+            savedFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ElraLor.Host." + name + ".json");
             if (File.Exists(savedFile))
             {
                 var saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(savedFile));
