@@ -40,7 +40,10 @@ namespace ElraLor.Common.Validation
 
             if (errors.Any())
             {
-                view.Effects.Add(new BorderEffect());
+                if (!view.Effects.Any(e => e is BorderEffect))
+                {
+                    view.Effects.Add(new BorderEffect());
+                }
             }
             else
             {
