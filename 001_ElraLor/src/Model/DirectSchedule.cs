@@ -82,7 +82,7 @@ namespace ElraLor.Model
 
         /// <summary>
         /// Period that follows the current one, wrapping from Sunday (6) to Monday (0). It depends
-        /// on CurrentPeriod and on today having at least one period.
+        /// on CurrentPeriod; a day with no periods moves on to the next day.
         /// </summary>
         public DirectSchedulePeriod NextPeriod
         {
@@ -100,7 +100,7 @@ namespace ElraLor.Model
                 DirectSchedulePeriod nextPeriod;
                 // Compares only start times, so both periods being the last of the day is the
                 // trigger for moving to the next day.
-                if (latestPeriodInCurrentDay.StartTime == CurrentPeriod.StartTime)
+                if (latestPeriodInCurrentDay == null || latestPeriodInCurrentDay.StartTime == CurrentPeriod?.StartTime)
                 {
                     // the current time is within the last period of the current day, 
                     // i.e. the current time is greater than the start time of it so it is the current period.
