@@ -164,7 +164,7 @@ namespace ElraLor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -254,7 +254,7 @@ namespace ElraLor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -341,7 +341,7 @@ namespace ElraLor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -420,7 +420,7 @@ namespace ElraLor.Services
                 }
 
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
