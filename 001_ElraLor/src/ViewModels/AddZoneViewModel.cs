@@ -362,14 +362,17 @@ namespace ElraLor.ViewModels
                                 Logger.LogEvent("Zone updated in cloud - updating cache", "ExecuteNextCommand", typeof(AddZoneViewModel).ToString());
 
                                 // The cache is read again after the cloud update rather than
-                                // reusing _existingZones. If the entry is missing, the fallback
-                                // empty list makes itemToEdit null and the next line throws. That
-                                // lands in the catch and counts as a failed rename, even though
-                                // the cloud already has the new name.
+                                // reusing _existingZones. If the list or this zone's entry is
+                                // missing, the renamed zone is added to the cached list.
                                 var _existingZoneList = await Akavache.BlobCache.LocalMachine.GetObject<System.Collections.Generic.List<DirectZone>>($"Zones{ZoneDetails.SiteId}")
                                     .Catch(Observable.Return(new System.Collections.Generic.List<DirectZone>()));
 
                                 var itemToEdit = _existingZoneList.FirstOrDefault(x => x.Id == ZoneDetails.Id);
+                                if (itemToEdit == null)
+                                {
+                                    itemToEdit = ZoneDetails;
+                                    _existingZoneList.Add(itemToEdit);
+                                }
                                 // Only the name is copied into the cached entry. An icon change
                                 // made while renaming is not written to the cache here.
                                 itemToEdit.ZoneName = ZoneDetails.ZoneName;
