@@ -170,10 +170,9 @@ namespace ElraLor.ViewModels
                 var navigation = Application.Current?.MainPage?.Navigation;
                 if (navigation != null)
                 {
-                    // Each pass pops the top modal page without animation; when the stack runs out
-                    // the resulting IndexOutOfRangeException is caught below and treated as the
-                    // normal end of clearing.
-                    for (var i = 0; i <= navigation.ModalStack.Count; i++)
+                    // Each pass pops the top modal page without animation, once for every modal
+                    // page present when clearing starts.
+                    for (var i = navigation.ModalStack.Count; i > 0; i--)
                     {
                         await Application.Current?.MainPage?.Navigation?.PopModalAsync(false);
                     }
@@ -380,7 +379,7 @@ namespace ElraLor.ViewModels
                 if (filterByZoneId)
                 {
                     var zone = cachedZones.FirstOrDefault(x => x.Id == zoneId);
-                    allAppliancesInSite = zone.DirectAppliances;
+                    allAppliancesInSite = zone?.DirectAppliances ?? new List<DirectAppliance>();
                 }
                 else
                 {
