@@ -5,6 +5,7 @@ using ElraLor.Model;
 using Prism.Navigation;
 using System;
 using System.Reactive.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -24,6 +25,7 @@ namespace ElraLor.ViewModels
         private bool _IsProxyVisible = false;
         private ElraLor.Common.Constants.DialogMessages _dialogMessages;
         private bool _IsStaticIPVisible = false;
+        private Task _cacheLoadTask = Task.FromResult(true);
         public ICommand HelpCommand { get; set; }
         public ICommand NextCommand { get; set; }
         public ICommand BackCommand { get; set; }
@@ -59,6 +61,8 @@ namespace ElraLor.ViewModels
         /// </summary>
         public async override void OnNavigatingTo(INavigationParameters parameters)
         {
+            var cacheLoadCompletion = new TaskCompletionSource<bool>();
+            _cacheLoadTask = cacheLoadCompletion.Task;
             try
             {
                 if (parameters.ContainsKey("loadFromCache"))
@@ -76,6 +80,10 @@ namespace ElraLor.ViewModels
             {
                 Logger.LogException(ex, "OnNavigatingTo", typeof(EditApplianceNetworkViewModel).ToString());
             }
+            finally
+            {
+                cacheLoadCompletion.TrySetResult(true);
+            }
         }
 
         /// <summary>
@@ -88,6 +96,8 @@ namespace ElraLor.ViewModels
             base.OnNavigatedTo(parameters);
             try
             {
+                await _cacheLoadTask;
+
                 // Called first so the proxy and static IP summaries match settings that
                 // OnNavigatingTo may have just loaded from cache.
                 UpdateStaticProxyDisplay();
