@@ -222,6 +222,7 @@ namespace ElraLor.ViewModels
             try
             {
                 SubscribeToMessages();
+                bool wasInDeleteMode = InDeleteMode;
 
                 // Results from the options popup act on SelectedNotification. That was set in
                 // ExecuteNotificationOptionsCommand before the popup opened, so it must not be
@@ -317,7 +318,7 @@ namespace ElraLor.ViewModels
 
                 // Picks up any notification that arrived while a dialog or popup was open and
                 // CanNavigate was false.
-                if (_RefreshAfterCurrentAction)
+                if (_RefreshAfterCurrentAction && !wasInDeleteMode)
                 {
                     GetNotifications(true);
                 }
@@ -412,7 +413,7 @@ namespace ElraLor.ViewModels
                     // old triggers a fetch. For example, a copy stored 25 hours ago is refetched,
                     // one stored 23 hours ago is not.
                     return force == true || elapsed > new TimeSpan(hours: 24, minutes: 0, seconds: 0);
-                }).Subscribe(notifications =>
+                }).Subscribe(notifications => Device.BeginInvokeOnMainThread(() =>
                 {
                     try
                     {
@@ -438,7 +439,7 @@ namespace ElraLor.ViewModels
 
                     }
 
-                }, err => HandleError(err, nameof(GetNotifications), typeof(NotificationsPageViewModel).ToString()));
+                }), err => HandleError(err, nameof(GetNotifications), typeof(NotificationsPageViewModel).ToString()));
         }
         public async Task<List<Notification>> GetNotificationsFromServer()
         {
