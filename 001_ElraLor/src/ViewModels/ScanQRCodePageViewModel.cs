@@ -37,12 +37,26 @@ namespace ElraLor.ViewModels
         }
 
         /// <summary>
-        /// The scanned text goes back as "qr_code". There is no CanNavigate guard here, so two
-        /// scans in a row could each call GoBackAsync.
+        /// The scanned text goes back as "qr_code". The CanNavigate guard lets only the first of
+        /// several scans in a row call GoBackAsync.
         /// </summary>
         private async void ExecuteScanCommand(ZXing.Result obj)
         {
-            var result = await NavigationService.GoBackAsync(new NavigationParameters { { "qr_code", obj.Text } });
+            if (!CanNavigate)
+                return;
+
+            CanNavigate = false;
+
+            try
+            {
+                var result = await NavigationService.GoBackAsync(new NavigationParameters { { "qr_code", obj.Text } });
+                if (result == null || !result.Success)
+                    CanNavigate = true;
+            }
+            catch (Exception)
+            {
+                CanNavigate = true;
+            }
         }
 
         private async void ExecuteBackCommand(object obj)
