@@ -705,13 +705,13 @@ namespace ElraLor.ViewModels
             foreach (var p in periodsForSelectedDayToCopy)
             {
                 // Fresh instances keep the imported schedule's objects out of this schedule.
-                // ScheduleId is still copied from the source period.
+                // ScheduleId is set to this schedule's id.
                 DirectSchedule.DirectSchedulePeriods.Add(
                 new DirectSchedulePeriod()
                 {
                     DayOfWeek = SelectedDay,
                     Mode = p.Mode,
-                    ScheduleId = p.ScheduleId,
+                    ScheduleId = DirectSchedule.Id,
                     StartTime = p.StartTime
                 });
             }
