@@ -341,15 +341,19 @@ namespace ElraLor.ViewModels
                                 var zone = zones.FirstOrDefault(x => x.Id == _ZoneId);
                                 // The cache is updated only after the API call succeeds, so a
                                 // failed request leaves the cached zones as they were.
-                                zone.DirectZoneSetting.ScheduleId = _SelectedSchedule.Id;
-                                zone.DirectZoneSetting.DirectSchedule = _SelectedSchedule;
+                                if (zone != null)
+                                {
+                                    zone.DirectZoneSetting.ScheduleId = _SelectedSchedule.Id;
+                                    zone.DirectZoneSetting.DirectSchedule = _SelectedSchedule;
+                                }
 
                                 // The whole list is written back under the same per-site key that
                                 // was read.
                                 await BlobCache.LocalMachine.InsertObject($"Zones{_SiteId}", zones);
 
                                 var navigationParams = new NavigationParameters();
-                                navigationParams.Add("selectedZone", zone);
+                                if (zone != null)
+                                    navigationParams.Add("selectedZone", zone);
                                 await NavigationService.GoBackAsync(navigationParams);
                             }
 
