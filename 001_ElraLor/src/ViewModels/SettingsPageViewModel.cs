@@ -124,7 +124,7 @@ namespace ElraLor.ViewModels
                     var user = BlobCache.LocalMachine.GetObject<User>("CurrentUser").Catch(Observable.Return(new User())).Wait();
                     UsersName = user.FullName;
                     UsersEmail = user.EmailAddress;
-                    UsersInitials = $"{user.FirstName.Substring(0, 1)}{user.LastName.Substring(0, 1)}";
+                    UsersInitials = $"{(string.IsNullOrEmpty(user.FirstName) ? string.Empty : user.FirstName.Substring(0, 1))}{(string.IsNullOrEmpty(user.LastName) ? string.Empty : user.LastName.Substring(0, 1))}";
                     // Seeds the badge from the last stored count (0 if none is stored), because
                     // count messages sent while the tab was inactive were not received.
                     UpdateNotificationBadgeVisibility(new UnreadNotificationCountMessage { UnreadNotifications = Preferences.Get("UnreadNotifications", 0) });
@@ -339,7 +339,7 @@ namespace ElraLor.ViewModels
                         cachedUser.FirstName = user.FirstName;
                         cachedUser.LastName = user.LastName;
                         cachedUser.EmailAddress = user.EmailAddress;
-                        UsersInitials = $"{user.FirstName.Substring(0, 1)}{user.LastName.Substring(0, 1)}";
+                        UsersInitials = $"{(string.IsNullOrEmpty(user.FirstName) ? string.Empty : user.FirstName.Substring(0, 1))}{(string.IsNullOrEmpty(user.LastName) ? string.Empty : user.LastName.Substring(0, 1))}";
 
                         // Re-cache the object
                         await BlobCache.LocalMachine.InsertObject("CurrentUser", cachedUser);
