@@ -476,17 +476,17 @@ namespace ElraLor.ViewModels
                     }
                     else
                     {
-                        // Pending invitations have no UserId, so they are matched by Email; this
-                        // removes that email from every site in the cache, not only user.SiteId.
+                        // Pending invitations have no UserId, so they are matched by Email; only
+                        // records for user.SiteId are removed.
                         if (String.IsNullOrEmpty(user.UserId))
                         {
-                            userList = userList.Where((x) => x.Email != user.Email).ToList(); // remove invitation
+                            userList = userList.Where((x) => !(x.SiteId == user.SiteId && x.Email == user.Email)).ToList(); // remove invitation
                         }
                         else
                         {
-                            // Matching on UserId alone removes that user's records for all sites
-                            // in the cache.
-                            userList = userList.Where((x) => x.UserId != user.UserId).ToList(); // delete user
+                            // Matching on UserId and SiteId removes only that user's record for
+                            // this site.
+                            userList = userList.Where((x) => !(x.SiteId == user.SiteId && x.UserId == user.UserId)).ToList(); // delete user
                         }
                     }
 
