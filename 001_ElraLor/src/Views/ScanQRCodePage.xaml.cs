@@ -31,6 +31,8 @@ namespace ElraLor.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            scannerView.OnScanResult -= ScannerView_OnScanResult;
+            scannerView.OnScanResult += ScannerView_OnScanResult;
             scannerView.IsScanning = true;
             scannerView.AutoFocus();
 
@@ -38,8 +40,8 @@ namespace ElraLor.Views
 
         protected override void OnDisappearing()
         {
-            // The handler is detached here but only attached in the constructor, so a page shown
-            // again will not report scans.
+            // The handler is detached here and attached again in OnAppearing, so a page shown
+            // again still reports scans.
             scannerView.OnScanResult -= ScannerView_OnScanResult;
             scannerView.IsScanning = false;
 
