@@ -78,7 +78,7 @@ namespace ElraLor.Droid
 
             // OneShot makes the intent usable only once. The fixed request code means each new
             // notification's intent stands in for the previous one's.
-            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var notificationBuilder = new Android.Support.V4.App.NotificationCompat.Builder(this, MainActivity.CHANNEL_ID)
               .SetSmallIcon(Resource.Drawable.ic_app_logo)
