@@ -49,9 +49,8 @@ namespace ElraLor.Droid.Renderers
 
                     if (button.Padding.HorizontalThickness > 0 || button.Padding.VerticalThickness > 0)
                     {
-                        // Unlike the entry renderer, this padding is passed as raw pixels with no
-                        // dp conversion.
-                        Control.SetPadding((int)button.Padding.Left, (int)button.Padding.Top, (int)button.Padding.Right, (int)button.Padding.Bottom);
+                        // As in the entry renderer, this padding is converted from dp to pixels.
+                        Control.SetPadding((int)Context.ToPixels(button.Padding.Left), (int)Context.ToPixels(button.Padding.Top), (int)Context.ToPixels(button.Padding.Right), (int)Context.ToPixels(button.Padding.Bottom));
                     }
                 }
 
