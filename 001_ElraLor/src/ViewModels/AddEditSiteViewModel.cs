@@ -366,7 +366,7 @@ namespace ElraLor.ViewModels
                         }
                     )
                   .Subscribe(
-                      timezones =>
+                      timezones => Device.BeginInvokeOnMainThread(() =>
                       {
                           // A positive id means a timezone was already chosen, as when loading a
                           // cached site. Zero, which includes a null TimeZoneId passed in from
@@ -436,7 +436,7 @@ namespace ElraLor.ViewModels
                           }
 
 
-                      },
+                      }),
                       err => HandleError(err, nameof(GetTimezones), this.GetType().ToString())
                   );
             }

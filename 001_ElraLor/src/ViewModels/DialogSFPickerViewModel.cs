@@ -534,7 +534,7 @@ namespace ElraLor.ViewModels
                         // while one cached 3 hours ago is only shown. The force argument is never
                         // set by the callers in this class, so only the age decides here.
                         return force == true || elapsed > new TimeSpan(24, 0, 0);
-                    }).Subscribe(timezones => {
+                    }).Subscribe(timezones => Device.BeginInvokeOnMainThread(() => {
                         // The cache holds the server's Timezone items, the shape AddEditSite reads
                         // under the same key; each becomes a ListItem with the Windows zone id in
                         // ExtraInfo. A null result gives an empty list rather than leaving the
@@ -566,7 +566,7 @@ namespace ElraLor.ViewModels
                         // This is cleared after each delivery. A second, fresher delivery briefly
                         // shows the older list first.
                         IsRefreshing = false;
-                    }, err => {
+                    }), err => {
                         // The flag must also be cleared on the error path, for example when there
                         // is no connection.
                         IsRefreshing = false;

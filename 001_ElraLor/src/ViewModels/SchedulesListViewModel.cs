@@ -193,7 +193,7 @@ namespace ElraLor.ViewModels
 					});
 
 			dataSource.Subscribe(
-				 siteschedules =>
+				 siteschedules => Device.BeginInvokeOnMainThread(() =>
 				  {
 					 // The spinner is cleared on the first emission, which is usually the cached
 					 // list, so it can stop before the server data arrives.
@@ -222,7 +222,7 @@ namespace ElraLor.ViewModels
 					  {
 						  Logger.LogException(ex, nameof(GetSchedulesForSites), typeof(SchedulesListViewModel).ToString(), "");
 					  }
-				  },
+				  }),
 				err => HandleError(err, nameof(GetSchedulesForSites), typeof(SchedulesListViewModel).ToString()));
 		}
 

@@ -218,7 +218,7 @@ namespace ElraLor.ViewModels
                         return force || elapsed > new TimeSpan(24, 0, 0);
                     })
                     .Subscribe(
-                        schedules =>
+                        schedules => Device.BeginInvokeOnMainThread(() =>
                         {
                             if (schedules != null)
                             {
@@ -270,7 +270,7 @@ namespace ElraLor.ViewModels
                             HasNoOtherSchedules = Schedules.Count < 1;
 
                             IsRefreshing = false;
-                        },
+                        }),
                         err =>
                         {
                             IsRefreshing = false;

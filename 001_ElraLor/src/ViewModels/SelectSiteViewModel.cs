@@ -268,7 +268,7 @@ namespace ElraLor.ViewModels
 
                         return fetch;
                     })
-                .Subscribe(sites =>
+                .Subscribe(sites => Device.BeginInvokeOnMainThread(() =>
                 {
                     // On a null result the list is cleared, but HasNoSites and ShowTitle keep
                     // whatever values they had before.
@@ -312,7 +312,7 @@ namespace ElraLor.ViewModels
                     // IsRefreshing is cleared on the first emission, which may come from the cache
                     // while a server fetch is still under way.
                     IsRefreshing = false;
-                },
+                }),
                 err =>
 				{
                     // Errors thrown by GetSitesFromServer, such as NoInternetException, arrive

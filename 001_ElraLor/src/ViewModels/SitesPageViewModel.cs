@@ -278,7 +278,7 @@ namespace ElraLor.ViewModels
                     
                                       }
                                       )
-                    .Subscribe(sites =>
+                    .Subscribe(sites => Device.BeginInvokeOnMainThread(() =>
                      {
                          HasNoSites = sites == null || sites.Count < 1;
 
@@ -295,7 +295,7 @@ namespace ElraLor.ViewModels
                              Sites = new ObservableCollection<DirectSite>();
                          }
 
-                     },
+                     }),
                      err => HandleError(err, nameof(GetSites), typeof(SitesPageViewModel).ToString()));
             }
             catch (Exception e)

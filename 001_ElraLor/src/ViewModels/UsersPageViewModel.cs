@@ -150,7 +150,7 @@ namespace ElraLor.ViewModels
             // This callback can run twice per call, once for cached data and once for fresh data,
             // so the flags below are recomputed on each emission.
             fromServer.Subscribe(
-            siteusers =>
+            siteusers => Device.BeginInvokeOnMainThread(() =>
             {
                 IsRefreshing = false;
                 UpdateListItems(siteusers);
@@ -189,7 +189,7 @@ namespace ElraLor.ViewModels
                     Logger.LogException(ex, "GetUsersForSites", typeof(UsersPageViewModel).ToString(), "");
                 }
 
-            }, err => HandleError(err, "GetUsersForSites", typeof(UsersPageViewModel).ToString()));
+            }), err => HandleError(err, "GetUsersForSites", typeof(UsersPageViewModel).ToString()));
         }
 
         public async Task<List<DirectSiteUser>> GetSiteUsersFromServer()
