@@ -14,8 +14,14 @@ namespace ElraLor.Tests
         {
             using var owner = Owner();
             var email = "guest-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
-            Invite(owner, email);
-            Assert.Contains(email + " | Invitation sent", owner.Screen);
+            Tap(owner, "ic_small_add");
+            owner.Wait("== DialogEmailAddressInput ==");
+            // Two different errors in a row, then a valid address: the error border goes.
+            owner.Do("type " + owner.Number("Email address") + " abc");
+            Assert.Contains("(error border)", owner.Do("type " + owner.Number("Email address") + " "));
+            Assert.DoesNotContain("(error border)", owner.Do("type " + owner.Number("Email address") + " " + email));
+            Tap(owner, "Send invite");
+            Assert.Contains(email + " | Invitation sent", owner.Wait("Invitation sent"));
         }
 
         // Job 11
@@ -27,6 +33,43 @@ namespace ElraLor.Tests
             Tap(owner, "ic_small_delete");
             Tap(owner, "Remove site access");
             owner.Wait("NO USERS");
+        }
+
+        // Job 11 on the Users page of all sites: an email invited to two sites, removed from one, stays on the other.
+        [Fact]
+        public void AnInvitationRemovedFromOneSiteStaysOnTheOther()
+        {
+            using var owner = Owner();
+            Invite(owner, "guest@example.com");
+            Invite(owner, "other@example.com");
+            foreach (var page in new[] { "SiteSettingsPage", "SiteOverviewPage", "SitesPage" })
+            {
+                owner.Do("back");
+                owner.Wait("== " + page + " ==");
+            }
+            Tap(owner, "ic_add_hub_white");
+            owner.Wait("== AddEditSite ==");
+            owner.Do("type " + owner.Number("Enter a site name") + " Cabin");
+            Tap(owner, "Create site");
+            Tap(owner, "DONE", "== AddSiteSuccess ==");
+            owner.Wait("== SiteOverviewPage ==");
+            owner.Do("back");
+            OpenSettings(owner);
+            Tap(owner, "Users");
+            Tap(owner, "ic_small_add", "== UsersPage ==");
+            Tap(owner, "Cabin |", "== SelectSite ==");
+            owner.Wait("== DialogEmailAddressInput ==");
+            owner.Do("type " + owner.Number("Email address") + " guest@example.com");
+            Tap(owner, "Send invite");
+            var home = Regex.Match(owner.Wait("-- Home --"), @"(?s)-- Home --((?!--).)*?guest@example\.com.*?\[(\d+)\] \(img ic_small_delete");
+            owner.Do("tap " + home.Groups[2].Value);
+            Tap(owner, "Remove site access", "to Home?");
+            for (int i = 0; i < 100 && Regex.IsMatch(owner.Do("screen"), @"(?s)-- Home --((?!--).)*guest@"); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.DoesNotMatch(@"(?s)-- Home --((?!--).)*guest@", owner.Screen);
+            Assert.Matches(@"(?s)-- Cabin --((?!--).)*guest@", owner.Screen);
         }
 
         // Job 12
@@ -185,9 +228,15 @@ namespace ElraLor.Tests
             owner.Wait("Invitation sent");
         }
 
-        static void OpenNotifications(PhoneDriver phone)
+        static void OpenSettings(PhoneDriver phone)
         {
             phone.Do("tap " + Regex.Match(phone.Screen, @"\[(\d+)\] \*?Settings").Groups[1].Value);
+            phone.Wait("== SettingsPage ==");
+        }
+
+        static void OpenNotifications(PhoneDriver phone)
+        {
+            OpenSettings(phone);
             Tap(phone, "Notifications", "== SettingsPage ==");
             phone.Wait("== NotificationsPage ==");
         }
