@@ -1,4 +1,4 @@
-// Jobs 40-43 and the offline popup while signed in: profile, password, account deletion, sign-out and signing in again.
+// The account and the offline popup while signed in: profile, password, account deletion, sign-out and signing in again.
 using System.Text.RegularExpressions;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Jobs 24 and 27-30: add an appliance by its ID and security code (typed or from the QR code), rename it,
+// Appliances: add an appliance by its ID and security code (typed or from the QR code), rename it,
 // move it or several to another zone, delete it. Each test uses its own simulated appliances (stubs/appliances.json).
 using System.IO;
 using System.Linq;
@@ -42,7 +42,7 @@ namespace ElraLor.Tests
             phone.Wait("Wi-Fi setup");
         }
 
-        // Jobs 27-30 first add appliances over Bluetooth (some 45 s each), so each is a class of its own: they run in parallel.
+        // The tests below first add appliances over Bluetooth (some 45 s each), so each is a class of its own: they run in parallel.
         public class Rename
         {
             [Fact]
@@ -141,7 +141,7 @@ namespace ElraLor.Tests
         }
 
         // From the site overview: the appliance added by its typed ID and PIN, its Wi-Fi set up over
-        // Bluetooth (job 25: the phone's network "Smith Home" of stubs/wifi.json), then put in the zone.
+        // Bluetooth (the phone's network "Smith Home" of stubs/wifi.json), then put in the zone.
         internal static void AddAppliance(PhoneDriver phone, string id, string pin, string name, string zone)
         {
             phone.Do("tap " + phone.Number("ic_add_to"));

@@ -1,5 +1,5 @@
-// Jobs 25 and 26: an appliance's Wi-Fi set up and changed over Bluetooth (the phone's radio and the simulated appliances).
-// Each job is its own class so the slow Bluetooth runs go in parallel; each uses its own appliance.
+// An appliance's Wi-Fi set up and changed over Bluetooth (the phone's radio and the simulated appliances).
+// Each test is its own class so the slow Bluetooth runs go in parallel; each uses its own appliance.
 using System;
 using ElraLor.Common.Utils;
 using Xunit;

@@ -1,4 +1,4 @@
-// The rules the jobs rest on: validation, unique names, the API client's error mapping, site time zones, the cache at start, dialog results.
+// The rules the app rests on: validation, unique names, the API client's error mapping, site time zones, the cache at start, dialog results.
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs 31-39: the Schedules tab (browse, create, edit periods, copy/import/reset a day, apply, overwrite, delete).
+// The Schedules tab (browse, create, edit periods, copy/import/reset a day, apply, overwrite, delete).
 using Xunit;
 
 namespace ElraLor.Tests
@@ -83,7 +83,7 @@ namespace ElraLor.Tests
             Assert.DoesNotContain("Old | Old plan", phone.Wait("Default 24h"));
         }
 
-        // The periods of a day (jobs 33-36 and the rules), a class of their own so they run beside the list jobs.
+        // The periods of a day and their rules, a class of their own so they run beside the list tests.
         public class Days
         {
             [Fact]

@@ -1,4 +1,4 @@
-// Job 1: sign up and sign in with Azure AD B2C (the stand-in cloud's sign-in pages).
+// Sign up and sign in with Azure AD B2C (the stand-in cloud's sign-in pages).
 using Xunit;
 
 namespace ElraLor.Tests

@@ -1,4 +1,4 @@
-// Jobs A1, A2, 2-8, 44 and 45: start and resume, terms, sites (browse, open, switch, add, edit, delete), app info and help.
+// Start and resume, terms, sites (browse, open, switch, add, edit, delete), app info and help.
 using System;
 using System.Linq;
 using Xunit;

@@ -1,4 +1,4 @@
-// Issue 2: the app starts on the stand-in phone; offline, the no-internet popup lies on top.
+// The app starts on the stand-in phone; offline, the no-internet popup lies on top.
 using Xunit;
 
 namespace ElraLor.Tests

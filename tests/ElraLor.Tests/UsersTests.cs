@@ -1,4 +1,4 @@
-// Jobs 9-14, A3-A5: site users, invitations, ownership, notifications and push, with two phones on one cloud.
+// Site users, invitations, ownership, notifications and push, with two phones on one cloud.
 using System;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -8,7 +8,6 @@ namespace ElraLor.Tests
 {
     public class UsersTests
     {
-        // Job 10
         [Fact]
         public void TheOwnerInvitesAnEmailAndSeesTheInvitationSent()
         {
@@ -24,7 +23,6 @@ namespace ElraLor.Tests
             Assert.Contains(email + " | Invitation sent", owner.Wait("Invitation sent"));
         }
 
-        // Job 11
         [Fact]
         public void TheOwnerCancelsAPendingInvitation()
         {
@@ -35,7 +33,7 @@ namespace ElraLor.Tests
             owner.Wait("NO USERS");
         }
 
-        // Job 11 on the Users page of all sites: an email invited to two sites, removed from one, stays on the other.
+        // On the Users page of all sites, an email invited to two sites, removed from one, stays on the other.
         [Fact]
         public void AnInvitationRemovedFromOneSiteStaysOnTheOther()
         {
@@ -72,7 +70,6 @@ namespace ElraLor.Tests
             Assert.Matches(@"(?s)-- Cabin --((?!--).)*guest@", owner.Screen);
         }
 
-        // Job 12
         [Fact]
         public void TheInvitedUserAcceptsOnTheSecondPhoneAndGetsTheSite()
         {
@@ -83,7 +80,6 @@ namespace ElraLor.Tests
             Assert.Contains("Home | 0 zones", second.Wait("== SitesPage =="));
         }
 
-        // Job 9
         [Fact]
         public void TheOwnerTransfersOwnershipToTheUserWhoAccepted()
         {
@@ -98,7 +94,6 @@ namespace ElraLor.Tests
             owner.Wait("== SitesPage ==");
         }
 
-        // Job 13
         [Fact]
         public void OpeningAnUnreadNotificationShowsItAndMarksItRead()
         {
@@ -113,7 +108,6 @@ namespace ElraLor.Tests
             Assert.DoesNotContain("app badge", phone.Screen);
         }
 
-        // Job 14
         [Fact]
         public void OneNotificationIsDeletedFromItsMenuThenTheRestBySelectAll()
         {
@@ -131,7 +125,7 @@ namespace ElraLor.Tests
             WaitGone(second, "Add your site");
         }
 
-        // A3, A4: the cloud only pushes to a registered handle
+        // The cloud only pushes to a registered handle
         [Fact]
         public void ThePushHandleIsRegisteredSoAPushFromTheCloudRaisesTheBadge()
         {
@@ -143,7 +137,7 @@ namespace ElraLor.Tests
             second.Wait("(app badge: 2)");
         }
 
-        // A5: the 403 path
+        // The 403 path
         [Fact]
         public void WhenTheOwnerRemovesTheUserWhileTheyViewTheSiteTheyAreSentBackToTheSites()
         {

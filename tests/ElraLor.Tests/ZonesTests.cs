@@ -1,4 +1,4 @@
-// Jobs 15-23: overrides, a zone's overview, temperatures, child lock, schedule, and adding, renaming and deleting zones.
+// Overrides, a zone's overview, temperatures, child lock, schedule, and adding, renaming and deleting zones.
 using System.Text.RegularExpressions;
 using Xunit;
 
