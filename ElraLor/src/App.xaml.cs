@@ -235,15 +235,15 @@ namespace ElraLor
 
                     // temp_circle is loaded a second time with a tint so the tinted variant is
                     // cached as well as the plain one loaded above.
-                    var shadesTask = ImageService.Instance
+                    var tintedTempCircle = ImageService.Instance
                                             ?.LoadCompiledResource("temp_circle");
 
-                    shadesTask.Transformations
+                    tintedTempCircle.Transformations
                                 .Add(new TintTransformation {
                                         EnableSolidColor = true,
                                         HexColor = "#FFFDFDFD"
                                     });
-                    shadesTask
+                    tintedTempCircle
                         ?.Preload();
 
                     ImageService.Instance
@@ -674,7 +674,7 @@ namespace ElraLor
             _signingOut = false;
         }
 
-        async Task RegisterTokenWithAzurePushNotificationServices(string pPnsHandel)
+        async Task RegisterTokenWithAzurePushNotificationServices(string newPnsHandle)
         {
             try
             {
@@ -694,14 +694,14 @@ namespace ElraLor
                     // Registration happens only when the platform handle has changed. The previous
                     // registration id is passed so the server can update that registration rather
                     // than add a new one.
-                    if (pnsHandle != pPnsHandel)
+                    if (pnsHandle != newPnsHandle)
                     {
-                        registrationId = await _apiService.RegisterForNotificationsAndGetRegistrationId(registrationId, pPnsHandel);
+                        registrationId = await _apiService.RegisterForNotificationsAndGetRegistrationId(registrationId, newPnsHandle);
 
                         // Both values are stored together, so the same handle arriving again skips
                         // the server call.
                         Preferences.Set("AzureNotificationToken", registrationId);
-                        Preferences.Set("pnsHandle", pPnsHandel);
+                        Preferences.Set("pnsHandle", newPnsHandle);
                     }
                 }
             }

@@ -40,13 +40,13 @@ namespace ElraLor.Droid.Renderers
             {
                 if (e.NewElement != null)
                 {
-                         List<View> z = GetAllChildViews(ViewGroup);
+                         List<View> childViews = GetAllChildViews(ViewGroup);
                          // SingleOrDefault throws if more than one BottomNavigationView is found,
                          // and the exception is logged. If none is found, bNav keeps its previous
                          // value.
-                         if (z.SingleOrDefault(x => x is BottomNavigationView) is BottomNavigationView namex)
+                         if (childViews.SingleOrDefault(x => x is BottomNavigationView) is BottomNavigationView bottomNavigationView)
                          {
-                             bNav = namex;
+                             bNav = bottomNavigationView;
                          }
                 }
 
@@ -170,26 +170,26 @@ namespace ElraLor.Droid.Renderers
 
             try
             {
-                var font = global::Android.Content.Res.Resources.System.Configuration.FontScale;
+                var fontScale = global::Android.Content.Res.Resources.System.Configuration.FontScale;
                 // At a font scale of 1.1 or below, every tab shows its label. Above it, for
                 // example at 1.15, only the selected tab's label is shown, so longer text still
                 // fits.
-                if (font <= 1.1)
+                if (fontScale <= 1.1)
                 {
                     // root ViewGroup of TabbedPage
-                    List<View> z = GetAllChildViews(ViewGroup);
-                    if (z.SingleOrDefault(x => x is BottomNavigationView) is BottomNavigationView namex)
+                    List<View> childViews = GetAllChildViews(ViewGroup);
+                    if (childViews.SingleOrDefault(x => x is BottomNavigationView) is BottomNavigationView bottomNavigationView)
                     {
-                        namex.LabelVisibilityMode = LabelVisibilityMode.LabelVisibilityLabeled;
+                        bottomNavigationView.LabelVisibilityMode = LabelVisibilityMode.LabelVisibilityLabeled;
                     }
                 }
                 else
                 {
                     // root ViewGroup of TabbedPage
-                    List<View> z = GetAllChildViews(ViewGroup);
-                    if (z.SingleOrDefault(x => x is BottomNavigationView) is BottomNavigationView namex)
+                    List<View> childViews = GetAllChildViews(ViewGroup);
+                    if (childViews.SingleOrDefault(x => x is BottomNavigationView) is BottomNavigationView bottomNavigationView)
                     {
-                        namex.LabelVisibilityMode = LabelVisibilityMode.LabelVisibilitySelected;
+                        bottomNavigationView.LabelVisibilityMode = LabelVisibilityMode.LabelVisibilitySelected;
                     }
                 }
             }
@@ -211,11 +211,11 @@ namespace ElraLor.Droid.Renderers
                 if (item.ItemId == 0)
 
                 {
-                    if (((MultiPage<Page>) Element)?.CurrentPage is NavigationPage)
+                    if (Element?.CurrentPage is NavigationPage)
                     {
                         // The pop happens only when pages are stacked above the root, for example
                         // a stack of 3 pops back to 1.
-                        if (((MultiPage<Page>) Element)?.CurrentPage?.Navigation?.NavigationStack?.Count > 1)
+                        if (Element?.CurrentPage?.Navigation?.NavigationStack?.Count > 1)
                         {
                             Element.CurrentPage.Navigation.PopToRootAsync();
                         }
@@ -242,10 +242,10 @@ namespace ElraLor.Droid.Renderers
             {
                 var child = vGroup.GetChildAt(i);
 
-                var viewYerp = new List<View> {child};
-                viewYerp.AddRange(GetAllChildViews(child));
+                var childAndDescendants = new List<View> {child};
+                childAndDescendants.AddRange(GetAllChildViews(child));
 
-                result.AddRange(viewYerp);
+                result.AddRange(childAndDescendants);
             }
 
             // Leaf children are added twice, once directly and once from the recursion. For a

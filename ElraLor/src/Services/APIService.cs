@@ -85,20 +85,20 @@ namespace ElraLor.Services
 
         public async Task<bool> RemoveUserFromSite(DirectSiteUser user)
         {
-            string emp = JsonConvert.SerializeObject(user);
-            return await _client.PostSecureAsync<bool>("/api/DirectSite/RemoveUserFromSite", emp);
+            string jsonBody = JsonConvert.SerializeObject(user);
+            return await _client.PostSecureAsync<bool>("/api/DirectSite/RemoveUserFromSite", jsonBody);
         }
 
         public async Task<int> InviteUserToSite(DirectSiteInvitation invite)
         {
-            string emp = JsonConvert.SerializeObject(invite);
-            return await _client.PostSecureAsync<int>("/api/DirectSite/InviteUserToSite", emp);
+            string jsonBody = JsonConvert.SerializeObject(invite);
+            return await _client.PostSecureAsync<int>("/api/DirectSite/InviteUserToSite", jsonBody);
         }
 
         public async Task<int> RespondToSiteInvite(DirectSiteInvitationResponse invResponse)
         {
-            string emp = JsonConvert.SerializeObject(invResponse);
-            return await _client.PostSecureAsync<int>("/api/DirectSite/AcceptRejectInvitationToSite", emp);
+            string jsonBody = JsonConvert.SerializeObject(invResponse);
+            return await _client.PostSecureAsync<int>("/api/DirectSite/AcceptRejectInvitationToSite", jsonBody);
         }
 
         public async Task<List<DirectSiteUser>> GetAllUsersForSites()
@@ -126,45 +126,45 @@ namespace ElraLor.Services
             // Newtonsoft serializes a bare string as a JSON string literal, so an id abc is sent
             // as "abc" with the quotes, not as raw text. The other single-string bodies in this
             // class follow the same rule.
-            string emp = JsonConvert.SerializeObject(notificationID);
-            await _client.PostSecureAsyncNoRes("/api/Notification/MarkNotificationAsRead", emp);
+            string jsonBody = JsonConvert.SerializeObject(notificationID);
+            await _client.PostSecureAsyncNoRes("/api/Notification/MarkNotificationAsRead", jsonBody);
         }
 
         public async Task DeleteNotification(string notificationID)
         {
-            string emp = JsonConvert.SerializeObject(notificationID);
-            await _client.PostSecureAsyncNoRes("/api/Notification/DeleteInAppNotification", emp);
+            string jsonBody = JsonConvert.SerializeObject(notificationID);
+            await _client.PostSecureAsyncNoRes("/api/Notification/DeleteInAppNotification", jsonBody);
         }
 
         public async Task DeleteMultipleNotifications(List<string> notificationIds)
         {
             // Sent as a JSON array, for example ["a","b"]. An empty list is sent as [].
-            string emp = JsonConvert.SerializeObject(notificationIds);
-            await _client.PostSecureAsyncNoRes("/api/Notification/DeleteInAppNotifications", emp);
+            string jsonBody = JsonConvert.SerializeObject(notificationIds);
+            await _client.PostSecureAsyncNoRes("/api/Notification/DeleteInAppNotifications", jsonBody);
         }
 
         public async Task<string> RegisterForNotificationsAndGetRegistrationId(string registrationId, string pnsHandle)
         {
-            string emp = JsonConvert.SerializeObject(new RegisterNotificationRequest { RegistrationId = registrationId, PnsHandle = pnsHandle });
-            return await _client.PostSecureAsync<string>("/api/Notification/RegisterForNotificationsAndGetRegistrationId", emp);
+            string jsonBody = JsonConvert.SerializeObject(new RegisterNotificationRequest { RegistrationId = registrationId, PnsHandle = pnsHandle });
+            return await _client.PostSecureAsync<string>("/api/Notification/RegisterForNotificationsAndGetRegistrationId", jsonBody);
         }
 
         public async Task UnregisterFromNotificationsByRegistrationId(string pnsHandle)
         {
-            string emp = JsonConvert.SerializeObject(pnsHandle);
-            await _client.PostSecureAsync<HttpResponseMessage>("/api/Notification/UnregisterFromNotificationsByRegistrationId", emp);
+            string jsonBody = JsonConvert.SerializeObject(pnsHandle);
+            await _client.PostSecureAsync<HttpResponseMessage>("/api/Notification/UnregisterFromNotificationsByRegistrationId", jsonBody);
         }
 
         public async Task<DirectZone> CreateZone(AddZoneRequest zoneToAdd)
         {
-            string emp = JsonConvert.SerializeObject(zoneToAdd);
-            return await _client.PostSecureAsync<DirectZone>("/api/DirectZones/CreateNewZone", emp);
+            string jsonBody = JsonConvert.SerializeObject(zoneToAdd);
+            return await _client.PostSecureAsync<DirectZone>("/api/DirectZones/CreateNewZone", jsonBody);
         }
 
         public async Task<DirectSite> CreateSite(AddSiteRequest siteToAdd)
         {
-            string emp = JsonConvert.SerializeObject(siteToAdd);
-            return await _client.PostSecureAsync<DirectSite>("/api/DirectSite/CreateNewSite", emp);
+            string jsonBody = JsonConvert.SerializeObject(siteToAdd);
+            return await _client.PostSecureAsync<DirectSite>("/api/DirectSite/CreateNewSite", jsonBody);
         }
 
         public async Task<DirectApplianceCommandResponse> ApplySiteOverride(SiteOverrideRequest siteOverrideRequest)
@@ -176,8 +176,8 @@ namespace ElraLor.Services
             if (siteOverrideRequest.OverrideDateTo.HasValue)
                 siteOverrideRequest.OverrideDateTo = App.GetUtcDateTimeForSiteTimeZone(siteOverrideRequest.OverrideDateTo.Value);
 
-            string emp = JsonConvert.SerializeObject(siteOverrideRequest);
-            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectSite/UpdateSiteMode", emp);
+            string jsonBody = JsonConvert.SerializeObject(siteOverrideRequest);
+            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectSite/UpdateSiteMode", jsonBody);
         }
 
         public async Task<DirectApplianceCommandResponse> ApplyZoneOverride(ZoneOverrideRequest zoneOverrideRequest)
@@ -188,26 +188,26 @@ namespace ElraLor.Services
             if (zoneOverrideRequest.OverrideDateTo.HasValue)
                 zoneOverrideRequest.OverrideDateTo = App.GetUtcDateTimeForSiteTimeZone(zoneOverrideRequest.OverrideDateTo.Value);
 
-            string emp = JsonConvert.SerializeObject(zoneOverrideRequest);
-            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneMode", emp);
+            string jsonBody = JsonConvert.SerializeObject(zoneOverrideRequest);
+            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneMode", jsonBody);
         }
 
         public async Task<DirectApplianceCommandResponse> UpdateZoneComfortTemperature(UpdateZoneTempRequest zoneTempRequest)
         {
-            string emp = JsonConvert.SerializeObject(zoneTempRequest);
-            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneComfortTemperature", emp);
+            string jsonBody = JsonConvert.SerializeObject(zoneTempRequest);
+            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneComfortTemperature", jsonBody);
         }
 
         public async Task<DirectApplianceCommandResponse> UpdateZoneEcoTemperature(UpdateZoneTempRequest zoneTempRequest)
         {
-            string emp = JsonConvert.SerializeObject(zoneTempRequest);
-            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneEcoTemperature", emp);
+            string jsonBody = JsonConvert.SerializeObject(zoneTempRequest);
+            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneEcoTemperature", jsonBody);
         }
 
         public async Task<DirectApplianceCommandResponse> UpdateZoneLock(UpdateZoneLockRequest zoneLockRequest)
         {
-            string emp = JsonConvert.SerializeObject(zoneLockRequest);
-            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneLock", emp);
+            string jsonBody = JsonConvert.SerializeObject(zoneLockRequest);
+            return await _client.PostSecureAsync<DirectApplianceCommandResponse>("/api/DirectZones/UpdateZoneLock", jsonBody);
         }
 
         public async Task<DirectZone> GetZone(Guid siteId, Guid zoneId)

@@ -213,9 +213,9 @@ namespace ElraLor.ViewModels
                         // "ApplianceBLENetworkSettings" key.
                         await BlobCache.InMemory.InsertObject<ApplianceNetworkSettings>("ApplianceBLENetworkSettings", ApplianceNetworkSettings);
 
-                        var parameterss = new NavigationParameters();
-                        parameterss.Add("connectToApplianceDialogType", ConnectToApplianceDialogType.BLEWriteCharacteristics);
-                        await NavigationService.NavigateAsync("DialogConnectingToAppliance", parameterss);
+                        var connectParams = new NavigationParameters();
+                        connectParams.Add("connectToApplianceDialogType", ConnectToApplianceDialogType.BLEWriteCharacteristics);
+                        await NavigationService.NavigateAsync("DialogConnectingToAppliance", connectParams);
                     }
                     finally
                     {

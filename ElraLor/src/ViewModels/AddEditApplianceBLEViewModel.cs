@@ -89,8 +89,8 @@ namespace ElraLor.ViewModels
                         //if the app cannot turn it on, display a dialog that says please enable location services from outside of this app
                         if (Device.RuntimePlatform == "Android")
                         {
-                            var ls = DependencyService.Get<ILocationService>();
-                            var enabled = ls.IsGlobalLocationServiceEnabled();
+                            var locationService = DependencyService.Get<ILocationService>();
+                            var enabled = locationService.IsGlobalLocationServiceEnabled();
                             var permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
                             var appLocationServicesEnabled = permissionStatus == PermissionStatus.Granted;
                             // If either the device-wide location setting or the app's Location
@@ -352,14 +352,14 @@ namespace ElraLor.ViewModels
                 {
                     if (Device.RuntimePlatform == "Android")
                     {
-                        var ls = DependencyService.Get<ILocationService>();
-                        var enabled = ls.IsGlobalLocationServiceEnabled();
+                        var locationService = DependencyService.Get<ILocationService>();
+                        var enabled = locationService.IsGlobalLocationServiceEnabled();
                         // If location services are off, this only asks the platform to enable them
                         // and the user stays on step 0. They must tap again so the permission
                         // check below can run.
                         if (enabled == false)
                         {
-                            var enableResult = ls.EnableLocationService();
+                            var enableResult = locationService.EnableLocationService();
                         }
                         else
                         {

@@ -128,16 +128,16 @@ namespace ElraLor.ViewModels
 
                             if (cachedZones != null)
                             {
-                                var updatedCache = cachedZones.FirstOrDefault(x => x.Id == SelectedZone.Id);
+                                var cachedZone = cachedZones.FirstOrDefault(x => x.Id == SelectedZone.Id);
 
-                                if (updatedCache != null)
+                                if (cachedZone != null)
                                 {
-                                    if (updatedCache.DirectZoneSetting != null)
+                                    if (cachedZone.DirectZoneSetting != null)
                                     {
                                         if (_UpdateTemperatureMode == UpdateTemperatureMode.Eco)
-                                            updatedCache.DirectZoneSetting.EcoTemp = (short)temperature;
+                                            cachedZone.DirectZoneSetting.EcoTemp = (short)temperature;
                                         else if (_UpdateTemperatureMode == UpdateTemperatureMode.Comfort)
-                                            updatedCache.DirectZoneSetting.ComfortTemp = (short)temperature;
+                                            cachedZone.DirectZoneSetting.ComfortTemp = (short)temperature;
                                     }
                                     // The cache is rewritten only when the zone is found, even if
                                     // it has no settings to change, and always after the API call
@@ -149,7 +149,7 @@ namespace ElraLor.ViewModels
                                 // "selectedZone", so the previous page must handle a null zone.
                                 NavigationParameters param = new NavigationParameters
                                     {
-                                        { "selectedZone", updatedCache }
+                                        { "selectedZone", cachedZone }
                                     };
 
                                 await NavigationService.GoBackAsync(param);

@@ -328,13 +328,13 @@ namespace ElraLor.ViewModels
                             var sites = await Observable.Catch<List<DirectSite>>(Akavache.BlobCache.LocalMachine.GetObject<List<DirectSite>>("Sites"),
                                 Observable.Return(new List<DirectSite>()));
 
-                            var sitevm = sites.FirstOrDefault(h => h.Id == SelectedSite.Id);
-                            if (sitevm != null)
+                            var cachedSite = sites.FirstOrDefault(h => h.Id == SelectedSite.Id);
+                            if (cachedSite != null)
                             {
                                 // The current user hands ownership away, so their own copy of the
                                 // site drops to Secondary and records the new primary's email.
-                                sitevm.RoleName = "Secondary";
-                                sitevm.PrimaryUserEmail = SelectedUser.Email;
+                                cachedSite.RoleName = "Secondary";
+                                cachedSite.PrimaryUserEmail = SelectedUser.Email;
                             }
                             _ = await Akavache.BlobCache.LocalMachine.InsertObject("Sites", sites);
 
@@ -347,13 +347,13 @@ namespace ElraLor.ViewModels
                             // here.
                             siteusers = siteusers.Where(x => x.SiteId == SelectedSite.Id && !x.IsPendingInvitation).ToList();
                             // update secondary to primary
-                            var sund = siteusers.Where(x => x.SiteId == SelectedSite.Id);
-                            var primaryuser = sund.FirstOrDefault(x => x.RoleName == "Primary");
+                            var selectedSiteUsers = siteusers.Where(x => x.SiteId == SelectedSite.Id);
+                            var primaryuser = selectedSiteUsers.FirstOrDefault(x => x.RoleName == "Primary");
                             // The user to promote is matched by comparing Guid.ToString() text
                             // with UserId. That is the lowercase hyphenated form, so a UserId
                             // stored in another case or format finds no match and nobody is
                             // promoted.
-                            var secondaryuser = sund.FirstOrDefault(x => (x.UserId == newRequest.ToUserId.ToString()));
+                            var secondaryuser = selectedSiteUsers.FirstOrDefault(x => (x.UserId == newRequest.ToUserId.ToString()));
 
                             // The role swap applies only to the cached copies, so the lists agree
                             // with the server without a fresh load.

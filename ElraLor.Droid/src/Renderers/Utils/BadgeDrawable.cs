@@ -95,10 +95,10 @@ namespace ElraLor.Droid.Renderers.Utils
         private static int GetId(Type type, string propertyName)
         {
             var fieldInfos = type.GetFields();
-            var idname = (from p in fieldInfos select p).FirstOrDefault(p => p.Name == propertyName);
-            if (idname != null)
+            var field = (from p in fieldInfos select p).FirstOrDefault(p => p.Name == propertyName);
+            if (field != null)
             {
-                return (int)(idname.GetValue(type));
+                return (int)(field.GetValue(type));
             }
             else
                 return 0;
