@@ -20,12 +20,11 @@ namespace ElraLor.Droid.DependancyObjects
 				var inputMethodManager = MainActivity.Instance.GetSystemService(Android.Content.Context.InputMethodService) as Android.Views.InputMethods.InputMethodManager;
 				if (inputMethodManager != null && current != null)
 				{
-					var activity = current;
 					// No focused view gives a null token, and the hide call then has no effect.
-					var token = activity.CurrentFocus?.WindowToken;
+					var token = current.CurrentFocus?.WindowToken;
 					inputMethodManager.HideSoftInputFromWindow(token, Android.Views.InputMethods.HideSoftInputFlags.None);
 
-					activity.Window.DecorView.ClearFocus();
+					current.Window.DecorView.ClearFocus();
 				}
 			}
 			catch (Exception ex)

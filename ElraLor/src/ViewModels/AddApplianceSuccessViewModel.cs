@@ -44,8 +44,7 @@ namespace ElraLor.ViewModels
             try
             {
                 // Preloads the circle graphic; a null image service just skips the preload.
-                var healthGraphics = FFImageLoading.ImageService.Instance?.LoadCompiledResource("temp_circle");
-                healthGraphics?.Preload();
+                FFImageLoading.ImageService.Instance?.LoadCompiledResource("temp_circle")?.Preload();
 
                 if (parameters.ContainsKey("applianceAdded"))
                 {

@@ -348,12 +348,10 @@ namespace ElraLor.ViewModels
         {
             try
             {
-                var cahceObs = BlobCache.LocalMachine;
-
                 // GetAndFetchLatest can deliver twice: once from the cache and again after the
                 // server fetch. The subscriber below may therefore run twice and overwrite
                 // SiteDetails' timezone fields with the same selection.
-                cahceObs.GetAndFetchLatest(
+                BlobCache.LocalMachine.GetAndFetchLatest(
                         CacheKeys.Timezones,
                         () => GetTimezonesFromServer(),
                         offset =>
@@ -566,8 +564,7 @@ namespace ElraLor.ViewModels
                     if (SiteDetails.ValidateProperty(nameof(SiteDetails.Name)))
                     {
                         // detect site name duplicate
-                        var sitesBlobCache = BlobCache.LocalMachine.GetObject<List<DirectSite>>(string.Format(CacheKeys.Sites)).Catch(Observable.Return(new List<DirectSite>()));
-                        List<DirectSite> sitesList = await sitesBlobCache;
+                        List<DirectSite> sitesList = await BlobCache.LocalMachine.GetObject<List<DirectSite>>(string.Format(CacheKeys.Sites)).Catch(Observable.Return(new List<DirectSite>()));
 
                         if(sitesList == null)
                             sitesList = new List<DirectSite>();
@@ -730,8 +727,7 @@ namespace ElraLor.ViewModels
                     var currentUser = BlobCache.LocalMachine.GetObject<User>(CacheKeys.CurrentUser).Catch(Observable.Return(new User())).Wait();
 
 
-                    var sitesBlobCache = BlobCache.LocalMachine.GetObject<List<DirectSite>>(string.Format(CacheKeys.Sites)).Catch(Observable.Return(new List<DirectSite>()));
-                    List<DirectSite> sitesList = await sitesBlobCache;
+                    List<DirectSite> sitesList = await BlobCache.LocalMachine.GetObject<List<DirectSite>>(string.Format(CacheKeys.Sites)).Catch(Observable.Return(new List<DirectSite>()));
 
                     if (sitesList == null)
                         sitesList = new List<DirectSite>();
@@ -793,8 +789,7 @@ namespace ElraLor.ViewModels
 
                 Logger.LogEvent($"Site updated", nameof(RenameSite), this.GetType().ToString());
 
-                var sitesBlobCache = BlobCache.LocalMachine.GetObject<List<DirectSite>>(string.Format(CacheKeys.Sites)).Catch(Observable.Return(new List<DirectSite>()));
-                List<DirectSite> sitesList = await sitesBlobCache;
+                List<DirectSite> sitesList = await BlobCache.LocalMachine.GetObject<List<DirectSite>>(string.Format(CacheKeys.Sites)).Catch(Observable.Return(new List<DirectSite>()));
 
                 var updatedSite = sitesList.FirstOrDefault(h => h.Id == SiteDetails.Id);
 

@@ -186,7 +186,7 @@ namespace ElraLor.ViewModels
                 {
                     CanNavigate = false;
 
-                    DialogMessage dialogMessage = (DialogMessage)parameters.GetValue<DialogMessage>("message");
+                    DialogMessage dialogMessage = parameters.GetValue<DialogMessage>("message");
                     string result = dialogMessage.Result;
 
                     if(dialogMessage.Title == _dialogMessages.ConfirmCancel.Title)

@@ -107,8 +107,7 @@ namespace ElraLor.ViewModels
 
                     // Cache read errors, including a missing key, fall back to an empty list, so
                     // the empty-state flag is set rather than an exception thrown.
-                    var notificationsSubject = BlobCache.LocalMachine.GetObject<ObservableCollection<Notification>>("Notifications").Catch(Observable.Return(new ObservableCollection<Notification>()));
-                    var notifications = await notificationsSubject;
+                    var notifications = await BlobCache.LocalMachine.GetObject<ObservableCollection<Notification>>("Notifications").Catch(Observable.Return(new ObservableCollection<Notification>()));
 
                     if (notifications == null)
                         notifications = new ObservableCollection<Notification>();
@@ -337,8 +336,7 @@ namespace ElraLor.ViewModels
         {
             try
             {
-                var userSubject = BlobCache.LocalMachine.GetObject<User>("CurrentUser").Catch(Observable.Return(new User()));
-                var user = await userSubject;
+                var user = await BlobCache.LocalMachine.GetObject<User>("CurrentUser").Catch(Observable.Return(new User()));
 
                 // SiteId comes from the notification the popup was opened for. If the cached user
                 // cannot be read, an empty User is used instead, so its Id is sent as is.
@@ -473,8 +471,7 @@ namespace ElraLor.ViewModels
 
                         // Update cache
 
-                        var notificationsSubject = BlobCache.LocalMachine.GetObject<List<Notification>>("Notifications").Catch(Observable.Return(new List<Notification>()));
-                        var notifications = await notificationsSubject;
+                        var notifications = await BlobCache.LocalMachine.GetObject<List<Notification>>("Notifications").Catch(Observable.Return(new List<Notification>()));
 
                         var notification = notifications.FirstOrDefault(x => x.Id == SelectedNotification.Id);
 
@@ -654,8 +651,7 @@ namespace ElraLor.ViewModels
                         await _apiService.DeleteNotification(SelectedNotification.Id);
                         Logger.LogEvent("Notification deleted in cloud - updating cache", "DeleteNotification", typeof(NotificationsPageViewModel).ToString());
 
-                        var notificationsSubject = BlobCache.LocalMachine.GetObject<List<Notification>>("Notifications").Catch(Observable.Return(new List<Notification>()));
-                        var notifications = await notificationsSubject;
+                        var notifications = await BlobCache.LocalMachine.GetObject<List<Notification>>("Notifications").Catch(Observable.Return(new List<Notification>()));
 
                         // Filtering the cached list by Id keeps the cache in line with the server.
                         // The cached objects are separate instances from the bound ones, so Remove
@@ -843,8 +839,7 @@ namespace ElraLor.ViewModels
                             Logger.LogEvent("Notifications deleted in cloud - updating cache", "DeleteAllSelected", typeof(NotificationsPageViewModel).ToString());
 
 
-                            var notificationsSubject = BlobCache.LocalMachine.GetObject<List<Notification>>("Notifications").Catch(Observable.Return(new List<Notification>()));
-                            var allNotifications = await notificationsSubject;
+                            var allNotifications = await BlobCache.LocalMachine.GetObject<List<Notification>>("Notifications").Catch(Observable.Return(new List<Notification>()));
                             // Removes the deleted Ids from the cached copy so a later cached
                             // emission does not bring them back.
                             allNotifications.RemoveAll(x => selectedNotificationIds.Contains(x.Id));

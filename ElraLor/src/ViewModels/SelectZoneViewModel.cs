@@ -293,11 +293,10 @@ namespace ElraLor.ViewModels
         {
             try
             {
-                var b = Akavache.BlobCache.LocalMachine;
                 // GetAndFetchLatest can call the subscriber twice, once with the cached list and
                 // again with the server result. Each call rebuilds Zones, so the subscriber must
                 // stay safe to repeat.
-                b.GetAndFetchLatest<List<DirectZone>>($"Zones{_SiteId}", async () => await GetZonesAndAppliancesFromServer(),
+                Akavache.BlobCache.LocalMachine.GetAndFetchLatest<List<DirectZone>>($"Zones{_SiteId}", async () => await GetZonesAndAppliancesFromServer(),
                      offset =>
                      {
                          TimeSpan elapsed = DateTimeOffset.Now - offset;
@@ -411,9 +410,8 @@ namespace ElraLor.ViewModels
                                 {
                                     if (await MoveAppliances())
                                     {
-                                        NavigationParameters add = new NavigationParameters();
-                                        add.Add("zoneName", _SelectedZone.ZoneName);
-                                        var param = add;
+                                        NavigationParameters param = new NavigationParameters();
+                                        param.Add("zoneName", _SelectedZone.ZoneName);
                                         // The success page wording depends on how many appliances
                                         // were moved.
                                         if (_SelectedAppliances.Count > 1)
@@ -455,11 +453,10 @@ namespace ElraLor.ViewModels
                                         // new zone, which is why a separate message is shown.
                                         if (await DeleteZone())
                                         {
-                                            NavigationParameters add = new NavigationParameters();
-                                            add.Add("zoneName", _SelectedZone.ZoneName);
-                                            add.Add("siteId", _SelectedZone.SiteId);
-                                            add.Add("moveApplianceSuccessMode", MoveApplianceSuccessPageType.ZoneDeletedAppliancesMoved);
-                                            var param = add;
+                                            NavigationParameters param = new NavigationParameters();
+                                            param.Add("zoneName", _SelectedZone.ZoneName);
+                                            param.Add("siteId", _SelectedZone.SiteId);
+                                            param.Add("moveApplianceSuccessMode", MoveApplianceSuccessPageType.ZoneDeletedAppliancesMoved);
                                             await NavigationService.NavigateAsync("MoveApplianceSuccess", param);
                                         }
                                         else
@@ -544,9 +541,9 @@ namespace ElraLor.ViewModels
 
                 foreach (var id in _SelectedAppliances)
                 {
-                    var a = oldZone.DirectAppliances.FirstOrDefault(x => x.Id == id);
-                    a.ZoneId = newZone.Id;
-                    a.ZoneName = newZone.ZoneName;
+                    var appliance = oldZone.DirectAppliances.FirstOrDefault(x => x.Id == id);
+                    appliance.ZoneId = newZone.Id;
+                    appliance.ZoneName = newZone.ZoneName;
                 }
 
                 // Appliances are copied to the new zone before they are filtered out of the old

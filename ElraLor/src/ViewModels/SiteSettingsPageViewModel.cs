@@ -323,20 +323,18 @@ namespace ElraLor.ViewModels
                         /// 
                         Logger.LogEvent("Site removed from cloud - updating cache", "RemoveSite", typeof(SiteSettingsPageViewModel).ToString());
 
-                        var obs = await BlobCache.LocalMachine.GetObject<List<DirectSite>>("Sites")
+                        var sites = await BlobCache.LocalMachine.GetObject<List<DirectSite>>("Sites")
                                     .Catch(Observable.Return(new List<DirectSite>())); 
 
-                        var sites = obs;
                         // Drop the deleted site from the cached "Sites" list. If the key is
                         // missing or unreadable, the Catch above yields an empty list, so an empty
                         // list is written back rather than the step failing.
                         sites = sites.Where(x => x.Id != SelectedSite.Id).ToList();
                         await BlobCache.LocalMachine.InsertObject("Sites", sites);
 
-                        var obs1 = await BlobCache.LocalMachine.GetObject<List<DirectSiteUser>>("SiteUsers")
+                        var users = await BlobCache.LocalMachine.GetObject<List<DirectSiteUser>>("SiteUsers")
                                     .Catch(Observable.Return(new List<DirectSiteUser>()));
 
-                        var users = obs1; 
                         // Users and schedules are cached in shared lists across all sites. Only
                         // entries whose SiteId matches the deleted site are removed; other sites'
                         // data is written back unchanged.
@@ -347,10 +345,9 @@ namespace ElraLor.ViewModels
                         // invalidated instead of being filtered.
                         await BlobCache.LocalMachine.InvalidateObject<List<DirectZone>>($"Zones{SelectedSite.Id}");
 
-                        var obs2 = await BlobCache.LocalMachine.GetObject<List<DirectSchedule>>("Schedules")
+                        var schedules = await BlobCache.LocalMachine.GetObject<List<DirectSchedule>>("Schedules")
                                     .Catch(Observable.Return(new List<DirectSchedule>()));
 
-                        var schedules = obs2;
                         schedules = schedules.Where(x => x.SiteId != SelectedSite.Id).ToList();
                         await BlobCache.LocalMachine.InsertObject("Schedules", schedules);
 

@@ -17,7 +17,7 @@ namespace ElraLor.Views
             {
                 // Warms the cache for the background image the XAML draws; failure only loses the
                 // preload.
-                var test = FFImageLoading.ImageService.Instance?.LoadCompiledResource("bg_solid")?.Preload();
+                FFImageLoading.ImageService.Instance?.LoadCompiledResource("bg_solid")?.Preload();
             }
             catch (Exception ex)
             {

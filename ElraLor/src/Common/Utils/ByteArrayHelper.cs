@@ -124,8 +124,7 @@ namespace ElraLor.Common.Utils
             string result;
             try
             {
-                var data = bytes;
-                if (data == null || data.Length == 0)
+                if (bytes == null || bytes.Length == 0)
                 {
                     result = string.Empty;
                 }
@@ -133,7 +132,7 @@ namespace ElraLor.Common.Utils
                 {
                     // Only trailing NUL bytes are trimmed. A NUL in the middle stays in the
                     // string.
-                    result = Encoding.UTF8.GetString(data).TrimEnd('\0');
+                    result = Encoding.UTF8.GetString(bytes).TrimEnd('\0');
                 }
             }
             catch (Exception ex)
