@@ -105,10 +105,10 @@ namespace ElraLor.Model
                     // the current time is within the last period of the current day, 
                     // i.e. the current time is greater than the start time of it so it is the current period.
                     // Get the first period of the next day.
-                    if (dayOfWeek != 6)
+                    if (dayOfWeek != (int)Common.Constants.Days.Sunday)
                         nextPeriod = DirectSchedulePeriods.Where(x => x.DayOfWeek == dayOfWeek + 1).OrderBy(x => x.StartTime).FirstOrDefault();
                     else
-                        nextPeriod = DirectSchedulePeriods.Where(x => x.DayOfWeek == 0).OrderBy(x => x.StartTime).FirstOrDefault();
+                        nextPeriod = DirectSchedulePeriods.Where(x => x.DayOfWeek == (short)Common.Constants.Days.Monday).OrderBy(x => x.StartTime).FirstOrDefault();
                 }
                 else
                 {

@@ -28,7 +28,7 @@ namespace ElraLor.Model
         /// Only a LockStatus of exactly 1 counts as child-locked; any other value reads as
         /// unlocked.
         /// </summary>
-        public bool IsApplianceChildLocked => LockStatus == 1;
+        public bool IsApplianceChildLocked => LockStatus == (short)Common.Constants.ELockStatus.ChildLock;
 
         /// <summary>
         /// Empty when there is no schedule, when the mode matches no case, or when an override has

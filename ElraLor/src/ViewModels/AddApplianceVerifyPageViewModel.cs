@@ -220,10 +220,10 @@ namespace ElraLor.ViewModels
                                     // shows a message and the user stays on this page.
                                     switch (verifyDirectApplianceResult.ResultCode)
                                     {
-                                        case 0:
+                                        case (int)Common.Constants.ApplianceValidationResultCodes.Invalid:
                                             await ShowDialogMessage(_dialogMessages.AddAppliance_InvaidApplianceID, true);
                                             break;
-                                        case 1:
+                                        case (int)Common.Constants.ApplianceValidationResultCodes.Valid:
                                             // The pending request is stored in memory under the
                                             // key "AddApplianceRequest". The naming page reads it
                                             // back because of the "loadFromCache" flag. Cancelling
@@ -240,13 +240,13 @@ namespace ElraLor.ViewModels
                                             param.Add("loadFromCache", true);
                                             await NavigationService.NavigateAsync("AddApplianceName", param);
                                             break;
-                                        case 2:
+                                        case (int)Common.Constants.ApplianceValidationResultCodes.LinkedToAZoneInCurrentSite:
                                             await ShowDialogMessage(_dialogMessages.AddAppliance_ApplianceAreadyInDifferentZone, true);
                                             break;
-                                        case 3:
+                                        case (int)Common.Constants.ApplianceValidationResultCodes.LinkedToAZoneInOneOfUsersOtherSites:
                                             await ShowDialogMessage(_dialogMessages.AddAppliance_ApplianceAreadyToDifferentSite, true);
                                             break;
-                                        case 4:
+                                        case (int)Common.Constants.ApplianceValidationResultCodes.LinkedToAnotherUsersSite:
                                             // Same as code 1, but the request is marked to take
                                             // ownership from the current primary user, and the
                                             // site ID is passed along to the ownership page.

@@ -103,7 +103,7 @@ namespace ElraLor.ViewModels
                         NavigationParameters param = new NavigationParameters();
                         // On any exception the popup still closes and reports 0, the same code
                         // used when there is no internet.
-                        param.Add("siteInvitationResult", 0);
+                        param.Add("siteInvitationResult", (int)Common.Constants.SiteInvitationResult.Unsuccessful);
                         await NavigationService.GoBackAsync(param);
                     }
                 }
@@ -118,7 +118,7 @@ namespace ElraLor.ViewModels
         {
             // Without internet access the call returns 0 without calling the API.
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
-                return 0;
+                return (int)Common.Constants.SiteInvitationResult.Unsuccessful;
 
             Logger.LogEvent("Calling API to invite user to site", "SendInvitation", this.GetType().ToString());
             return await _apiService.InviteUserToSite(SiteInvitation);

@@ -45,25 +45,25 @@ namespace ElraLor.ViewModels
                 // built but names no day.
                 switch (_Day)
                 {
-                    case 0:
+                    case (int)Common.Constants.Days.Monday:
                         dayDescriiption = LanguageResources.Monday;
                         break;
-                    case 1:
+                    case (int)Common.Constants.Days.Tuesday:
                         dayDescriiption = LanguageResources.Tuesday;
                         break;
-                    case 2:
+                    case (int)Common.Constants.Days.Wednesday:
                         dayDescriiption = LanguageResources.Wednesday;
                         break;
-                    case 3:
+                    case (int)Common.Constants.Days.Thursday:
                         dayDescriiption = LanguageResources.Thursday;
                         break;
-                    case 4:
+                    case (int)Common.Constants.Days.Friday:
                         dayDescriiption = LanguageResources.Friday;
                         break;
-                    case 5:
+                    case (int)Common.Constants.Days.Saturday:
                         dayDescriiption = LanguageResources.Saturday;
                         break;
-                    case 6:
+                    case (int)Common.Constants.Days.Sunday:
                         dayDescriiption = LanguageResources.Sunday;
                         break;
                 }

@@ -59,7 +59,7 @@ namespace ElraLor.ViewModels
         /// SelectedDate plus SelectedTime (Timed). Any other value makes confirm throw and show the
         /// error dialog.
         /// </summary>
-        private int _SelectedOverrideDuration = 0;
+        private int _SelectedOverrideDuration = (int)OverrideDuration.Continuous;
         /// <summary>
         /// Selected Override Duration.
         /// </summary>
@@ -296,21 +296,21 @@ namespace ElraLor.ViewModels
                                 switch(OverrideMode)
                                 {
                                     case OverrideMode.Away:
-                                        if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant) { SelectedOverrideDuration = 0; }
-                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.AwayNow) { SelectedOverrideDuration = 1;  }
-                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.AwayTimed) { SelectedOverrideDuration = 2; SelectedDate = _CurrentZoneSetting.OverrideDateTo.Value.Date; SelectedTime = _CurrentZoneSetting.OverrideDateTo.Value.TimeOfDay; }
+                                        if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant) { SelectedOverrideDuration = (int)OverrideDuration.Continuous; }
+                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.AwayNow) { SelectedOverrideDuration = (int)OverrideDuration.UntilNextScheduleChange;  }
+                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.AwayTimed) { SelectedOverrideDuration = (int)OverrideDuration.UntilDate; SelectedDate = _CurrentZoneSetting.OverrideDateTo.Value.Date; SelectedTime = _CurrentZoneSetting.OverrideDateTo.Value.TimeOfDay; }
                                         break;
 
                                     case OverrideMode.Eco:
-                                        if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.EcoConstant) { SelectedOverrideDuration = 0; }
-                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.EcoNow) { SelectedOverrideDuration = 1; }
-                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.EcoTimed) { SelectedOverrideDuration = 2; SelectedDate = _CurrentZoneSetting.OverrideDateTo.Value.Date; SelectedTime = _CurrentZoneSetting.OverrideDateTo.Value.TimeOfDay; }
+                                        if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.EcoConstant) { SelectedOverrideDuration = (int)OverrideDuration.Continuous; }
+                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.EcoNow) { SelectedOverrideDuration = (int)OverrideDuration.UntilNextScheduleChange; }
+                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.EcoTimed) { SelectedOverrideDuration = (int)OverrideDuration.UntilDate; SelectedDate = _CurrentZoneSetting.OverrideDateTo.Value.Date; SelectedTime = _CurrentZoneSetting.OverrideDateTo.Value.TimeOfDay; }
                                         break;
 
                                     case OverrideMode.Comfort:
-                                        if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.ComfortConstant) { SelectedOverrideDuration = 0; }
-                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.ComfortNow) { SelectedOverrideDuration = 1; }
-                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.ComfortTimed) { SelectedOverrideDuration = 2; SelectedDate = _CurrentZoneSetting.OverrideDateTo.Value.Date; SelectedTime = _CurrentZoneSetting.OverrideDateTo.Value.TimeOfDay; }
+                                        if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.ComfortConstant) { SelectedOverrideDuration = (int)OverrideDuration.Continuous; }
+                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.ComfortNow) { SelectedOverrideDuration = (int)OverrideDuration.UntilNextScheduleChange; }
+                                        else if (_CurrentZoneSetting.CurrentMode == (short)ApplianceMode.ComfortTimed) { SelectedOverrideDuration = (int)OverrideDuration.UntilDate; SelectedDate = _CurrentZoneSetting.OverrideDateTo.Value.Date; SelectedTime = _CurrentZoneSetting.OverrideDateTo.Value.TimeOfDay; }
                                         break;
                                 }
                             }
@@ -421,16 +421,16 @@ namespace ElraLor.ViewModels
                             switch (SelectedOverrideDuration)
                             {
                                 //ConstantMode
-                                case 0:
+                                case (int)OverrideDuration.Continuous:
                                     overridePopupResult.Mode = ApplianceMode.EcoConstant;
                                     break;
 
                                 //NowMode
-                                case 1:
+                                case (int)OverrideDuration.UntilNextScheduleChange:
                                     overridePopupResult.Mode = ApplianceMode.EcoNow;
                                     break;
 
-                                case 2:
+                                case (int)OverrideDuration.UntilDate:
                                     overridePopupResult.Mode = ApplianceMode.EcoTimed;
                                     // The end time is built from the separate date and time fields
                                     // in site-local time. Its Kind is Unspecified.
@@ -451,16 +451,16 @@ namespace ElraLor.ViewModels
                             switch (SelectedOverrideDuration)
                             {
                                 //ConstantMode
-                                case 0:
+                                case (int)OverrideDuration.Continuous:
                                     overridePopupResult.Mode = ApplianceMode.ComfortConstant;
                                     break;
 
                                 //NowMode
-                                case 1:
+                                case (int)OverrideDuration.UntilNextScheduleChange:
                                     overridePopupResult.Mode = ApplianceMode.ComfortNow;
                                     break;
 
-                                case 2:
+                                case (int)OverrideDuration.UntilDate:
                                     overridePopupResult.Mode = ApplianceMode.ComfortTimed;
                                     overridePopupResult.OverrideDateTo = new DateTime(SelectedDate.Year,
                                                                                       SelectedDate.Month,
@@ -479,16 +479,16 @@ namespace ElraLor.ViewModels
                             switch (SelectedOverrideDuration)
                             {
                                 //ConstantMode
-                                case 0:
+                                case (int)OverrideDuration.Continuous:
                                     overridePopupResult.Mode = ApplianceMode.AwayConstant;
                                     break;
 
                                 //NowMode
-                                case 1:
+                                case (int)OverrideDuration.UntilNextScheduleChange:
                                     overridePopupResult.Mode = ApplianceMode.AwayNow;
                                     break;
 
-                                case 2:
+                                case (int)OverrideDuration.UntilDate:
                                     overridePopupResult.Mode = ApplianceMode.AwayTimed;
                                     overridePopupResult.OverrideDateTo = new DateTime(SelectedDate.Year,
                                                                                       SelectedDate.Month,

@@ -79,10 +79,10 @@ namespace ElraLor.ViewModels
         }
 
         /// <summary>
-        /// Mode codes as mapped below: 0 Off, 1 Comfort, 2 Eco, 3 Away. The value is cast to
-        /// ScheduleMode on confirm, and the default is Comfort.
+        /// Mode codes as mapped below: 0 Away, 1 Eco, 2 Comfort, 3 Off. The value is cast to
+        /// ScheduleMode on confirm, and the default is Eco.
         /// </summary>
-        private short _SelectedMode = 1;
+        private short _SelectedMode = (short)ScheduleMode.Eco;
         /// <summary>
         /// Selected mode.
         /// </summary>
@@ -276,28 +276,28 @@ namespace ElraLor.ViewModels
                     {
                         int buttonSelected = Convert.ToInt32(obj);
 
-                        // The button numbers do not match the stored codes: button 3 (Off) stores
-                        // 0 and button 4 (Away) stores 3.
+                        // The button numbers do not match the stored codes: button 3 (Away) stores
+                        // 0 and button 4 (Off) stores 3.
                         switch (buttonSelected)
                         {
-                            //Comfort mode
-                            case 1:
-                                SelectedMode = 1;
-                                break;
-
                             //Eco mode
-                            case 2:
-                                SelectedMode = 2;
+                            case 1:
+                                SelectedMode = (short)ScheduleMode.Eco;
                                 break;
 
-                            //Off mode
-                            case 3:
-                                SelectedMode = 0;
+                            //Comfort mode
+                            case 2:
+                                SelectedMode = (short)ScheduleMode.Comfort;
                                 break;
 
                             //Away mode
+                            case 3:
+                                SelectedMode = (short)ScheduleMode.Away;
+                                break;
+
+                            //Off mode
                             case 4:
-                                SelectedMode = 3;
+                                SelectedMode = (short)ScheduleMode.Shutdown;
                                 break;
 
                             default:

@@ -190,16 +190,10 @@ namespace ElraLor.ViewModels
                 {
                     if (parameters.ContainsKey("siteInvitationResult"))
                     {
-                        const int ERROR = 0;
-                        const int SUCCESS = 1;
-                        const int INVITATION_PENDING = 2;
-                        const int USER_ALREADY_HAS_INVITATION = 3;
-                        const int SITE_ALREADY_HAS_USER = 4;
-
                         var siteInvitationResult = parameters.GetValue<int>("siteInvitationResult");
                         switch (siteInvitationResult)
                         {
-                            case SUCCESS:
+                            case (int)SiteInvitationResult.Successful:
                                 {
                                     var usersparam = new NavigationParameters();
                                     usersparam.Add("loadUsers", true);
@@ -209,22 +203,22 @@ namespace ElraLor.ViewModels
                                     await NavigationService.GoBackAsync(usersparam);
                                     break;
                                 }
-                            case ERROR:
+                            case (int)SiteInvitationResult.Unsuccessful:
                                 {
                                     await ShowDialogMessage(_dialogMessages.AddUser_ErrorOccurred, true);
                                     break;
                                 }
-                            case SITE_ALREADY_HAS_USER:
+                            case (int)SiteInvitationResult.UserTriedToInviteSelf:
                                 {
                                     await ShowDialogMessage(_dialogMessages.AddUser_YouAlreadyHaveAccess, true);
                                     break;
                                 }
-                            case INVITATION_PENDING:
+                            case (int)SiteInvitationResult.UserAlreadyInvited:
                                 {
                                     await ShowDialogMessage(_dialogMessages.AddUser_InviteAlreadyPending, true);
                                     break;
                                 }
-                            case USER_ALREADY_HAS_INVITATION:
+                            case (int)SiteInvitationResult.UserAlreadyHasAccess:
                                 {
                                     await ShowDialogMessage(_dialogMessages.AddUser_UserAlreadyHasAccess, true);
                                     break;

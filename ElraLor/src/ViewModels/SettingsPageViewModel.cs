@@ -292,12 +292,12 @@ namespace ElraLor.ViewModels
                     // shows the delete-account error dialog. Any other value is only logged.
                     switch (result)
                     {
-                        case 0: // success
-                        case 2: // success (but couldn't remove from capa)
+                        case (int)DeleteAccountResult.Successfull: // success
+                        case (int)DeleteAccountResult.DeleteFromDBFailedButB2CRemoved: // success (but couldn't remove from capa)
                             //Sign user out from B2C
                             SignOut();
                             break;
-                        case 1:// Could not delete B2C record
+                        case (int)DeleteAccountResult.DeleteFromB2CFailed:// Could not delete B2C record
                             throw new Exception("Could not delete B2C record");
                     }
                 }

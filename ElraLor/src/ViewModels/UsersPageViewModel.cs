@@ -238,19 +238,19 @@ namespace ElraLor.ViewModels
                     var result = parameters.GetValue<int>("siteInvitationResult");
                     switch (result)
                     {
-                        case 1:
+                        case (int)SiteInvitationResult.Successful:
                             GetUsersForSites(true);
                             break;
-                        case 0:
+                        case (int)SiteInvitationResult.Unsuccessful:
                             await ShowDialogMessage(_dialogMessages.AddUser_ErrorOccurred, true);
                             break;
-                        case 4:
+                        case (int)SiteInvitationResult.UserTriedToInviteSelf:
                             await ShowDialogMessage(_dialogMessages.AddUser_YouAlreadyHaveAccess, true);
                             break;
-                        case 2:
+                        case (int)SiteInvitationResult.UserAlreadyInvited:
                             await ShowDialogMessage(_dialogMessages.AddUser_InviteAlreadyPending, true);
                             break;
-                        case 3:
+                        case (int)SiteInvitationResult.UserAlreadyHasAccess:
                             await ShowDialogMessage(_dialogMessages.AddUser_UserAlreadyHasAccess, true);
                             break;
                         default:

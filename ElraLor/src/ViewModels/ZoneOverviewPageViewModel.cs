@@ -174,21 +174,21 @@ namespace ElraLor.ViewModels
 
                     switch (mode)
                     {
-                        case 7:
-                        case 8:
-                        case 9:
+                        case (short)ApplianceMode.EcoNow:
+                        case (short)ApplianceMode.EcoConstant:
+                        case (short)ApplianceMode.EcoTimed:
                             modeToOverrideTo = OverrideMode.Eco;
                             break;
 
-                        case 4:
-                        case 5:
-                        case 6:
+                        case (short)ApplianceMode.ComfortNow:
+                        case (short)ApplianceMode.ComfortConstant:
+                        case (short)ApplianceMode.ComfortTimed:
                             modeToOverrideTo = OverrideMode.Comfort;
                             break;
 
-                        case 1:
-                        case 2:
-                        case 3:
+                        case (short)ApplianceMode.AwayNow:
+                        case (short)ApplianceMode.AwayConstant:
+                        case (short)ApplianceMode.AwayTimed:
                             modeToOverrideTo = OverrideMode.Away;
                             break;
                     }
@@ -1104,58 +1104,58 @@ namespace ElraLor.ViewModels
 
                 switch (b.CurrentMode)
                 {
-                    case 0:
+                    case (short)ApplianceMode.Timer:
                         displayScheduleDetails = true;
                         DirectSchedulePeriod currentSchedulePeriod = b.DirectSchedule?.CurrentPeriod;
                         if (currentSchedulePeriod != null)
                         {
                             switch (currentSchedulePeriod.Mode)
                             {
-                                case 0:
+                                case (short)ScheduleMode.Away:
                                     temp = 7;
                                     displayModeImageRatherThanTemp = true;
                                     pageSubtitle = LanguageResources.InAwayModeAllAppliancesAreSetTo7Degrees;
                                     break;
 
-                                case 1:
+                                case (short)ScheduleMode.Eco:
                                     temp = b.EcoTemp;
                                     pageSubtitle = LanguageResources.SelectTheEcoTemperature;
                                     inEcoMode = true;
                                     break;
 
-                                case 2:
+                                case (short)ScheduleMode.Comfort:
                                     temp = b.ComfortTemp;
                                     pageSubtitle = LanguageResources.SelectTheComfortTemperature;
                                     inComfortMode = true;
                                     break;
 
-                                case 3:
+                                case (short)ScheduleMode.Shutdown:
                                     displayModeImageRatherThanTemp = true;
                                     pageSubtitle = LanguageResources.ProductsAreSwitchedOff;
                                     break;
                             }
                         }
                         break;
-                    case 1:
-                    case 2:
-                    case 3:
+                    case (short)ApplianceMode.AwayNow:
+                    case (short)ApplianceMode.AwayConstant:
+                    case (short)ApplianceMode.AwayTimed:
                         temp = 7;
                         displayModeImageRatherThanTemp = true;
                         pageSubtitle = LanguageResources.InAwayModeAllAppliancesAreSetTo7Degrees;
                         break;
 
-                    case 4:
-                    case 5:
-                    case 6:
+                    case (short)ApplianceMode.ComfortNow:
+                    case (short)ApplianceMode.ComfortConstant:
+                    case (short)ApplianceMode.ComfortTimed:
                         temp = b.ComfortTemp;
                         pageSubtitle = LanguageResources.SelectTheComfortTemperature;
                         displayOverrideDetails = true;
                         inComfortMode = true;
                         break;
 
-                    case 7:
-                    case 8:
-                    case 9:
+                    case (short)ApplianceMode.EcoNow:
+                    case (short)ApplianceMode.EcoConstant:
+                    case (short)ApplianceMode.EcoTimed:
                         temp = b.EcoTemp;
                         pageSubtitle = LanguageResources.SelectTheEcoTemperature;
                         displayOverrideDetails = true;
@@ -1165,9 +1165,9 @@ namespace ElraLor.ViewModels
 
                 // In each override group the middle code (2, 5, 8) has no end time, so
                 // "Continuous" replaces the next-change text.
-                if (b.CurrentMode == 8
-                    || b.CurrentMode == 5
-                    || b.CurrentMode == 2)
+                if (b.CurrentMode == (short)ApplianceMode.EcoConstant
+                    || b.CurrentMode == (short)ApplianceMode.ComfortConstant
+                    || b.CurrentMode == (short)ApplianceMode.AwayConstant)
                 {
                     nextModeChangeString = LanguageResources.Continuous;
                     untilNextModeChangeString = LanguageResources.Continuous;

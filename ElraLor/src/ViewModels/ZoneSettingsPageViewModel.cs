@@ -364,8 +364,8 @@ namespace ElraLor.ViewModels
                     var mode = Convert.ToInt32(obj);
                     switch (mode)
                     {
-                        case 0:
-                        case 1:
+                        case (int)UpdateTemperatureMode.Comfort:
+                        case (int)UpdateTemperatureMode.Eco:
 
                             var param = new NavigationParameters()
                         {

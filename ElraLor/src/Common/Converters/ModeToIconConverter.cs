@@ -1,3 +1,4 @@
+using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
 using System.Globalization;
@@ -21,7 +22,7 @@ namespace ElraLor.Common.Converters
             switch (zoneSetting.CurrentMode)
             {
                 // CT_UT_SCHEDULE
-                case 0:
+                case (short)ApplianceMode.Timer:
                     {
                         // Really evaluate the right schedule
                         DirectSchedulePeriod currentPeriod = zoneSetting.DirectSchedule?.CurrentPeriod;
@@ -36,25 +37,25 @@ namespace ElraLor.Common.Converters
                             switch (currentPeriod.Mode)
                             {
                                 // SCH_AWAY
-                                case 0:
+                                case (short)ScheduleMode.Away:
                                     {
                                         res = "ic_small_away";
                                         break;
                                     }
                                 // CT_ECO_TEMP
-                                case 1:
+                                case (short)ScheduleMode.Eco:
                                     {
                                         res = "ic_small_eco";
                                         break;
                                     }
                                 // SCH_CMF
-                                case 2:
+                                case (short)ScheduleMode.Comfort:
                                     {
                                         res = "ic_small_comfort";
                                         break;
                                     }
                                 // SCH_OFF
-                                case 3:
+                                case (short)ScheduleMode.Shutdown:
                                     {
                                         res = "ic_small_off";
                                         break;
@@ -64,32 +65,32 @@ namespace ElraLor.Common.Converters
                         return res;
                     }
                 // CT_UT_AWAY
-                case 1:
+                case (short)ApplianceMode.AwayNow:
                 // CT_SB_AWAY
-                case 2:
+                case (short)ApplianceMode.AwayConstant:
                 // CT_SB_AWAY_REMINDER
-                case 3:
+                case (short)ApplianceMode.AwayTimed:
                     {
                         // Modes 1 to 3 share the away icon, 4 to 6 share comfort, and 7 to 9 share
                         // eco.
                         return "ic_small_away";
                     }
                 // CT_UT_CMF
-                case 4:
+                case (short)ApplianceMode.ComfortNow:
                 // CT_SB_CMF
-                case 5:
+                case (short)ApplianceMode.ComfortConstant:
                 // CT_SB_CMF_REMINDER
-                case 6:
+                case (short)ApplianceMode.ComfortTimed:
                     {
                         return "ic_small_comfort";
                     }
 
                 // CT_UT_ECO
-                case 7:
+                case (short)ApplianceMode.EcoNow:
                 // CT_SB_ECO
-                case 8:
+                case (short)ApplianceMode.EcoConstant:
                 // CT_SB_ECO_REMINDER
-                case 9:
+                case (short)ApplianceMode.EcoTimed:
                     {
                         return "ic_small_eco";
                     }

@@ -1,3 +1,4 @@
+using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
 using System.Globalization;
@@ -16,7 +17,7 @@ namespace ElraLor.Common.Converters
             switch (zoneSetting.CurrentMode)
             {
                 // CT_UT_SCHEDULE
-                case 0:
+                case (short)ApplianceMode.Timer:
                     {
                         // Really evaluate the right schedule
                         DirectSchedulePeriod currentPeriod = zoneSetting.DirectSchedule?.CurrentPeriod;
@@ -30,25 +31,25 @@ namespace ElraLor.Common.Converters
                             switch (currentPeriod.Mode)
                             {
                                 // SCH_AWAY
-                                case 0:
+                                case (short)ScheduleMode.Away:
                                     {
                                         res = Resx.LanguageResources.away;
                                         break;
                                     }
                                 // CT_ECO_TEMP
-                                case 1:
+                                case (short)ScheduleMode.Eco:
                                     {
                                         res = Resx.LanguageResources.eco;
                                         break;
                                     }
                                 // SCH_CMF
-                                case 2:
+                                case (short)ScheduleMode.Comfort:
                                     {
                                         res = Resx.LanguageResources.comfort;
                                         break;
                                     }
                                 // SCH_OFF
-                                case 3:
+                                case (short)ScheduleMode.Shutdown:
                                     {
                                         res = Resx.LanguageResources.off;
                                         break;
@@ -58,31 +59,31 @@ namespace ElraLor.Common.Converters
                         return res;
                     }
                 // CT_UT_AWAY
-                case 1:
+                case (short)ApplianceMode.AwayNow:
                 // CT_SB_AWAY
-                case 2:
+                case (short)ApplianceMode.AwayConstant:
                 // CT_SB_AWAY_REMINDER
-                case 3:
+                case (short)ApplianceMode.AwayTimed:
                     {
                         // Modes 1 to 3 all read as away, 4 to 6 as comfort, and 7 to 9 as eco.
                         return Resx.LanguageResources.away;
                     }
                 // CT_UT_CMF
-                case 4:
+                case (short)ApplianceMode.ComfortNow:
                 // CT_SB_CMF
-                case 5:
+                case (short)ApplianceMode.ComfortConstant:
                 // CT_SB_CMF_REMINDER
-                case 6:
+                case (short)ApplianceMode.ComfortTimed:
                     {
                         return Resx.LanguageResources.comfort;
                     }
 
                 // CT_UT_ECO
-                case 7:
+                case (short)ApplianceMode.EcoNow:
                 // CT_SB_ECO
-                case 8:
+                case (short)ApplianceMode.EcoConstant:
                 // CT_SB_ECO_REMINDER
-                case 9:
+                case (short)ApplianceMode.EcoTimed:
                     {
                         return Resx.LanguageResources.eco;
                     }

@@ -1,3 +1,4 @@
+using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
 using System.Globalization;
@@ -30,7 +31,7 @@ namespace ElraLor.Common.Converters
                 switch (zoneSetting.CurrentMode)
                 {
                     // CT_UT_SCHEDULE
-                    case 0:
+                    case (short)ApplianceMode.Timer:
                         {
                             // Really evaluate the right schedule
                             var currentPeriod = zoneSetting.DirectSchedule?.CurrentPeriod;
@@ -40,19 +41,19 @@ namespace ElraLor.Common.Converters
                                 // the zone mode numbers below.
                                 switch (currentPeriod.Mode)
                                 {
-                                    case 0:
+                                    case (short)ScheduleMode.Away:
                                         {
                                             // Away shows the fixed literal 7, not a value stored
                                             // on the zone.
                                             result = 7.ToString();
                                             break;
                                         }
-                                    case 1:
+                                    case (short)ScheduleMode.Eco:
                                         {
                                             result = zoneSetting.EcoTemp.ToString();
                                             break;
                                         }
-                                    case 2:
+                                    case (short)ScheduleMode.Comfort:
                                         {
                                             result = zoneSetting.ComfortTemp.ToString();
                                             break;
@@ -74,32 +75,32 @@ namespace ElraLor.Common.Converters
                             break;
                         }
                     // CT_UT_AWAY
-                    case 1:
+                    case (short)ApplianceMode.AwayNow:
                     // CT_SB_AWAY
-                    case 2:
+                    case (short)ApplianceMode.AwayConstant:
                     // CT_SB_AWAY_REMINDER
-                    case 3:
+                    case (short)ApplianceMode.AwayTimed:
                         {
                             // Away modes show the same fixed 7 as an away schedule period.
                             result = 7.ToString();
                             break;
                         }
                     // CT_UT_CMF
-                    case 4:
+                    case (short)ApplianceMode.ComfortNow:
                     // CT_SB_CMF
-                    case 5:
+                    case (short)ApplianceMode.ComfortConstant:
                     // CT_SB_CMF_REMINDER
-                    case 6:
+                    case (short)ApplianceMode.ComfortTimed:
                         {
                             result = zoneSetting.ComfortTemp.ToString();
                             break;
                         }
                     // CT_UT_ECO
-                    case 7:
+                    case (short)ApplianceMode.EcoNow:
                     // CT_SB_ECO
-                    case 8:
+                    case (short)ApplianceMode.EcoConstant:
                     // CT_SB_ECO_REMINDER
-                    case 9:
+                    case (short)ApplianceMode.EcoTimed:
                         {
                             result = zoneSetting.EcoTemp.ToString();
                             break;

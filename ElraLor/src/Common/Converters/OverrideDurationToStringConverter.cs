@@ -12,11 +12,11 @@ namespace ElraLor.Common.Converters
             // next schedule change and 2 until date. Any other value gives empty text.
             switch ((int)value)
             {
-                    case 0:
+                    case (int)Common.Constants.OverrideDuration.Continuous:
                         return Resx.LanguageResources.Continuous;
-                    case 1:
+                    case (int)Common.Constants.OverrideDuration.UntilNextScheduleChange:
                         return Resx.LanguageResources.UntilNextScheduleChange;
-                    case 2:
+                    case (int)Common.Constants.OverrideDuration.UntilDate:
                         return Resx.LanguageResources.UntilDate;
                 default:
                     return string.Empty;

@@ -13,7 +13,7 @@ namespace ElraLor.Common.Converters
             // date) is fully opaque, and every other value, known or unknown, is dimmed to 0.3.
             switch ((int)value)
             {
-                case 2:
+                case (int)Common.Constants.OverrideDuration.UntilDate:
                     return 1;
                 default:
                     return 0.3;

@@ -1,3 +1,4 @@
+using ElraLor.Common.Constants;
 using ElraLor.Model;
 using System;
 using System.Globalization;
@@ -18,7 +19,7 @@ namespace ElraLor.Common.Converters
             switch (settings.CurrentMode)
             {
                 // CT_UT_SCHEDULE
-                case 0:
+                case (short)ApplianceMode.Timer:
                     return  "ic_small_normal" ;
                 default:
                     return "ic_small_override";

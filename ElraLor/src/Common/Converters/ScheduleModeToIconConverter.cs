@@ -23,16 +23,16 @@ namespace ElraLor.Common.Converters
             {
                 // Schedule period modes are 0 away, 1 eco, 2 comfort, 3 off, the same order the
                 // string converter uses.
-                case 0:
+                case (int)Common.Constants.ScheduleMode.Away:
                     result = "ic_small_away";
                     break;
-                case 1:
+                case (int)Common.Constants.ScheduleMode.Eco:
                     result = "ic_small_eco";
                     break;
-                case 2:
+                case (int)Common.Constants.ScheduleMode.Comfort:
                     result = "ic_small_comfort";
                     break;
-                case 3:
+                case (int)Common.Constants.ScheduleMode.Shutdown:
                     result = "ic_small_off";
                     break;
                 // Any other mode yields an empty file name, so no icon is shown rather than an

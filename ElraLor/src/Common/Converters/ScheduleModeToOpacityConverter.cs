@@ -28,16 +28,16 @@ namespace ElraLor.Common.Converters
                 // lights mode 0. Example: mode 0 with parameter 3 gives 1, with parameter 1 gives
                 // 0.4.
                 case 1:
-                    if (mode == 1) opacity = 1;
+                    if (mode == (short)Common.Constants.ScheduleMode.Eco) opacity = 1;
                     break;
                 case 2:
-                    if (mode == 2) opacity = 1;
+                    if (mode == (short)Common.Constants.ScheduleMode.Comfort) opacity = 1;
                     break;
                 case 3:
-                    if (mode == 0) opacity = 1;
+                    if (mode == (short)Common.Constants.ScheduleMode.Away) opacity = 1;
                     break;
                 case 4:
-                    if (mode == 3) opacity = 1;
+                    if (mode == (short)Common.Constants.ScheduleMode.Shutdown) opacity = 1;
                     break;
                 default:
                     break;

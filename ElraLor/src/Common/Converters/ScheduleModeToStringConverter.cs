@@ -21,16 +21,16 @@ namespace ElraLor.Common.Converters
 
             switch (mode)
             {
-                case 0:
+                case (int)Common.Constants.ScheduleMode.Away:
                     result = LanguageResources.away;
                     break;
-                case 1:
+                case (int)Common.Constants.ScheduleMode.Eco:
                     result = LanguageResources.eco;
                     break;
-                case 2:
+                case (int)Common.Constants.ScheduleMode.Comfort:
                     result = LanguageResources.comfort;
                     break;
-                case 3:
+                case (int)Common.Constants.ScheduleMode.Shutdown:
                     result = LanguageResources.off;
                     break;
                 // An unknown mode gives an empty caption instead of throwing.

@@ -26,9 +26,9 @@ namespace ElraLor.Common.Converters
             switch (operationType)
             {
                 case 1:
-                    // Site override mode 0 is compared as a bare number; for this button it marks
+                    // For this button, the site override mode Schedule marks
                     // the schedule as active.
-                    if (overrideMode == 0)
+                    if (overrideMode == (int)Model.Utils.AllModes.Schedule)
                     {
                         strSolidModeImage = "ic_schedule_white";
                     }

@@ -28,7 +28,7 @@ namespace ElraLor.Common.Converters
             {
                 case 1:
                     // Mode 0 lights the schedule button, matching the icon converter's test.
-                    if (overrideMode == 0)
+                    if (overrideMode == (int)Model.Utils.AllModes.Schedule)
                         opacity = 1;
                     break;
                 case 2:

@@ -31,10 +31,10 @@ namespace ElraLor.Common.Converters
                             {
                                 // Schedule away period 0 and manual away both use the holiday
                                 // image, while off period 3 uses the away image.
-                                case 0:
+                                case (short)Common.Constants.ScheduleMode.Away:
                                     strImage = "gr_holiday";
                                     break;
-                                case 3:
+                                case (short)Common.Constants.ScheduleMode.Shutdown:
                                     strImage = "gr_away";
                                     break;
                             }

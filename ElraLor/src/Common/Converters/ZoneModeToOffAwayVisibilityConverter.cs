@@ -33,12 +33,12 @@ namespace ElraLor.Common.Converters
                             {
                                 // Away and off periods both show the graphic;
                                 // ZoneModeToOffAwayImageConverter picks which image.
-                                case 0:
-                                case 3:
+                                case (short)Common.Constants.ScheduleMode.Away:
+                                case (short)Common.Constants.ScheduleMode.Shutdown:
                                     isVisible = true;
                                     break;
-                                case 1:
-                                case 2:
+                                case (short)Common.Constants.ScheduleMode.Eco:
+                                case (short)Common.Constants.ScheduleMode.Comfort:
                                     isVisible = false;
                                     break;
                             }

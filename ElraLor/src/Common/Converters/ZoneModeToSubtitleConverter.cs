@@ -33,18 +33,18 @@ namespace ElraLor.Common.Converters
                             {
                                 // The away caption is shared with manual away below, so scheduled
                                 // and manual away read the same.
-                                case 0:
+                                case (short)Common.Constants.ScheduleMode.Away:
                                     subTitle = LanguageResources.InAwayModeAllAppliancesAreSetTo7Degrees;
                                     break;
-                                case 1:
+                                case (short)Common.Constants.ScheduleMode.Eco:
                                     subTitle = LanguageResources.SelectTheEcoTemperature;
                                     break;
-                                case 2:
+                                case (short)Common.Constants.ScheduleMode.Comfort:
                                     subTitle = LanguageResources.SelectTheComfortTemperature;
                                     break;
                                 // Only the schedule has an off caption; no manual off mode is
                                 // handled in this switch.
-                                case 3:
+                                case (short)Common.Constants.ScheduleMode.Shutdown:
                                     subTitle = LanguageResources.ProductsAreSwitchedOff;
                                     break;
                             }

@@ -31,11 +31,11 @@ namespace ElraLor.Common.Converters
                             // default.
                             switch (currentSchedulePeriod.Mode)
                             {
-                                case 0:
+                                case (short)Common.Constants.ScheduleMode.Away:
                                     isVisible = false;
                                     break;
-                                case 1:
-                                case 2:
+                                case (short)Common.Constants.ScheduleMode.Eco:
+                                case (short)Common.Constants.ScheduleMode.Comfort:
                                     isVisible = true;
                                     break;
                             }

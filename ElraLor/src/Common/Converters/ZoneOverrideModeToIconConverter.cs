@@ -27,7 +27,7 @@ namespace ElraLor.Common.Converters
             {
                 case 1:
                     // CurrentMode 0 is treated as schedule mode, as in the site converter.
-                    if (currentZoneSetting != null && currentZoneSetting.CurrentMode == 0)
+                    if (currentZoneSetting != null && currentZoneSetting.CurrentMode == (int)Model.Utils.AllModes.Schedule)
                     {
                         strSolidModeImage = "ic_schedule_solid";
                     }

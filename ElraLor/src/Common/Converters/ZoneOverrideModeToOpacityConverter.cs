@@ -27,7 +27,7 @@ namespace ElraLor.Common.Converters
                 case 1:
                     // CurrentMode 0 lights the schedule button, the same test as the icon
                     // converter.
-                    if (currentZoneSetting != null && currentZoneSetting.CurrentMode == 0)
+                    if (currentZoneSetting != null && currentZoneSetting.CurrentMode == (int)Model.Utils.AllModes.Schedule)
                         opacity = 1;
                     break;
                 case 2:
