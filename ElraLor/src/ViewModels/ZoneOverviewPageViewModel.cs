@@ -149,7 +149,6 @@ namespace ElraLor.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    string badgers = ex.Message;
                     Logger.LogException(ex, "ExecuteOpenOverridePopupCommand", typeof(ZoneOverviewPageViewModel).ToString());
                 }
                 finally { CanNavigate = true; }
@@ -204,7 +203,6 @@ namespace ElraLor.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    string badgers = ex.Message;
                     Logger.LogException(ex, "ExecuteOpenOverridePopupFromCurrentOverrideCommand", typeof(ZoneOverviewPageViewModel).ToString());
                 }
                 finally { CanNavigate = true; }
@@ -273,7 +271,7 @@ namespace ElraLor.ViewModels
 
                         // The command response carries per-appliance connection results, which are
                         // written into the cache for this zone.
-                        var badgers = await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
+                        await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
                     }
                     catch (Exception ex)
                     {
@@ -377,7 +375,7 @@ namespace ElraLor.ViewModels
                                         );
                                     }
 
-                                    var badgers = await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
+                                    await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
                                 }
                                 catch (Exception ex)
                                 {
@@ -1087,7 +1085,7 @@ namespace ElraLor.ViewModels
 
             // A zone with no setting leaves every flag false and the temperature at 0, which the
             // clamp below raises to 7.
-            DirectZoneSetting b = SelectedZone.DirectZoneSetting;
+            DirectZoneSetting zoneSetting = SelectedZone.DirectZoneSetting;
             string pageSubtitle = string.Empty;
             bool displayOverrideDetails = false;
             bool displayModeImageRatherThanTemp = false;
@@ -1097,16 +1095,16 @@ namespace ElraLor.ViewModels
             bool inEcoMode = false;
             bool inComfortMode = false;
 
-            if (b != null)
+            if (zoneSetting != null)
             {
-                nextModeChangeString = b.NextPeriodString;
+                nextModeChangeString = zoneSetting.NextPeriodString;
                 untilNextModeChangeString = String.Format("{0} {1}", LanguageResources.Until, nextModeChangeString);
 
-                switch (b.CurrentMode)
+                switch (zoneSetting.CurrentMode)
                 {
                     case (short)ApplianceMode.Timer:
                         displayScheduleDetails = true;
-                        DirectSchedulePeriod currentSchedulePeriod = b.DirectSchedule?.CurrentPeriod;
+                        DirectSchedulePeriod currentSchedulePeriod = zoneSetting.DirectSchedule?.CurrentPeriod;
                         if (currentSchedulePeriod != null)
                         {
                             switch (currentSchedulePeriod.Mode)
@@ -1118,13 +1116,13 @@ namespace ElraLor.ViewModels
                                     break;
 
                                 case (short)ScheduleMode.Eco:
-                                    temp = b.EcoTemp;
+                                    temp = zoneSetting.EcoTemp;
                                     pageSubtitle = LanguageResources.SelectTheEcoTemperature;
                                     inEcoMode = true;
                                     break;
 
                                 case (short)ScheduleMode.Comfort:
-                                    temp = b.ComfortTemp;
+                                    temp = zoneSetting.ComfortTemp;
                                     pageSubtitle = LanguageResources.SelectTheComfortTemperature;
                                     inComfortMode = true;
                                     break;
@@ -1147,7 +1145,7 @@ namespace ElraLor.ViewModels
                     case (short)ApplianceMode.ComfortNow:
                     case (short)ApplianceMode.ComfortConstant:
                     case (short)ApplianceMode.ComfortTimed:
-                        temp = b.ComfortTemp;
+                        temp = zoneSetting.ComfortTemp;
                         pageSubtitle = LanguageResources.SelectTheComfortTemperature;
                         displayOverrideDetails = true;
                         inComfortMode = true;
@@ -1156,7 +1154,7 @@ namespace ElraLor.ViewModels
                     case (short)ApplianceMode.EcoNow:
                     case (short)ApplianceMode.EcoConstant:
                     case (short)ApplianceMode.EcoTimed:
-                        temp = b.EcoTemp;
+                        temp = zoneSetting.EcoTemp;
                         pageSubtitle = LanguageResources.SelectTheEcoTemperature;
                         displayOverrideDetails = true;
                         inEcoMode = true;
@@ -1165,9 +1163,9 @@ namespace ElraLor.ViewModels
 
                 // In each override group the middle code (2, 5, 8) has no end time, so
                 // "Continuous" replaces the next-change text.
-                if (b.CurrentMode == (short)ApplianceMode.EcoConstant
-                    || b.CurrentMode == (short)ApplianceMode.ComfortConstant
-                    || b.CurrentMode == (short)ApplianceMode.AwayConstant)
+                if (zoneSetting.CurrentMode == (short)ApplianceMode.EcoConstant
+                    || zoneSetting.CurrentMode == (short)ApplianceMode.ComfortConstant
+                    || zoneSetting.CurrentMode == (short)ApplianceMode.AwayConstant)
                 {
                     nextModeChangeString = LanguageResources.Continuous;
                     untilNextModeChangeString = LanguageResources.Continuous;
@@ -1337,7 +1335,7 @@ namespace ElraLor.ViewModels
                                         }
                                         );
 
-                                    var badgers = await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
+                                    await UpdateConnectionStateOfAppliancesInCacheFromCommandResponse(response, true, SelectedZone.Id);
                                 }
                                 catch (Exception ex)
                                 {
