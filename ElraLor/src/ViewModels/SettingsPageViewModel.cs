@@ -108,6 +108,11 @@ namespace ElraLor.ViewModels
 
         #endregion
 
+        /// <summary>
+        /// The first letter of a name, or nothing when the name is missing or empty.
+        /// </summary>
+        private static string FirstLetter(string name) => string.IsNullOrEmpty(name) ? string.Empty : name.Substring(0, 1);
+
         #region Lifecycle Methods
 
         private void HandleIsActiveTrue(object sender, EventArgs args)
@@ -124,7 +129,7 @@ namespace ElraLor.ViewModels
                     var user = BlobCache.LocalMachine.GetObject<User>("CurrentUser").Catch(Observable.Return(new User())).Wait();
                     UsersName = user.FullName;
                     UsersEmail = user.EmailAddress;
-                    UsersInitials = $"{(string.IsNullOrEmpty(user.FirstName) ? string.Empty : user.FirstName.Substring(0, 1))}{(string.IsNullOrEmpty(user.LastName) ? string.Empty : user.LastName.Substring(0, 1))}";
+                    UsersInitials = $"{FirstLetter(user.FirstName)}{FirstLetter(user.LastName)}";
                     // Seeds the badge from the last stored count (0 if none is stored), because
                     // count messages sent while the tab was inactive were not received.
                     UpdateNotificationBadgeVisibility(new UnreadNotificationCountMessage { UnreadNotifications = Preferences.Get("UnreadNotifications", 0) });
@@ -339,7 +344,7 @@ namespace ElraLor.ViewModels
                         cachedUser.FirstName = user.FirstName;
                         cachedUser.LastName = user.LastName;
                         cachedUser.EmailAddress = user.EmailAddress;
-                        UsersInitials = $"{(string.IsNullOrEmpty(user.FirstName) ? string.Empty : user.FirstName.Substring(0, 1))}{(string.IsNullOrEmpty(user.LastName) ? string.Empty : user.LastName.Substring(0, 1))}";
+                        UsersInitials = $"{FirstLetter(user.FirstName)}{FirstLetter(user.LastName)}";
 
                         // Re-cache the object
                         await BlobCache.LocalMachine.InsertObject("CurrentUser", cachedUser);
