@@ -205,7 +205,7 @@ namespace ElraLor.Tests
         }
 
         // Adds a site from the sites tab or a site overview and returns the new site's overview.
-        static string AddSite(PhoneDriver phone, string name, string zone = null)
+        internal static string AddSite(PhoneDriver phone, string name, string zone = null)
         {
             if (phone.Do("tap " + phone.Number("ic_add_hub_white")).Contains("== InfoCardPage =="))
             {

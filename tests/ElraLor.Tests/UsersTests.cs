@@ -45,21 +45,13 @@ namespace ElraLor.Tests
                 owner.Do("back");
                 owner.Wait("== " + page + " ==");
             }
-            Tap(owner, "ic_add_hub_white");
-            owner.Wait("== AddEditSite ==");
-            owner.Do("type " + owner.Number("Enter a site name") + " Cabin");
-            Tap(owner, "Create site");
-            Tap(owner, "DONE", "== AddSiteSuccess ==");
-            owner.Wait("== SiteOverviewPage ==");
+            SitesTests.AddSite(owner, "Cabin");
             owner.Do("back");
             OpenSettings(owner);
             Tap(owner, "Users");
-            Tap(owner, "ic_small_add", "== UsersPage ==");
-            Tap(owner, "Cabin |", "== SelectSite ==");
-            owner.Wait("== DialogEmailAddressInput ==");
-            owner.Do("type " + owner.Number("Email address") + " guest@example.com");
-            Tap(owner, "Send invite");
-            var home = Regex.Match(owner.Wait("-- Home --"), @"(?s)-- Home --((?!--).)*?guest@example\.com.*?\[(\d+)\] \(img ic_small_delete");
+            owner.Wait("== UsersPage ==");
+            Invite(owner, "guest@example.com", "Cabin");
+            var home = Regex.Match(owner.Wait("-- Cabin --"), @"(?s)-- Home --((?!--).)*?guest@example\.com.*?\[(\d+)\] \(img ic_small_delete");
             owner.Do("tap " + home.Groups[2].Value);
             Tap(owner, "Remove site access", "to Home?");
             for (int i = 0; i < 100 && Regex.IsMatch(owner.Do("screen"), @"(?s)-- Home --((?!--).)*guest@"); i++)
@@ -213,9 +205,14 @@ namespace ElraLor.Tests
             }
         }
 
-        static void Invite(PhoneDriver owner, string email)
+        // From a Users page; the site is picked first on the page of all sites.
+        static void Invite(PhoneDriver owner, string email, string site = null)
         {
             Tap(owner, "ic_small_add");
+            if (site != null)
+            {
+                Tap(owner, site + " |", "== SelectSite ==");
+            }
             owner.Wait("== DialogEmailAddressInput ==");
             owner.Do("type " + owner.Number("Email address") + " " + email);
             Tap(owner, "Send invite");
