@@ -1174,10 +1174,9 @@ namespace ElraLor.ViewModels
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                // Throws if SelectedZone.DirectAppliances is null; the exception is raised on the
-                // main thread, outside the caller's try.
+                // A null appliance list shows as an empty one.
                 Appliances = new ObservableCollection<DirectAppliance>(
-                SelectedZone.DirectAppliances.OrderBy(x => x.FriendlyName)
+                (SelectedZone.DirectAppliances ?? new List<DirectAppliance>()).OrderBy(x => x.FriendlyName)
                 .ToList());
 
                 ApplianceListHeight = Appliances.Count * 68;
